@@ -167,7 +167,7 @@ public class MagnetWorld : MonoBehaviour
         foreach (var magnet in (cachedMagnets != null && cachedMagnets.Count > 0) ? cachedMagnets : new List<Magnet>(FindObjectsOfType<Magnet>()))
         {
             if (magnet == null || !magnet.IsActive) continue;
-            Gizmos.color = (magnet.MagneticPole == MagneticPole.North) ? Color.blue : Color.red;
+            Gizmos.color = (magnet.MagneticPole == Magnet.Pole.North) ? Color.blue : Color.red;
             Gizmos.DrawWireSphere(magnet.transform.position, magnet.Radius);
         }
     }

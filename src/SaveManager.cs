@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.IO;
-using StarterAssets;
 using System.Collections.Generic;
 using UnityEngine.VFX;
 using System.Reflection; // Нужно для связи с HUDVisuals

@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine's Animator: a plain holder of its parameters and played states, for running the game's scripts without Unity.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Animator : Behaviour
+    {
+        public float speed = 1f;
+        [NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        [NonSerialized] readonly HashSet<string> setTriggers = new HashSet<string>();
+        [NonSerialized] readonly List<string> triggerLog = new List<string>();
+        [NonSerialized] readonly List<string> playLog = new List<string>();
+
+        /// <summary>The state last given to Play, or null.</summary>
+        public string lastPlayed => playLog.Count > 0 ? playLog[playLog.Count - 1] : null;
+
+        /// <summary>Every state given to Play, in order.</summary>
+        public IReadOnlyList<string> played => playLog;
+
+        /// <summary>Every trigger given to SetTrigger, in order.</summary>
+        public IReadOnlyList<string> triggers => triggerLog;
+
+        /// <summary>Whether a trigger is set and not yet reset.</summary>
+        public bool IsTriggerSet(string name) => setTriggers.Contains(name);
+
+        public void SetTrigger(string name)
+        {
+            setTriggers.Add(name);
+            triggerLog.Add(name);
+        }
+
+        public void ResetTrigger(string name) => setTriggers.Remove(name);
+
+        public void SetBool(string name, bool value) => bools[name] = value;
+
+        public bool GetBool(string name) => bools.TryGetValue(name, out bool b) && b;
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => playLog.Add(stateName);
+    }
+}

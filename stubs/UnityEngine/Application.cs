@@ -1,0 +1,99 @@
+// Stand-in for UnityEngine's Application, Debug, Cursor, Screen and QualitySettings: plain values the host starts with.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public static string persistentDataPath { get; private set; }
+        public static bool isPlaying => !Engine.EditMode;
+        public static bool isEditor => false;
+        public static int targetFrameRate { get; set; } = -1;
+        public static string productName => "Game";
+
+        public static void Quit()
+        {
+            Debug.Log("Application.Quit");
+            Engine.QuitRequested = true;
+        }
+
+        internal static void Reset(string dataPath)
+        {
+            persistentDataPath = dataPath;
+            targetFrameRate = -1;
+        }
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) => Console.WriteLine(message);
+        public static void Log(object message, Object context) => Console.WriteLine(message);
+        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
+        public static void LogWarning(object message, Object context) => LogWarning(message);
+        public static void LogError(object message) => Console.WriteLine("Error: " + message);
+        public static void LogError(object message, Object context) => LogError(message);
+        public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
+        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
+    }
+
+    public enum CursorLockMode { None, Locked, Confined }
+
+    public static class Cursor
+    {
+        public static CursorLockMode lockState { get; set; }
+        public static bool visible { get; set; } = true;
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+
+    public struct Resolution
+    {
+        public int width;
+        public int height;
+        public override string ToString() => width + " x " + height;
+    }
+
+    public static class Screen
+    {
+        static readonly Resolution[] defaults = { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 }, new Resolution { width = 2560, height = 1440 } };
+
+        public static Resolution[] resolutions => (Resolution[])defaults.Clone();
+        public static int width { get; private set; }
+        public static int height { get; private set; }
+        public static FullScreenMode fullScreenMode { get; set; }
+        public static bool fullScreen
+        {
+            get => fullScreenMode != FullScreenMode.Windowed;
+            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+        }
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
+
+        public static void SetResolution(int w, int h, FullScreenMode mode)
+        {
+            width = w;
+            height = h;
+            fullScreenMode = mode;
+        }
+
+        public static void SetResolution(int w, int h, bool full) => SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+
+        internal static void Reset() => SetResolution(1280, 720, FullScreenMode.FullScreenWindow);
+    }
+
+    public static class QualitySettings
+    {
+        static int level;
+        public static string[] names => new[] { "Low", "Medium", "High" };
+        public static int vSyncCount { get; set; } = 1;
+        public static int GetQualityLevel() => level;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
+
+        internal static void Reset()
+        {
+            level = 1;
+            vSyncCount = 1;
+        }
+    }
+}

@@ -1,0 +1,78 @@
+// Stand-in for UnityEngine's audio: an AudioSource knows whether it plays and which clip; nothing sounds.
+namespace UnityEngine
+{
+    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+
+    public class AudioClip : Object
+    {
+        public float length { get; private set; }
+
+        public AudioClip() : this("clip", 1f) { }
+
+        public AudioClip(string name, float length)
+        {
+            this.name = name;
+            this.length = length;
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public bool loop;
+        public bool playOnAwake = true;
+        public float spatialBlend;
+        public float minDistance = 1f;
+        public float maxDistance = 500f;
+        public float dopplerLevel = 1f;
+        public float spread;
+        public bool mute;
+        public AudioRolloffMode rolloffMode;
+        private bool _playing;
+        private float _startTime;
+
+        /// <summary>The last clip given to PlayOneShot, and how many were given.</summary>
+        public AudioClip lastOneShot { get; private set; }
+        public int oneShots { get; private set; }
+
+        public bool isPlaying => _playing && isActiveAndEnabled && (loop || clip == null || Time.time - _startTime < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
+
+        public float time
+        {
+            get => _playing ? Time.time - _startTime : 0f;
+            set => _startTime = Time.time - value;
+        }
+
+        public void Play()
+        {
+            _playing = true;
+            _startTime = Time.time;
+        }
+
+        public void PlayDelayed(float delay)
+        {
+            _playing = true;
+            _startTime = Time.time + delay;
+        }
+
+        public void Stop() => _playing = false;
+        public void Pause() => _playing = false;
+        public void UnPause() => _playing = true;
+
+        public void PlayOneShot(AudioClip shot, float volumeScale = 1f)
+        {
+            lastOneShot = shot;
+            oneShots++;
+        }
+
+        public static void PlayClipAtPoint(AudioClip shot, Vector3 position, float volume = 1f) { }
+    }
+
+    public static class AudioListener
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+}

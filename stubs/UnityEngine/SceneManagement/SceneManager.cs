@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.SceneManagement: loads the scenes the host registered, at the end of the frame.
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        public int buildIndex { get; internal set; }
+        public string name => Engine.SceneName(buildIndex);
+        public bool IsValid() => buildIndex >= 0;
+    }
+
+    public static class SceneManager
+    {
+        public static Scene GetActiveScene() => new Scene { buildIndex = Engine.activeScene };
+        public static int sceneCountInBuildSettings => Engine.SceneCount;
+        public static void LoadScene(int sceneBuildIndex) => Engine.RequestLoad(sceneBuildIndex);
+        public static void LoadScene(string sceneName) => Engine.RequestLoad(Engine.SceneIndex(sceneName));
+    }
+}

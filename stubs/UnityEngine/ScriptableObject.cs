@@ -1,0 +1,17 @@
+// Stand-in for UnityEngine's ScriptableObject: a plain data object made with CreateInstance, for running the game's scripts without Unity.
+using System;
+
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            so.name = "";
+            return so;
+        }
+    }
+}

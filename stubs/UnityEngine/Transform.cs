@@ -1,0 +1,188 @@
+// Stand-in for UnityEngine.Transform: a real parent/child hierarchy with local and world position, rotation and scale.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World, Self }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal readonly List<Transform> children = new List<Transform>();
+        private Transform _parent;
+        private Vector3 _localPosition;
+        private Quaternion _localRotation = Quaternion.identity;
+        private Vector3 _localScale = Vector3.one;
+
+        public Vector3 localPosition { get => _localPosition; set { _localPosition = value; Changed(); } }
+        public Quaternion localRotation { get => _localRotation; set { _localRotation = value.normalized; Changed(); } }
+        public Vector3 localScale { get => _localScale; set { _localScale = value; Changed(); } }
+        public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+
+        // Set when this transform or a parent moved; physics reads and clears it.
+        public bool hasChanged { get; set; }
+
+        void Changed()
+        {
+            hasChanged = true;
+            foreach (Transform c in children) c.Changed();
+        }
+
+        public Transform parent
+        {
+            get => _parent;
+            set => SetParent(value, true);
+        }
+
+        public Transform root => _parent == null ? this : _parent.root;
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
+        public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
+        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+
+        public Vector3 position
+        {
+            get => _parent == null ? _localPosition : _parent.TransformPoint(_localPosition);
+            set => localPosition = _parent == null ? value : _parent.InverseTransformPoint(value);
+        }
+
+        public Quaternion rotation
+        {
+            get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
+            set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+        }
+
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+
+        public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
+
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+
+        public Matrix4x4 localToWorldMatrix => _parent == null ? Matrix4x4.TRS(_localPosition, _localRotation, _localScale) : _parent.localToWorldMatrix * Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+
+        public void SetParent(Transform p) => SetParent(p, true);
+
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == _parent) return;
+            Vector3 pos = position;
+            Quaternion rot = rotation;
+            Vector3 scale = lossyScale;
+            bool wasActive = gameObject.activeInHierarchy;
+            SetParentRaw(p);
+            if (worldPositionStays)
+            {
+                position = pos;
+                rotation = rot;
+                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+            }
+            Changed();
+            bool nowActive = gameObject.activeInHierarchy;
+            if (wasActive != nowActive) Engine.ActiveChanged(gameObject, nowActive);
+        }
+
+        static float Div(float a, float b) => b == 0f ? 0f : a / b;
+
+        internal void SetParentRaw(Transform p)
+        {
+            _parent?.children.Remove(this);
+            _parent = p;
+            p?.children.Add(this);
+        }
+
+        public void SetPositionAndRotation(Vector3 pos, Quaternion rot)
+        {
+            rotation = rot;
+            position = pos;
+        }
+
+        public void SetLocalPositionAndRotation(Vector3 pos, Quaternion rot)
+        {
+            localRotation = rot;
+            localPosition = pos;
+        }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            Vector3 local = _localRotation * Vector3.Scale(_localScale, p) + _localPosition;
+            return _parent == null ? local : _parent.TransformPoint(local);
+        }
+
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 inParent = _parent == null ? p : _parent.InverseTransformPoint(p);
+            Vector3 v = Quaternion.Inverse(_localRotation) * (inParent - _localPosition);
+            return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
+        }
+
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+
+        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
+        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
+
+        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
+        {
+            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+        }
+
+        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
+
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        {
+            Quaternion q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = _localRotation * q;
+            else rotation = q * rotation;
+        }
+
+        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
+
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.Self) localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 dir = worldPosition - position;
+            if (dir.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(dir, worldUp);
+        }
+
+        public bool IsChildOf(Transform p)
+        {
+            for (Transform t = this; t != null; t = t._parent)
+                if (t == p) return true;
+            return false;
+        }
+
+        public Transform Find(string n)
+        {
+            foreach (Transform c in children)
+                if (c.name == n) return c;
+            return null;
+        }
+
+        public void DetachChildren()
+        {
+            foreach (Transform c in children.ToArray()) c.SetParent(null);
+        }
+    }
+}
