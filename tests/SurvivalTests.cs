@@ -200,4 +200,48 @@ public class SurvivalTests : EngineTest
         Assert.Equal(45f, ZoneTemperatureAt(new Vector3(3f, 0f, -4f)), 3);
         Assert.Equal(20f, ZoneTemperatureAt(new Vector3(0f, 0f, 5.2f)), 3);
     }
+
+    static GameObject MagnetBody(string name, Vector3 position)
+    {
+        var magnet = new GameObject(name) { tag = "Magnet" };
+        magnet.transform.position = position;
+        magnet.AddComponent<Rigidbody>();
+        magnet.AddComponent<SphereCollider>().radius = 0.25f;
+        magnet.AddComponent<Magnet>();
+        return magnet;
+    }
+
+    [Fact]
+    public void P10_WalkerCollectsAndLightsItsHudSlot()
+    {
+        PlayerVitals vitals = null;
+        CollectibleItem item = null;
+        HUDVisuals hud = null;
+        Scene(() =>
+        {
+            Floor();
+            vitals = Walker(Vector3.zero);
+            hud = new GameObject("HUD").AddComponent<HUDVisuals>();
+            for (int i = 0; i < hud.collectibleButtons.Length; i++)
+                hud.collectibleButtons[i] = new GameObject("Slot " + i).AddComponent<MeshRenderer>();
+            item = new GameObject("Collectible").AddComponent<CollectibleItem>();
+            item.transform.position = new Vector3(0f, 1f, 4f);
+            item.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+            item.gameObject.AddComponent<MeshRenderer>();
+            item.collectibleID = 3;
+            item.loopSound = new AudioClip("hum", 2f);
+            // A magnet resting in it does not collect it.
+            MagnetBody("Magnet", item.transform.position);
+        });
+        Run(0.5f);
+        Assert.True(item != null);
+        Assert.Equal(hud.uncollectedColor, hud.collectibleButtons[3].material.GetColor("_EmissionColor"));
+
+        Hold(KeyCode.W, () => !item.GetComponent<Collider>().enabled);
+        Assert.Equal(hud.collectedColor, hud.collectibleButtons[3].material.GetColor("_EmissionColor"));
+        Assert.Equal(hud.uncollectedColor, hud.collectibleButtons[2].material.GetColor("_EmissionColor"));
+        Assert.False(item.GetComponent<Renderer>().enabled);
+        Run(0.3f);
+        Assert.True(item == null);
+    }
 }
