@@ -85,7 +85,7 @@ namespace UnityEngine
     public static class QualitySettings
     {
         static int level;
-        public static string[] names => new[] { "Low", "Medium", "High" };
+        public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         public static int vSyncCount { get; set; } = 1;
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
