@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using CMF;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -243,5 +245,292 @@ public class SurvivalTests : EngineTest
         Assert.False(item.GetComponent<Renderer>().enabled);
         Run(0.3f);
         Assert.True(item == null);
+    }
+
+    static GameObject Rig(Vector3 position)
+    {
+        GameScene.Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
+        return GameScene.Player(position);
+    }
+
+    [Fact]
+    public void P8_WakeUpLocksThenHandsBackControlAndClaws()
+    {
+        GameObject player = null;
+        Scene(() => player = Rig(Vector3.zero));
+        var cinema = player.GetComponent<WakeUpCinema>();
+        var magnets = player.GetComponent<PlayerMagnetController>();
+        cinema.globalVolume.profile.TryGet(out ColorAdjustments color);
+        Frame();
+        Assert.False(cinema.walker.enabled);
+        Assert.False(cinema.cameraControl.enabled);
+        Assert.True(cinema.uiContainer.activeSelf);
+        Assert.Equal(1f, cinema.topLid.localScale.y);
+        Assert.Equal(cinema.darkExposure, color.postExposure.value);
+        Assert.Equal(cinema.lyingHeight, cinema.cameraControl.transform.localPosition.y);
+
+        // The eyes open from 2.6 s (1 s wait, blink 1.6 s), while the camera rises.
+        Run(3.5f);
+        Assert.InRange(cinema.bottomLid.localScale.y, 0.05f, 0.95f);
+        Assert.InRange(color.postExposure.value, cinema.darkExposure + 0.05f, -0.05f);
+        Assert.True(magnets.isInputLocked);
+        Assert.False(cinema.walker.enabled);
+
+        Assert.True(GameScene.WakeUp(player));
+        Assert.InRange(Time.time, 10f, 10.3f);
+        Assert.True(cinema.cameraControl.enabled);
+        Assert.False(cinema.uiContainer.activeSelf);
+        Assert.Equal(0f, color.postExposure.value);
+        Assert.Equal(1.6f, cinema.cameraControl.transform.localPosition.y, 3);
+        Assert.False(magnets.isInputLocked);
+        Assert.Contains("Equip", magnets.leftArmAnimator.triggers);
+    }
+
+    [Fact]
+    public void P5_UseKeyOnTheLookedAtObjectAnimatesAndFires()
+    {
+        GameObject player = null;
+        int fired = 0;
+        Scene(() =>
+        {
+            player = Rig(Vector3.zero);
+            var valve = GameScene.Solid("Valve", new Vector3(0f, 1.6f, 1.5f), new Vector3(0.5f, 0.5f, 0.5f));
+            valve.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(() => fired++);
+        });
+        var magnets = player.GetComponent<PlayerMagnetController>();
+        Assert.True(GameScene.WakeUp(player));
+        Engine.Tap(KeyCode.F);
+        Frame();
+        Assert.Equal(1, fired);
+        Assert.True(magnets.leftArmAnimator.lastPlayed == "Interact" || magnets.rightArmAnimator.lastPlayed == "Interact");
+
+        // A left click on it knocks with the left claw; out of reach the use key does nothing.
+        Engine.Click(0);
+        Frame();
+        Assert.Equal(2, fired);
+        Assert.Equal("Interact", magnets.leftArmAnimator.lastPlayed);
+        Hold(KeyCode.S, () => player.transform.position.z < -1.5f);
+        Engine.Tap(KeyCode.F);
+        Frame();
+        Assert.Equal(2, fired);
+    }
+
+    static Rigidbody Crate(Vector3 position)
+    {
+        var crate = GameScene.Solid("Crate", position, new Vector3(0.8f, 0.8f, 0.8f)).gameObject;
+        crate.AddComponent<PickableItem>();
+        crate.AddComponent<ResettableObject>();
+        return crate.AddComponent<Rigidbody>();
+    }
+
+    [Fact]
+    public void P4_CarryDropAndThrow()
+    {
+        GameObject player = null;
+        Rigidbody crate = null;
+        Scene(() =>
+        {
+            player = Rig(Vector3.zero);
+            GameScene.Solid("Pedestal", new Vector3(0f, 0.5f, 3f), Vector3.one);
+            crate = Crate(new Vector3(0f, 1.4f, 3f));
+        });
+        var pickup = player.GetComponentInChildren<PickupController2>();
+        Transform hold = Engine.Get<Transform>(pickup, "holdArea");
+        Assert.True(GameScene.WakeUp(player));
+        Engine.Tap(KeyCode.F);
+        Run(1f);
+        Assert.True(pickup.IsHoldingItem);
+        Assert.False(crate.useGravity);
+        Assert.True(Vector3.Distance(crate.position, hold.position) < 0.1f);
+
+        // A half turn in one frame: the crate swings round to the hold point, its speed held near the cap.
+        Engine.SetAxis("Mouse X", 144f);
+        float fastest = 0f;
+        for (int i = 0; i < 60; i++)
+        {
+            Frame();
+            fastest = Mathf.Max(fastest, crate.linearVelocity.magnitude);
+        }
+        Assert.InRange(fastest, 25f, 42f);
+        Assert.True(Vector3.Distance(crate.position, hold.position) < 0.1f);
+        Assert.True(hold.position.z < -1.9f);
+
+        // A tap drops it to the floor.
+        Engine.Tap(KeyCode.F);
+        Run(1.5f);
+        Assert.False(pickup.IsHoldingItem);
+        Assert.Equal(0.4f, crate.position.y, 2);
+
+        // Looking down at it, pick it up again, look up and throw with a long press.
+        Engine.SetAxis("Mouse Y", -14f);
+        Frame();
+        Engine.Tap(KeyCode.F);
+        Run(0.5f);
+        Assert.True(pickup.IsHoldingItem);
+        Engine.SetAxis("Mouse Y", 14f);
+        Engine.KeyDown(KeyCode.F);
+        Run(0.5f);
+        Engine.KeyUp(KeyCode.F);
+        Run(0.05f);
+        Assert.False(pickup.IsHoldingItem);
+        Assert.True(crate.useGravity);
+        Assert.InRange(crate.linearVelocity.z, -15f, -13.5f);
+        Assert.Empty(Engine.Errors);
+    }
+
+    /// <summary>
+    /// A checkpoint machine: its trigger around a solid model, the use key wired to Interact, a
+    /// spawn point (facing +x) and a ticket prefab ejected toward -z.
+    /// </summary>
+    static RoomController Machine(string name, Vector3 position, Vector3 spawn)
+    {
+        var room = new GameObject(name).AddComponent<RoomController>();
+        room.transform.position = position;
+        var trigger = room.gameObject.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(4f, 3f, 2f);
+        GameScene.Solid(name + " Model", position, new Vector3(3f, 2f, 1f)).transform.SetParent(room.transform, true);
+        room.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(room.Interact);
+        room.spawnPoint = new GameObject(name + " Spawn").transform;
+        room.spawnPoint.SetPositionAndRotation(spawn, Quaternion.Euler(0f, 90f, 0f));
+        var ticket = GameScene.Solid("Ticket", Vector3.zero, new Vector3(0.1f, 0.01f, 0.2f)).gameObject;
+        ticket.transform.SetParent(GameScene.Assets, false);
+        ticket.AddComponent<Rigidbody>();
+        room.ticketPrefab = ticket;
+        room.ticketSpawnPoint = new GameObject(name + " Slot").transform;
+        room.ticketSpawnPoint.SetPositionAndRotation(position + new Vector3(0f, -0.5f, -0.6f), Quaternion.Euler(0f, 180f, 0f));
+        room.objectsToReset = new System.Collections.Generic.List<ResettableObject>();
+        return room;
+    }
+
+    [Fact]
+    public void P9_ThrownMagnetActivatesTheCheckpointAndASecondMachineTakesOver()
+    {
+        GameObject player = null;
+        RoomController first = null, second = null;
+        Rigidbody crate = null;
+        Scene(() =>
+        {
+            player = Rig(Vector3.zero);
+            new GameObject("SaveManager").AddComponent<SaveManager>();
+            first = Machine("Machine A", new Vector3(0f, 1.6f, 6f), new Vector3(0f, 0f, 4f));
+            second = Machine("Machine B", new Vector3(3.5f, 1.6f, 2f), new Vector3(3.5f, 0f, 0f));
+            crate = Crate(new Vector3(-3f, 0.4f, 3f));
+            first.objectsToReset.Add(crate.GetComponent<ResettableObject>());
+        });
+        var magnets = player.GetComponent<PlayerMagnetController>();
+        var death = player.GetComponent<PlayerDeathHandler>();
+        Assert.True(GameScene.WakeUp(player));
+        Engine.Tap(magnets.debugGiveMagnetsKey);
+        Frame();
+        Engine.Click(0);
+        Run(2.5f);
+        Assert.Same(first, RoomController.GlobalActiveCheckpoint);
+        Assert.Same(first, death.currentRoom);
+        Assert.Equal(crate.position, Engine.Get<Vector3>(crate.GetComponent<ResettableObject>(), "savedPosition"));
+        Assert.Contains("Machine A", File.ReadAllText(Path.Combine(Application.persistentDataPath, "quicksave.json")));
+        GameObject ticket = GameObject.Find("Ticket(Clone)");
+        Assert.True(ticket != null && ticket.transform.position.z < 5f);
+        // The machine sent the magnet back to the hand.
+        Assert.Same(magnets.LeftHand, magnets.LeftMagnet.transform.parent);
+
+        // The use key on the second machine moves the checkpoint there; the first takes its tickets back.
+        Hold(KeyCode.D, () => player.transform.position.x > 3.5f);
+        Engine.Tap(KeyCode.F);
+        Run(0.1f);
+        Assert.Same(second, RoomController.GlobalActiveCheckpoint);
+        Assert.Same(second, death.currentRoom);
+        Assert.True(ticket == null);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void P7_KillZoneRespawnsAtTheRoomWithItsObjectsBack()
+    {
+        GameObject player = null;
+        RoomController room = null;
+        Rigidbody crate = null;
+        Scene(() =>
+        {
+            player = Rig(Vector3.zero);
+            room = Machine("Machine", new Vector3(0f, 1.6f, 2f), new Vector3(-4f, 0f, -1f));
+            GameScene.Solid("Pedestal", new Vector3(3.5f, 0.5f, 3f), Vector3.one);
+            crate = Crate(new Vector3(3.5f, 1.4f, 3f));
+            room.objectsToReset.Add(crate.GetComponent<ResettableObject>());
+            GameScene.Solid("Wall", new Vector3(0f, 2f, 12f), new Vector3(30f, 4f, 1f));
+            TemperatureZone(new Vector3(3.5f, 0f, -5f), 300f, 300f);
+            var kill = GameScene.Solid("Kill Zone", new Vector3(3.5f, 1f, -5f), new Vector3(4f, 2f, 1f));
+            kill.isTrigger = true;
+            kill.gameObject.AddComponent<KillZone>();
+        });
+        var magnets = player.GetComponent<PlayerMagnetController>();
+        var vitals = player.GetComponent<PlayerVitals>();
+        Assert.True(GameScene.WakeUp(player));
+        Engine.Tap(magnets.debugGiveMagnetsKey);
+        Frame();
+        Engine.Tap(KeyCode.F);
+        Frame();
+        Assert.Same(room, player.GetComponent<PlayerDeathHandler>().currentRoom);
+
+        // Carry the crate off its pedestal, drop it, and throw the left magnet at the far wall.
+        Hold(KeyCode.D, () => player.transform.position.x > 3.5f);
+        Engine.Tap(KeyCode.F);
+        Run(0.5f);
+        Hold(KeyCode.S, () => player.transform.position.z < -2f);
+        Engine.Tap(KeyCode.F);
+        Frame();
+        Engine.Click(0);
+        Run(0.5f);
+        Assert.True(crate.position.z < 1f);
+        Assert.Null(magnets.LeftMagnet.transform.parent);
+
+        // Backing through the heat into the kill zone: the death cinematic, then the room's spawn point.
+        Hold(KeyCode.S, () => !vitals.movementController.enabled);
+        float lowest = 100f;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            lowest = Mathf.Min(lowest, vitals.currentHealth);
+            return Vector3.Distance(player.transform.position, room.spawnPoint.position) < 0.01f;
+        }, 2f));
+        Assert.True(lowest < 95f);
+        Assert.True(vitals.currentHealth > 99f);
+        Assert.Equal(90f, player.transform.eulerAngles.y, 1);
+        Assert.Equal(new Vector3(3.5f, 1.4f, 3f), crate.position);
+        Assert.Same(magnets.LeftHand, magnets.LeftMagnet.transform.parent);
+        Assert.True(player.GetComponent<WakeUpCinema>().uiContainer.activeSelf);
+        Assert.True(magnets.isInputLocked);
+
+        Assert.True(GameScene.WakeUp(player));
+        Assert.False(magnets.isInputLocked);
+        Assert.Equal(2, magnets.leftArmAnimator.triggers.Count(t => t == "Equip"));
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void P7_CrushDetectorKillsWhereTheGapIsTooLow()
+    {
+        PlayerVitals vitals = null;
+        Scene(() =>
+        {
+            Floor();
+            vitals = Walker(Vector3.zero);
+            vitals.gameObject.AddComponent<PlayerCrushDetector>();
+            vitals.GetComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+            // Free height through the capsule centre (1 m up): 1.7 m under the first slab, 1.5 m under the second.
+            GameScene.Solid("High Slab", new Vector3(0f, 2.7f, -4f), new Vector3(4f, 2f, 2f));
+            GameScene.Solid("Low Slab", new Vector3(0f, 2.5f, 4f), new Vector3(4f, 2f, 2f));
+        });
+        Hold(KeyCode.S, () => vitals.transform.position.z < -4f);
+        Run(0.2f);
+        Assert.True(vitals.transform.position.z < -4f);
+
+        float farthest = 0f;
+        Hold(KeyCode.W, () =>
+        {
+            farthest = Mathf.Max(farthest, vitals.transform.position.z);
+            return vitals.transform.position.z < 0.01f && farthest > 2f;
+        });
+        // Killed on the step that took it under the low slab (from 3 m), back at the start.
+        Assert.InRange(farthest, 2.8f, 3f);
     }
 }
