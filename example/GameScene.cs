@@ -13,6 +13,37 @@ public static class GameScene
         Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
         new GameObject("SaveManager").AddComponent<SaveManager>();
         Player(new Vector3(0f, 0f, 0f));
+
+        // A checkpoint machine ahead (its spawn point just before it) and a kill zone behind.
+        Machine("Checkpoint Machine", new Vector3(0f, 1.6f, 9f), new Vector3(0f, 0f, 6f));
+        BoxCollider kill = Solid("Kill Zone", new Vector3(0f, 1f, -3f), new Vector3(4f, 2f, 1f));
+        kill.isTrigger = true;
+        kill.gameObject.AddComponent<KillZone>();
+    }
+
+    /// <summary>
+    /// A checkpoint machine: its trigger (for a magnet) around a solid model, the use key wired to
+    /// Interact, a spawn point facing +x and a ticket prefab ejected toward -z.
+    /// </summary>
+    public static RoomController Machine(string name, Vector3 position, Vector3 spawn)
+    {
+        var room = new GameObject(name).AddComponent<RoomController>();
+        room.transform.position = position;
+        var trigger = room.gameObject.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(4f, 3f, 2f);
+        Solid(name + " Model", position, new Vector3(3f, 2f, 1f)).transform.SetParent(room.transform, true);
+        room.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(room.Interact);
+        room.spawnPoint = new GameObject(name + " Spawn").transform;
+        room.spawnPoint.SetPositionAndRotation(spawn, Quaternion.Euler(0f, 90f, 0f));
+        var ticket = Solid("Ticket", Vector3.zero, new Vector3(0.1f, 0.01f, 0.2f)).gameObject;
+        ticket.transform.SetParent(Assets, false);
+        ticket.AddComponent<Rigidbody>();
+        room.ticketPrefab = ticket;
+        room.ticketSpawnPoint = new GameObject(name + " Slot").transform;
+        room.ticketSpawnPoint.SetPositionAndRotation(position + new Vector3(0f, -0.5f, -0.6f), Quaternion.Euler(0f, 180f, 0f));
+        room.objectsToReset = new System.Collections.Generic.List<ResettableObject>();
+        return room;
     }
 
     /// <summary>A static box collider, as level geometry.</summary>
@@ -203,6 +234,19 @@ public static class GameScene
         Engine.KeyUp(KeyCode.W);
         Engine.Run(0.2f);
         Program.Say("after holding W for 1 s the player is at " + player.transform.position);
+
+        // The use key on the checkpoint machine, then backing into the kill zone: death and respawn.
+        Engine.Tap(KeyCode.F);
+        Engine.Run(0.1f);
+        var death = player.GetComponent<PlayerDeathHandler>();
+        Program.Say("checkpoint: " + (RoomController.GlobalActiveCheckpoint != null ? RoomController.GlobalActiveCheckpoint.name : "none"));
+        var walker = player.GetComponent<AdvancedWalkerController>();
+        Engine.KeyDown(KeyCode.S);
+        Engine.RunUntil(() => !walker.enabled, 5f);
+        Engine.KeyUp(KeyCode.S);
+        Program.Say("died at " + player.transform.position);
+        WakeUp(player);
+        Program.Say("respawned at " + player.transform.position + " (spawn point of " + death.currentRoom.name + " at " + death.currentRoom.spawnPoint.position + "), t = " + Time.time.ToString("0.0") + " s");
         Program.Say("script errors: " + Engine.Errors.Count);
     }
 }

@@ -378,31 +378,6 @@ public class SurvivalTests : EngineTest
         Assert.Empty(Engine.Errors);
     }
 
-    /// <summary>
-    /// A checkpoint machine: its trigger around a solid model, the use key wired to Interact, a
-    /// spawn point (facing +x) and a ticket prefab ejected toward -z.
-    /// </summary>
-    static RoomController Machine(string name, Vector3 position, Vector3 spawn)
-    {
-        var room = new GameObject(name).AddComponent<RoomController>();
-        room.transform.position = position;
-        var trigger = room.gameObject.AddComponent<BoxCollider>();
-        trigger.isTrigger = true;
-        trigger.size = new Vector3(4f, 3f, 2f);
-        GameScene.Solid(name + " Model", position, new Vector3(3f, 2f, 1f)).transform.SetParent(room.transform, true);
-        room.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(room.Interact);
-        room.spawnPoint = new GameObject(name + " Spawn").transform;
-        room.spawnPoint.SetPositionAndRotation(spawn, Quaternion.Euler(0f, 90f, 0f));
-        var ticket = GameScene.Solid("Ticket", Vector3.zero, new Vector3(0.1f, 0.01f, 0.2f)).gameObject;
-        ticket.transform.SetParent(GameScene.Assets, false);
-        ticket.AddComponent<Rigidbody>();
-        room.ticketPrefab = ticket;
-        room.ticketSpawnPoint = new GameObject(name + " Slot").transform;
-        room.ticketSpawnPoint.SetPositionAndRotation(position + new Vector3(0f, -0.5f, -0.6f), Quaternion.Euler(0f, 180f, 0f));
-        room.objectsToReset = new System.Collections.Generic.List<ResettableObject>();
-        return room;
-    }
-
     [Fact]
     public void P9_ThrownMagnetActivatesTheCheckpointAndASecondMachineTakesOver()
     {
@@ -413,8 +388,8 @@ public class SurvivalTests : EngineTest
         {
             player = Rig(Vector3.zero);
             new GameObject("SaveManager").AddComponent<SaveManager>();
-            first = Machine("Machine A", new Vector3(0f, 1.6f, 6f), new Vector3(0f, 0f, 4f));
-            second = Machine("Machine B", new Vector3(3.5f, 1.6f, 2f), new Vector3(3.5f, 0f, 0f));
+            first = GameScene.Machine("Machine A", new Vector3(0f, 1.6f, 6f), new Vector3(0f, 0f, 4f));
+            second = GameScene.Machine("Machine B", new Vector3(3.5f, 1.6f, 2f), new Vector3(3.5f, 0f, 0f));
             crate = Crate(new Vector3(-3f, 0.4f, 3f));
             first.objectsToReset.Add(crate.GetComponent<ResettableObject>());
         });
@@ -453,7 +428,7 @@ public class SurvivalTests : EngineTest
         Scene(() =>
         {
             player = Rig(Vector3.zero);
-            room = Machine("Machine", new Vector3(0f, 1.6f, 2f), new Vector3(-4f, 0f, -1f));
+            room = GameScene.Machine("Machine", new Vector3(0f, 1.6f, 2f), new Vector3(-4f, 0f, -1f));
             GameScene.Solid("Pedestal", new Vector3(3.5f, 0.5f, 3f), Vector3.one);
             crate = Crate(new Vector3(3.5f, 1.4f, 3f));
             room.objectsToReset.Add(crate.GetComponent<ResettableObject>());
