@@ -1,0 +1,247 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+public class MechanismTests : EngineTest
+{
+    // ---- scene helpers ----
+
+    static GameObject Make(string name, Vector3 position, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent);
+        go.transform.position = position;
+        return go;
+    }
+
+    static T Make<T>(string name, Vector3 position, Transform parent = null) where T : Component
+        => Make(name, position, parent).AddComponent<T>();
+
+    static BoxCollider Box(Component c, float size = 1f, bool trigger = true)
+    {
+        BoxCollider box = c.GetComponent<BoxCollider>();
+        if (box == null) box = c.gameObject.AddComponent<BoxCollider>();
+        box.size = Vector3.one * size;
+        box.isTrigger = trigger;
+        return box;
+    }
+
+    // A magnet as the game makes it: tagged, with body, sphere and Magnet; kept out of the way until thrown.
+    static Magnet MakeMagnet()
+    {
+        GameObject go = Make("Magnet", new Vector3(0f, -100f, 0f));
+        go.tag = "Magnet";
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<SphereCollider>().radius = 0.2f;
+        return go.AddComponent<Magnet>();
+    }
+
+    // A magnet as its launch leaves it (Magnet.CompleteAirLaunch): active, flying with the throw's velocity.
+    static void Throw(Magnet magnet, Vector3 from, Vector3 velocity)
+    {
+        magnet.transform.position = from;
+        magnet.Activate();
+        magnet.RigidBody.linearVelocity = velocity;
+    }
+
+    // A throw at a target straight along +Z from 3 m short of it, at 12 m/s.
+    static void Hit(Magnet magnet, Component target) => Throw(magnet, target.transform.position - new Vector3(0f, 0f, 3f), new Vector3(0f, 0f, 12f));
+
+    static Lever MakeLever(Vector3 position, List<string> log = null)
+    {
+        Lever lever = Make<Lever>("Lever", position);
+        Box(lever);
+        lever.handle = Make("Handle", position, lever.transform).transform;
+        if (log != null)
+        {
+            lever.onActivated.AddListener(() => log.Add("on"));
+            lever.onDeactivated.AddListener(() => log.Add("off"));
+        }
+        return lever;
+    }
+
+    static float Pitch(Transform t) => Mathf.DeltaAngle(0f, t.localEulerAngles.x);
+
+    // ---- K1 levers ----
+
+    [Fact]
+    public void K1_MagnetHitTogglesLever()
+    {
+        var log = new List<string>();
+        Lever lever = null;
+        Magnet first = null, second = null;
+        Scene(() =>
+        {
+            lever = MakeLever(Vector3.zero, log);
+            first = MakeMagnet();
+            second = MakeMagnet();
+        });
+        Frame();
+        Assert.Equal(new[] { "off" }, log);
+
+        Hit(first, lever);
+        Run(0.6f);
+        Assert.True(lever.isOn);
+        Assert.Equal(new[] { "off", "on" }, log);
+        Assert.Equal(-45f, Pitch(lever.handle), 1);
+
+        Hit(second, lever);
+        Run(0.6f);
+        Assert.False(lever.isOn);
+        Assert.Equal(new[] { "off", "on", "off" }, log);
+        Assert.Equal(45f, Pitch(lever.handle), 1);
+    }
+
+    [Fact]
+    public void K1_TriggerZoneStepsScrewPlatform()
+    {
+        ScrewPlatform platform = null;
+        LeverTriggerZone zone = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
+            LeverHitReceiver receiver = Make<LeverHitReceiver>("Lever Mesh", Vector3.zero);
+            receiver.platform = platform;
+            zone = Make<LeverTriggerZone>("Up Zone", Vector3.zero, receiver.transform);
+            zone.mainReceiver = receiver;
+            magnet = MakeMagnet();
+        });
+        Frame();
+        Hit(magnet, zone);
+        Run(2f);
+        Assert.Equal(1, platform.targetStep);
+        Assert.Equal(3f, platform.transform.position.y, 1);
+        // The turn (capped by the same maxSpeed, in degrees per second) lags the rise.
+        Assert.InRange(platform.transform.eulerAngles.y, 45f, 180f);
+    }
+
+    class Circuit
+    {
+        public Lever lever;
+        public MagnetSlot slot1, slot2;
+        public CircuitCharger charger;
+        public Magnet hitter, magnet1, magnet2;
+        public List<string> log = new List<string>();
+    }
+
+    // A lever (behind CircuitLeverCondition when conditional) whose onActivated sends the charger's pulse.
+    static Circuit BuildCircuit(bool conditional)
+    {
+        var c = new Circuit();
+        Scene(() =>
+        {
+            c.lever = MakeLever(Vector3.zero, c.log);
+            c.slot1 = MakeSlot(new Vector3(3f, 0f, 0f));
+            c.slot2 = MakeSlot(new Vector3(6f, 0f, 0f));
+            if (conditional)
+            {
+                var condition = c.lever.gameObject.AddComponent<CircuitLeverCondition>();
+                condition.myLever = c.lever;
+                condition.slot1 = c.slot1;
+                condition.slot2 = c.slot2;
+                c.lever.overrideMagnetHit = true;
+                c.lever.onMagnetHitOverride.AddListener(condition.TryActivate);
+            }
+            c.charger = Make<CircuitCharger>("Charger", new Vector3(0f, 5f, 0f));
+            CircuitCharger ch = c.charger;
+            ch.slot1 = c.slot1;
+            ch.slot2 = c.slot2;
+            ch.mainBallVisual = Make("Main Ball", Vector3.zero).transform;
+            ch.leftBallVisual = Make("Left Ball", Vector3.zero).transform;
+            ch.rightBallVisual = Make("Right Ball", Vector3.zero).transform;
+            Transform Point(float x, float y) => Make("Point", new Vector3(x, y, 5f)).transform;
+            ch.startPoint = Point(0f, 5f);
+            ch.gap1Start = Point(1f, 5f);
+            ch.gap1End = Point(1.5f, 5f);
+            ch.gap2Start = Point(2.5f, 5f);
+            ch.gap2End = Point(3f, 5f);
+            ch.splitPoint = Point(4f, 5f);
+            ch.leftBranchPath = new[] { Point(4f, 6f) };
+            ch.rightBranchPath = new[] { Point(4f, 4f) };
+            ch.fizzleVFX = Make<ParticleSystem>("Fizzle", Vector3.zero);
+            ch.onChargeComplete.AddListener(() => c.log.Add("charged"));
+            c.lever.onActivated.AddListener(ch.SendElectricalPulse);
+            c.hitter = MakeMagnet();
+            c.magnet1 = MakeMagnet();
+            c.magnet2 = MakeMagnet();
+        });
+        Frame();
+        return c;
+    }
+
+    static MagnetSlot MakeSlot(Vector3 position)
+    {
+        MagnetSlot slot = Make<MagnetSlot>("Magnet Slot", position);
+        Box(slot);
+        slot.snapPoint = Make("Snap Point", position + Vector3.up * 0.2f, slot.transform).transform;
+        return slot;
+    }
+
+    [Fact]
+    public void K1_CircuitLeverNeedsBothSlotsFilled()
+    {
+        Circuit c = BuildCircuit(true);
+        Hit(c.magnet1, c.slot1);
+        Run(0.5f);
+        Assert.True(c.slot1.IsFilled);
+
+        // One slot empty: the lever jolts toward on and falls back off, firing nothing.
+        Hit(c.hitter, c.lever);
+        Run(0.3f);
+        Assert.True(Pitch(c.lever.handle) < 30f);
+        Run(0.5f);
+        Assert.False(c.lever.isOn);
+        Assert.Equal(45f, Pitch(c.lever.handle), 1);
+        Assert.Equal(new[] { "off" }, c.log);
+
+        Hit(c.magnet2, c.slot2);
+        Run(0.5f);
+        Hit(c.hitter, c.lever);
+        Run(0.5f);
+        Assert.True(c.lever.isOn);
+        Assert.Equal(new[] { "off", "on" }, c.log);
+    }
+
+    // ---- K6 circuit charger ----
+
+    [Fact]
+    public void K6_PulseChargesBothSlottedMagnets()
+    {
+        Circuit c = BuildCircuit(true);
+        Hit(c.magnet1, c.slot1);
+        Hit(c.magnet2, c.slot2);
+        Run(0.5f);
+        Hit(c.hitter, c.lever);
+        Run(0.5f);
+        Assert.True(c.magnet1.IsLocked && c.magnet2.IsLocked);
+        Assert.False(c.magnet1.isCharged);
+
+        Assert.True(Engine.RunUntil(() => c.log.Contains("charged"), 6f));
+        Run(0.3f);
+        foreach (Magnet m in new[] { c.magnet1, c.magnet2 })
+        {
+            Assert.True(m.isCharged);
+            Assert.False(m.IsLocked || m.RigidBody.isKinematic);
+            Assert.True(m.RigidBody.linearVelocity.y > 0f);
+        }
+        Assert.False(c.slot1.IsFilled || c.slot2.IsFilled);
+        Assert.Equal(new[] { "off", "on", "charged" }, c.log);
+    }
+
+    [Fact]
+    public void K6_PulseFizzlesAtAnEmptySlot()
+    {
+        Circuit c = BuildCircuit(false);
+        Hit(c.magnet1, c.slot1);
+        Run(0.5f);
+        Hit(c.hitter, c.lever);
+        Run(6f);
+        Assert.True(c.charger.fizzleVFX.isPlaying);
+        Assert.False(c.charger.mainBallVisual.gameObject.activeSelf);
+        Assert.False(c.magnet1.isCharged || c.magnet1.IsLocked);
+        Assert.True(c.slot1.IsFilled);
+        Assert.Equal(new[] { "off", "on" }, c.log);
+    }
+}
