@@ -93,6 +93,17 @@ public class MechanismTests : EngineTest
         Assert.Equal(45f, Pitch(lever.handle), 1);
     }
 
+    // A lever mesh whose trigger zone steps the platform by direction.
+    static LeverTriggerZone MakeZone(ScrewPlatform platform, Vector3 position, int direction)
+    {
+        LeverHitReceiver receiver = Make<LeverHitReceiver>("Lever Mesh", position);
+        receiver.platform = platform;
+        LeverTriggerZone zone = Make<LeverTriggerZone>("Zone", position, receiver.transform);
+        zone.mainReceiver = receiver;
+        zone.direction = direction;
+        return zone;
+    }
+
     [Fact]
     public void K1_TriggerZoneStepsScrewPlatform()
     {
@@ -102,10 +113,7 @@ public class MechanismTests : EngineTest
         Scene(() =>
         {
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
-            LeverHitReceiver receiver = Make<LeverHitReceiver>("Lever Mesh", Vector3.zero);
-            receiver.platform = platform;
-            zone = Make<LeverTriggerZone>("Up Zone", Vector3.zero, receiver.transform);
-            zone.mainReceiver = receiver;
+            zone = MakeZone(platform, Vector3.zero, 1);
             magnet = MakeMagnet();
         });
         Frame();
@@ -202,6 +210,205 @@ public class MechanismTests : EngineTest
         Run(0.5f);
         Assert.True(c.lever.isOn);
         Assert.Equal(new[] { "off", "on" }, c.log);
+    }
+
+    // ---- K2 lifts ----
+
+    [Fact]
+    public void K2_ScrewPlatformStepsToTopAndReleases()
+    {
+        var log = new List<string>();
+        ScrewPlatform platform = null;
+        LeverTriggerZone up = null, down = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
+            platform.maxStep = 2;
+            platform.OnReachedTop = () => log.Add("top");
+            platform.OnReachedBottom = () => log.Add("bottom");
+            up = MakeZone(platform, Vector3.zero, 1);
+            down = MakeZone(platform, new Vector3(0f, 3f, 0f), -1);
+            magnet = MakeMagnet();
+        });
+        Frame();
+        Hit(magnet, up);
+        Run(0.5f);
+        Hit(magnet, up);
+        Run(3f);
+        Assert.Equal(6f, platform.transform.position.y, 1);
+        Assert.Equal(new[] { "bottom", "top" }, log);
+
+        Hit(magnet, down);
+        Run(4f);
+        Assert.Equal(1, platform.targetStep);
+        Assert.Equal(3f, platform.transform.position.y, 1);
+
+        // Left idle on a middle step past autoReleaseDelay (5 s), it sinks back to the bottom.
+        Run(1.5f);
+        Assert.Equal(0, platform.targetStep);
+        Assert.True(Engine.RunUntil(() => log.Count == 3, 15f));
+        Assert.Equal(0f, platform.transform.position.y, 1);
+    }
+
+    [Fact]
+    public void ScrewPlatformHoldsItsTopStep()
+    {
+        ScrewPlatform platform = null;
+        LeverTriggerZone up = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
+            platform.maxStep = 1;
+            up = MakeZone(platform, Vector3.zero, 1);
+            magnet = MakeMagnet();
+        });
+        Frame();
+        Hit(magnet, up);
+        Run(0.5f);
+        Hit(magnet, up);
+        Run(7f);
+        Assert.Equal(1, platform.targetStep);
+        Assert.Equal(3f, platform.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void K2_ScrewElevatorSpinsUpToItsLimit()
+    {
+        ScrewElevator elevator = null;
+        Lever lever = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            elevator = Make<ScrewElevator>("Screw Elevator", new Vector3(5f, 0f, 0f));
+            elevator.maxLiftHeight = 2f;
+            lever = MakeLever(Vector3.zero);
+            lever.overrideMagnetHit = true;
+            lever.onMagnetHitOverride.AddListener(() => elevator.HitLever(1f));
+            magnet = MakeMagnet();
+        });
+        Frame();
+        Hit(magnet, lever);
+        Run(0.5f);
+        Assert.InRange(elevator.transform.position.y, 0.5f, 1.9f);
+        Assert.NotEqual(0f, elevator.transform.eulerAngles.y);
+        // One hit alone would lift about 2.25 m: the limit stops it at 2.
+        Run(3f);
+        Assert.Equal(2f, elevator.transform.position.y, 3);
+    }
+
+    [Fact]
+    public void K2_IndustrialElevatorAnswersItsLevers()
+    {
+        var inside = new List<string>();
+        IndustrialElevator lift = null;
+        Lever insideLever = null, callUp = null;
+        Transform gear = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            lift = Make<IndustrialElevator>("Elevator", Vector3.zero);
+            lift.mover = Make("Cabin", new Vector3(0f, 0f, 10f)).transform;
+            lift.pointA = Make("Point A", new Vector3(0f, 0f, 10f)).transform;
+            lift.pointB = Make("Point B", new Vector3(0f, 6f, 10f)).transform;
+            gear = Make("Gear", Vector3.zero).transform;
+            lift.gears = new[] { gear };
+            lift.gearRatio = 15f;
+            insideLever = MakeLever(new Vector3(0f, 1f, 10f), inside);
+            insideLever.transform.SetParent(lift.mover);
+            insideLever.onActivated.AddListener(lift.GoUp);
+            insideLever.onDeactivated.AddListener(lift.GoDown);
+            lift.insideLever = insideLever;
+            callUp = MakeLever(new Vector3(3f, 6f, 0f));
+            callUp.overrideMagnetHit = true;
+            callUp.onMagnetHitOverride.AddListener(() => lift.CallElevatorUp(callUp));
+            magnet = MakeMagnet();
+        });
+        Frame();
+        Hit(magnet, callUp);
+        Run(3.5f);
+        Assert.Equal(6f, lift.mover.position.y, 2);
+        Assert.Equal(90f, gear.localEulerAngles.z, 1);
+        // The lift sets the inside lever without its events.
+        Assert.True(insideLever.isOn);
+        Assert.Equal(new[] { "off" }, inside);
+
+        // A call to where the lift already is jolts the calling lever back.
+        Hit(magnet, callUp);
+        Run(0.3f);
+        Assert.True(callUp.isOn);
+        Assert.Equal(6f, lift.mover.position.y, 2);
+
+        Hit(magnet, insideLever);
+        Run(3.5f);
+        Assert.Equal(0f, lift.mover.position.y, 2);
+        Assert.Equal(new[] { "off", "off" }, inside);
+    }
+
+    static (MovingBucket, HighStrikerGong) BuildHighStriker()
+    {
+        HighStrikerGong gong = Make<HighStrikerGong>("Gong", Vector3.zero);
+        Box(gong);
+        gong.leverPivot = Make("Gong Lever", Vector3.zero, gong.transform).transform;
+        MovingBucket bucket = Make<MovingBucket>("Bucket", new Vector3(5f, 0f, 0f));
+        Transform Point(float y) => Make("Point", new Vector3(5f, y, 0f)).transform;
+        bucket.startPoint = Point(0f);
+        bucket.level1Point = Point(3f);
+        bucket.level2Point = Point(6f);
+        bucket.dropPoints = new[] { Point(4f), Point(2f) };
+        bucket.gong = gong;
+        gong.targetBucket = bucket;
+        return (bucket, gong);
+    }
+
+    [Fact]
+    public void K2_GongComboSendsBucketToTheTop()
+    {
+        MovingBucket bucket = null;
+        HighStrikerGong gong = null;
+        Magnet left = null, right = null;
+        Scene(() =>
+        {
+            (bucket, gong) = BuildHighStriker();
+            left = MakeMagnet();
+            right = MakeMagnet();
+        });
+        Frame();
+        Hit(left, gong);
+        Run(0.2f);
+        Hit(right, gong);
+        Run(1.5f);
+        Assert.Equal(6f, bucket.transform.position.y, 1);
+        Assert.Equal(MovingBucket.BucketState.Returning, bucket.currentState);
+
+        // Shake 1.5 s, two stops below the peak (0.5 s + 1.5 s each), then 0.5 s home.
+        Run(6.2f);
+        Assert.Equal(MovingBucket.BucketState.Idle, bucket.currentState);
+        Assert.Equal(0f, bucket.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void GongSingleHitClimbsOneLevelAndBusyBucketIgnoresHits()
+    {
+        MovingBucket bucket = null;
+        HighStrikerGong gong = null;
+        Magnet left = null, right = null;
+        Scene(() =>
+        {
+            (bucket, gong) = BuildHighStriker();
+            left = MakeMagnet();
+            right = MakeMagnet();
+        });
+        Frame();
+        Hit(left, gong);
+        Run(1.5f);
+        Assert.Equal(3f, bucket.transform.position.y, 1);
+
+        // Past the combo window a second magnet no longer counts while the bucket is away.
+        Hit(right, gong);
+        Run(0.5f);
+        Assert.Equal(MovingBucket.BucketState.Returning, bucket.currentState);
     }
 
     // ---- K6 circuit charger ----
