@@ -411,6 +411,177 @@ public class MechanismTests : EngineTest
         Assert.Equal(MovingBucket.BucketState.Returning, bucket.currentState);
     }
 
+    // ---- K3 gates and doors ----
+
+    [Fact]
+    public void K3_LeverOpensAndClosesMechanicalGate()
+    {
+        MechanicalGate gate = null;
+        Lever lever = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            gate = Make<MechanicalGate>("Gate", new Vector3(0f, 0f, 10f));
+            gate.leftDoor = Make("Left Leaf", new Vector3(-1f, 0f, 10f), gate.transform).transform;
+            gate.rightDoor = Make("Right Leaf", new Vector3(1f, 0f, 10f), gate.transform).transform;
+            lever = MakeLever(Vector3.zero);
+            lever.onActivated.AddListener(gate.OpenGate);
+            lever.onDeactivated.AddListener(gate.CloseGate);
+            magnet = MakeMagnet();
+        });
+        Frame();
+        Hit(magnet, lever);
+        Run(1f);
+        Assert.True(gate.isOpen);
+        Assert.InRange(gate.leftDoor.localPosition.x, -0.99f, 0.49f);
+        Run(2f);
+        Assert.Equal(0.5f, gate.leftDoor.localPosition.x, 3);
+        Assert.Equal(-0.5f, gate.rightDoor.localPosition.x, 3);
+
+        Hit(magnet, lever);
+        Run(3f);
+        Assert.False(gate.isOpen);
+        Assert.Equal(-1f, gate.leftDoor.localPosition.x, 3);
+        Assert.Equal(1f, gate.rightDoor.localPosition.x, 3);
+    }
+
+    [Fact]
+    public void K3_LeverRaisesPortcullisAndTurnsItsGears()
+    {
+        Portcullis portcullis = null;
+        Transform gear = null;
+        Lever lever = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            portcullis = Make<Portcullis>("Portcullis", new Vector3(0f, 0f, 10f));
+            gear = Make("Gear", new Vector3(2f, 0f, 10f)).transform;
+            Engine.Set(portcullis, "gears", new[] { gear });
+            lever = MakeLever(Vector3.zero);
+            lever.onActivated.AddListener(portcullis.OpenGate);
+            lever.onDeactivated.AddListener(portcullis.CloseGate);
+            magnet = MakeMagnet();
+        });
+        // The lever's start event closes the closed gate: its gears turn back once.
+        Run(1.2f);
+        Quaternion rest = gear.localRotation;
+        Hit(magnet, lever);
+        Run(1.5f);
+        Assert.Equal(4f, portcullis.transform.position.y, 3);
+        Assert.Equal(180f, Quaternion.Angle(rest, gear.localRotation), 1);
+
+        Hit(magnet, lever);
+        Run(1.5f);
+        Assert.Equal(0f, portcullis.transform.position.y, 3);
+    }
+
+    [Fact]
+    public void K3_GearSystemFollowsTheMenuConsole()
+    {
+        Transform big = null, small = null;
+        Engine.AddScene("MainMenu", () =>
+        {
+            MenuScene.Build();
+            GearSystem gears = Make<GearSystem>("Console Gears", Vector3.zero);
+            gears.consolePivot = GameObject.Find("Console Pivot").transform;
+            big = gears.bigGear = Make("Big Gear", Vector3.zero).transform;
+            small = gears.smallGear = Make("Small Gear", Vector3.zero).transform;
+        });
+        Engine.AddScene("TheGame", () => { });
+        Engine.LoadScene("MainMenu");
+        Run(3.8f);
+        Engine.SetMousePosition(MenuScene.ScreenPointOf(WorldButton.ButtonType.GoToSettings));
+        Engine.Click(0);
+        Run(1.5f);
+        Assert.Equal(90f, GameObject.Find("Console Pivot").transform.eulerAngles.y, 1);
+        Assert.Equal(-90f, Mathf.DeltaAngle(0f, big.localEulerAngles.y), 1);
+        Assert.Equal(225f - 360f, Mathf.DeltaAngle(0f, small.localEulerAngles.y), 1);
+    }
+
+    class Shutter
+    {
+        public ShutterDoor door;
+        public ClawController[] claws;
+        public SegmentedBridge bridge;
+        public Lever lever;
+        public Magnet magnet;
+        public List<string> log = new List<string>();
+    }
+
+    // A shutter door with two claws, iced as asked, steam on the first steamed ices, a lever and a bridge.
+    static Shutter BuildShutter(int iced, int steamed)
+    {
+        var sh = new Shutter();
+        Scene(() =>
+        {
+            sh.door = Make<ShutterDoor>("Shutter Door", new Vector3(0f, 0f, 20f));
+            sh.door.blades = new[] { Make("Blade", new Vector3(0f, 1f, 20f), sh.door.transform).transform };
+            sh.door.onJam.AddListener(() => sh.log.Add("jam"));
+            sh.claws = new ClawController[2];
+            for (int i = 0; i < 2; i++)
+            {
+                sh.claws[i] = Make<ClawController>("Claw", new Vector3(i * 4f - 2f, 0f, 20f), sh.door.transform);
+                if (i >= iced) continue;
+                IceTarget ice = Make<IceTarget>("Ice", sh.claws[i].transform.position + Vector3.up);
+                ice.iceHealth = 10f;
+                Box(ice, 1f, false);
+                ice.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+                ice.OnMelted.AddListener(() => sh.log.Add("melted"));
+                sh.claws[i].iceOnClaw = ice;
+                if (i >= steamed) continue;
+                SteamStream steam = Make<SteamStream>("Steam", ice.transform.position);
+                steam.isEmitting = true;
+                steam.damagePerSecond = 50f;
+                steam.damageZone = Box(steam, 2f);
+            }
+            sh.door.claws = sh.claws;
+            sh.bridge = Make<SegmentedBridge>("Bridge", new Vector3(0f, 0f, 21f));
+            sh.bridge.segments = new[] { Make("Segment", new Vector3(0f, 0f, 21f), sh.bridge.transform).transform, Make("Segment", new Vector3(0f, 0f, 21f), sh.bridge.transform).transform };
+            sh.bridge.onBridgeFullyExtended.AddListener(() => sh.log.Add("extended"));
+            sh.door.attachedBridge = sh.bridge;
+            sh.lever = MakeLever(Vector3.zero);
+            sh.lever.overrideMagnetHit = true;
+            sh.lever.onMagnetHitOverride.AddListener(sh.door.TryOpen);
+            sh.magnet = MakeMagnet();
+        });
+        Frame();
+        return sh;
+    }
+
+    static float BladeAngle(Shutter sh) => Quaternion.Angle(Quaternion.identity, sh.door.blades[0].localRotation);
+
+    [Fact]
+    public void K3_ShutterDoorOpensOnceItsClawsThaw()
+    {
+        Shutter sh = BuildShutter(2, 2);
+        Hit(sh.magnet, sh.lever);
+        Run(0.3f);
+        Assert.Equal(new[] { "jam" }, sh.log);
+
+        Run(1f);
+        Assert.Equal(new[] { "jam", "melted", "melted" }, sh.log);
+        Hit(sh.magnet, sh.lever);
+        Run(0.5f);
+        Assert.True(sh.claws[0].GetComponent<Animator>().GetBool("IsOpen"));
+        Assert.Equal(0f, BladeAngle(sh), 1);
+        Run(3.5f);
+        Assert.True(sh.door.IsOpen);
+        Assert.Equal(60f, BladeAngle(sh), 1);
+    }
+
+    [Fact]
+    public void ShutterDoorStaysShutWhileOneClawIsFrozen()
+    {
+        Shutter sh = BuildShutter(2, 1);
+        Run(1.5f);
+        Hit(sh.magnet, sh.lever);
+        Run(4f);
+        Assert.Equal(new[] { "melted", "jam" }, sh.log);
+        Assert.False(sh.door.IsOpen);
+        Assert.Equal(0f, BladeAngle(sh), 1);
+        Assert.False(sh.claws[0].GetComponent<Animator>().GetBool("IsOpen"));
+    }
+
     // ---- K6 circuit charger ----
 
     [Fact]
