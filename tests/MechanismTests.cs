@@ -522,17 +522,9 @@ public class MechanismTests : EngineTest
             {
                 sh.claws[i] = Make<ClawController>("Claw", new Vector3(i * 4f - 2f, 0f, 20f), sh.door.transform);
                 if (i >= iced) continue;
-                IceTarget ice = Make<IceTarget>("Ice", sh.claws[i].transform.position + Vector3.up);
-                ice.iceHealth = 10f;
-                Box(ice, 1f, false);
-                ice.gameObject.AddComponent<Rigidbody>().isKinematic = true;
-                ice.OnMelted.AddListener(() => sh.log.Add("melted"));
+                IceTarget ice = MakeIce(sh.claws[i].transform.position + Vector3.up, 10f, sh.log);
                 sh.claws[i].iceOnClaw = ice;
-                if (i >= steamed) continue;
-                SteamStream steam = Make<SteamStream>("Steam", ice.transform.position);
-                steam.isEmitting = true;
-                steam.damagePerSecond = 50f;
-                steam.damageZone = Box(steam, 2f);
+                if (i < steamed) MakeSteam(ice.transform.position);
             }
             sh.door.claws = sh.claws;
             sh.bridge = Make<SegmentedBridge>("Bridge", new Vector3(0f, 0f, 21f));
@@ -580,6 +572,141 @@ public class MechanismTests : EngineTest
         Assert.False(sh.door.IsOpen);
         Assert.Equal(0f, BladeAngle(sh), 1);
         Assert.False(sh.claws[0].GetComponent<Animator>().GetBool("IsOpen"));
+    }
+
+    // ---- K4 ice, steam and valve ----
+
+    static IceTarget MakeIce(Vector3 position, float health, List<string> log)
+    {
+        IceTarget ice = Make<IceTarget>("Ice", position);
+        ice.iceHealth = health;
+        Box(ice, 1f, false);
+        ice.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+        ice.OnMelted.AddListener(() => log.Add("melted"));
+        return ice;
+    }
+
+    // A steam stream blowing 50 heat a second through its trigger.
+    static SteamStream MakeSteam(Vector3 position)
+    {
+        SteamStream steam = Make<SteamStream>("Steam", position);
+        steam.isEmitting = true;
+        steam.damagePerSecond = 50f;
+        steam.damageZone = Box(steam, 2f);
+        return steam;
+    }
+
+    [Fact]
+    public void K4_SteamStreamMeltsIceAtACappedRate()
+    {
+        var log = new List<string>();
+        IceTarget ice = null;
+        Scene(() =>
+        {
+            ice = MakeIce(Vector3.zero, 20f, log);
+            MakeSteam(Vector3.zero);
+        });
+        // 50 heat a second melts at most maxDamagePerSecond (20) a second; the scale trails the health.
+        Run(0.5f);
+        Assert.InRange(ice.CurrentHealth, 10f, 12.5f);
+        Assert.InRange(ice.transform.localScale.x, 0.6f, 0.9f);
+
+        // Below 15 % it melts on its own, fires OnMelted and goes.
+        Assert.True(Engine.RunUntil(() => log.Count == 1, 1f));
+        Run(0.2f);
+        Assert.True(ice == null);
+    }
+
+    [Fact]
+    public void K4_SteamParticlesQueueHeatOnIce()
+    {
+        var log = new List<string>();
+        IceTarget ice = null;
+        ParticleSystem jet = null;
+        Scene(() =>
+        {
+            ice = MakeIce(Vector3.zero, 20f, log);
+            jet = Make<SteamParticleDamager>("Steam Jet", new Vector3(0f, 0f, -3f)).GetComponent<ParticleSystem>();
+        });
+        Frame();
+        var hit = new ParticleCollisionEvent(Vector3.zero, Vector3.back, Vector3.forward, ice.GetComponent<Collider>());
+        jet.AddCollisionEvent(ice.gameObject, hit, hit, hit);
+        Frame();
+        // 30 heat queued; a frame takes at most 20/60 of it, and the queue cools at 50 a second.
+        Assert.Equal(20f - 20f / 60f, ice.CurrentHealth, 2);
+        Run(1f);
+        Assert.InRange(ice.CurrentHealth, 10.5f, 12.5f);
+        Assert.Empty(log);
+    }
+
+    [Fact]
+    public void K4_ValveSpinDrivesSteamPipe()
+    {
+        SpinValve valve = null;
+        SteamPipe pipe = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            valve = Make<SpinValve>("Valve", Vector3.zero);
+            Box(valve);
+            valve.handle = Make("Wheel", Vector3.zero, valve.transform).transform;
+            pipe = Make<SteamPipe>("Pipe", new Vector3(0f, 3f, 5f));
+            pipe.steamEffect = Make<ParticleSystem>("Steam", new Vector3(0f, 3f, 5f), pipe.transform);
+            pipe.audioSource = pipe.gameObject.AddComponent<AudioSource>();
+            pipe.steamLoop = new AudioClip("Hiss", 2f);
+            valve.OnSpinStart.AddListener(pipe.OpenValve);
+            valve.OnValveUpdate.AddListener(pipe.SetIntensity);
+            valve.OnSpinStop.AddListener(pipe.CloseValve);
+            magnet = MakeMagnet();
+        });
+        Frame();
+        Assert.False(pipe.steamEffect.emission.enabled);
+        Hit(magnet, valve);
+        // About 1 s after the hit the spin is down from 360 to 260 of 1000.
+        Run(1.2f);
+        Assert.True(pipe.steamEffect.isEmitting);
+        Assert.InRange(pipe.steamEffect.emission.rateOverTime.constant, 2f, 3.2f);
+        Assert.InRange(pipe.audioSource.volume, 0.2f, 0.32f);
+        Assert.NotEqual(0f, valve.handle.localEulerAngles.z);
+
+        Run(3.5f);
+        Assert.False(pipe.steamEffect.isPlaying || pipe.steamEffect.emission.enabled);
+        Assert.False(pipe.audioSource.isPlaying);
+    }
+
+    static PlayerVitals MakePlayer(Vector3 position)
+    {
+        PlayerVitals player = Make<PlayerVitals>("Player", position);
+        player.tag = "Player";
+        player.gameObject.AddComponent<CharacterController>();
+        return player;
+    }
+
+    [Fact]
+    public void K4_SteamVentsHurtThePlayer()
+    {
+        PlayerVitals runner = null, bystander = null;
+        Scene(() =>
+        {
+            SteamAnomaly pattern = Make<SteamAnomaly>("Pattern Vent", Vector3.zero);
+            pattern.currentMode = SteamAnomaly.SteamMode.Pattern;
+            pattern.patternActiveDuration = 1f;
+            pattern.patternInactiveDuration = 1f;
+            runner = MakePlayer(new Vector3(0f, 0f, 2f));
+            SteamAnomaly random = Make<SteamAnomaly>("Random Vent", new Vector3(20f, 0f, 0f));
+            random.timeBetweenEruptions = new Vector2(1f, 2f);
+            random.randomEruptionDuration = 1f;
+            bystander = MakePlayer(new Vector3(20f, 0f, 2f));
+        });
+        // The pattern vent blows 1 s (25 damage a second), rests 1 s, blows again.
+        Run(1.05f);
+        Assert.Equal(75f, runner.currentHealth, 0);
+        Run(1f);
+        Assert.Equal(75f, runner.currentHealth, 0);
+        Run(1.1f);
+        Assert.Equal(50f, runner.currentHealth, 0);
+        // The random vent has blown once for 1 s after a pause of 1 to 2 s.
+        Assert.Equal(75f, bystander.currentHealth, 0);
     }
 
     // ---- K6 circuit charger ----
