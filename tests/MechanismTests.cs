@@ -709,6 +709,139 @@ public class MechanismTests : EngineTest
         Assert.Equal(75f, bystander.currentHealth, 0);
     }
 
+    // ---- K5 bridges ----
+
+    [Fact]
+    public void K5_MagnetOnWeakPointDropsBridge()
+    {
+        PhysicsSnapBridge bridge = null;
+        BridgeHitZone weakPoint = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            bridge = Make<PhysicsSnapBridge>("Snap Bridge", new Vector3(0f, 5f, 0f));
+            bridge.gameObject.AddComponent<Rigidbody>();
+            weakPoint = Make<BridgeHitZone>("Weak Point", new Vector3(0f, 5f, 0f), bridge.transform);
+            Box(weakPoint, 0.5f, false);
+            weakPoint.bridgeMainScript = bridge;
+            magnet = MakeMagnet();
+        });
+        Run(0.5f);
+        Assert.False(bridge.isFallen);
+        Hit(magnet, weakPoint);
+        Run(0.6f);
+        Assert.True(bridge.isFallen);
+        Assert.False(weakPoint.enabled);
+        Assert.InRange(bridge.transform.position.y, 0.5f, 4.5f);
+
+        Run(1.5f);
+        Assert.Equal(0f, bridge.transform.position.y);
+        Assert.True(bridge.GetComponent<Rigidbody>().isKinematic);
+    }
+
+    [Fact]
+    public void K5_LeverUnfoldsCascadeBridge()
+    {
+        CascadeBridge cascade = null;
+        Lever lever = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            cascade = Make<CascadeBridge>("Cascade Bridge", new Vector3(0f, 0f, 10f));
+            cascade.segments = new Transform[3];
+            for (int i = 0; i < 3; i++) cascade.segments[i] = Make("Segment", new Vector3(0f, 0f, 10f + 2f * i), cascade.transform).transform;
+            lever = MakeLever(Vector3.zero);
+            lever.onActivated.AddListener(cascade.OpenBridge);
+            lever.onDeactivated.AddListener(cascade.CloseBridge);
+            magnet = MakeMagnet();
+        });
+        Frame();
+        Assert.Equal(90f, Pitch(cascade.segments[2]), 1);
+        Hit(magnet, lever);
+        // Each segment starts 0.1 s after the one before it.
+        Run(0.45f);
+        Assert.True(Pitch(cascade.segments[0]) < Pitch(cascade.segments[2]) - 10f);
+        Run(1f);
+        foreach (Transform segment in cascade.segments) Assert.Equal(0f, Pitch(segment), 1);
+
+        Hit(magnet, lever);
+        Run(1.5f);
+        foreach (Transform segment in cascade.segments) Assert.Equal(90f, Pitch(segment), 1);
+    }
+
+    [Fact]
+    public void K5_OpenedDoorExtendsSegmentedBridge()
+    {
+        Shutter sh = BuildShutter(0, 0);
+        Hit(sh.magnet, sh.lever);
+        // Claws 1.1 s, a 0.4 s pause, blades 2 s; then the segments go 0.5 s apart for 1.5 s each.
+        Run(4.5f);
+        Assert.True(sh.bridge.IsExtended);
+        Transform[] segments = sh.bridge.segments;
+        Assert.InRange(segments[0].localPosition.z, 0.1f, 2.9f);
+        Assert.True(segments[1].localPosition.z < segments[0].localPosition.z);
+        Assert.Empty(sh.log);
+
+        Run(1.5f);
+        Assert.Equal(3f, segments[0].localPosition.z, 3);
+        Assert.Equal(6f, segments[1].localPosition.z, 3);
+        Assert.Equal(new[] { "extended" }, sh.log);
+    }
+
+    // ---- loading a save (SaveManager's calls) ----
+
+    [Fact]
+    public void LoadedStatesSnapInPlace()
+    {
+        Shutter sh = BuildShutter(2, 0);
+        var log = new List<string>();
+        PhysicsSnapBridge bridge = null;
+        MechanicalGate gate = null;
+        IceTarget gone = null, sliver = null;
+        IndustrialElevator lift = null;
+        Lever insideLever = null;
+        Scene(() =>
+        {
+            bridge = Make<PhysicsSnapBridge>("Snap Bridge", new Vector3(0f, 5f, 0f));
+            bridge.gameObject.AddComponent<Rigidbody>();
+            gate = Make<MechanicalGate>("Gate", new Vector3(0f, 0f, 10f));
+            gate.leftDoor = Make("Left Leaf", new Vector3(-1f, 0f, 10f), gate.transform).transform;
+            gate.rightDoor = Make("Right Leaf", new Vector3(1f, 0f, 10f), gate.transform).transform;
+            gone = MakeIce(new Vector3(10f, 0f, 0f), 20f, log);
+            sliver = MakeIce(new Vector3(12f, 0f, 0f), 20f, log);
+            lift = Make<IndustrialElevator>("Elevator", Vector3.zero);
+            lift.mover = Make("Cabin", new Vector3(0f, 0f, 30f)).transform;
+            lift.pointA = Make("Point A", new Vector3(0f, 0f, 30f)).transform;
+            lift.pointB = Make("Point B", new Vector3(0f, 6f, 30f)).transform;
+            insideLever = lift.insideLever = MakeLever(new Vector3(0f, 1f, 30f), log);
+        });
+        Frame();
+        sh.door.ForceOpen();
+        bridge.ForceDown();
+        gate.SetStateQuietly(true);
+        gone.ForceLoadState(0f);
+        sliver.ForceLoadState(2f);
+        lift.ForceState(true);
+
+        Assert.True(sh.door.IsOpen);
+        Assert.Equal(60f, BladeAngle(sh), 1);
+        Assert.False(sh.claws[0].IsFrozen || sh.claws[1].IsFrozen);
+        Assert.Equal("Open", sh.claws[1].GetComponent<Animator>().lastPlayed);
+        Assert.Equal(6f, sh.bridge.segments[1].localPosition.z, 3);
+        Assert.Equal(new[] { "extended" }, sh.log);
+        Assert.Equal(0f, bridge.transform.position.y);
+        Assert.Equal(0.5f, gate.leftDoor.localPosition.x, 3);
+        Assert.False(gone.gameObject.activeSelf);
+        Assert.Equal(6f, lift.mover.position.y, 3);
+        Assert.True(insideLever.isOn);
+
+        // Ice loaded below 15 % melts away on its own; the lever moved without its events.
+        Run(0.3f);
+        Assert.True(sliver == null);
+        Assert.Equal(new[] { "off", "melted", "melted" }, log);
+        Assert.Equal(6f, lift.mover.position.y, 3);
+    }
+
     // ---- K6 circuit charger ----
 
     [Fact]
