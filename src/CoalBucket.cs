@@ -74,7 +74,10 @@ public class CoalBucket : MonoBehaviour
         }
 
         // ЗАКРЫТИЕ ИЛИ ОТКРЫТИЕ ЗАСЛОНКИ
-        if (count >= requiredCoalAmount) 
+        // The blocker moves only when the bucket turns full or stops being full.
+        if ((count >= requiredCoalAmount) == isFull) return;
+        isFull = count >= requiredCoalAmount;
+        if (isFull)
         {
             CloseBucket();
         }
