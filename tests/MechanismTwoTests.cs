@@ -239,4 +239,249 @@ public class MechanismTwoTests : EngineTest
         Assert.True(player != null);
         Assert.True(crate == null);
     }
+
+    static IndustrialFan Fan(Vector3 position)
+    {
+        var fan = new GameObject("Fan").AddComponent<IndustrialFan>();
+        fan.transform.position = position;
+        fan.zoneHeight = 5f;
+        return fan;
+    }
+
+    [Fact]
+    public void K8_RunningFanLiftsBodiesAndTheWalkerAlongItsAxis()
+    {
+        Rigidbody crate = null;
+        GameObject player = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Fan(Vector3.zero);
+            crate = Crate("Crate", new Vector3(0.5f, 0.25f, 0f));
+            player = Player(new Vector3(0f, 1f, -3f));
+        });
+
+        Walk(1f, 0.4f);
+        Run(3f);
+        // Held near the zone's height.
+        Assert.InRange(crate.position.y, 4.5f, 5.5f);
+        Assert.InRange(player.transform.position.y, 3f, 6.5f);
+    }
+
+    [Fact]
+    public void K8_FanRotatorTurnsAtItsRpm()
+    {
+        FanRotator rotor = null;
+        Scene(() => rotor = new GameObject("Rotor").AddComponent<FanRotator>());
+
+        Run(0.25f);
+        Assert.Equal(90f, rotor.transform.localEulerAngles.z, 0);
+    }
+
+    [Fact]
+    public void K8_LethalFanBladesKillThePlayer()
+    {
+        GameObject player = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Trigger("Blades", new Vector3(0f, 1f, 2f), Vector3.one).gameObject.AddComponent<LethalFan>();
+            player = Player(new Vector3(0f, 1f, 0f));
+        });
+
+        // Killed at the blades and put back at the start, from where he walks on a little.
+        Walk(1f, 0.25f);
+        Assert.InRange(player.transform.position.z, 0f, 1f);
+    }
+
+    [Fact]
+    public void K10_ImpactTargetFiresItsEventOnce()
+    {
+        Rigidbody crate = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            IndustrialFan fan = Fan(Vector3.zero);
+            crate = Crate("Crate", new Vector3(0f, 0.25f, 0f));
+            var target = Solid("Target", new Vector3(5f, 1f, 0f), Vector3.one).gameObject.AddComponent<ImpactTarget>();
+            target.OnHit.AddListener(fan.Toggle);
+        });
+        Run(2f);
+        Assert.True(crate.position.y > 4f);
+
+        // The hit switches the fan off; the second hit fires nothing, so it stays off.
+        Throw(new Vector3(5f, 1f, -2f), new Vector3(5f, 1f, 0f));
+        Run(5f);
+        Assert.Equal(0.25f, crate.position.y, 2);
+        Throw(new Vector3(5f, 1f, -2f), new Vector3(5f, 1f, 0f));
+        Run(3f);
+        Assert.Equal(0.25f, crate.position.y, 2);
+    }
+
+    static PistonController Piston(float x, float phase)
+    {
+        var piston = Solid("Piston", Vector3.zero, Vector3.one).gameObject.AddComponent<PistonController>();
+        piston.closedPoint = new GameObject("Closed").transform;
+        piston.closedPoint.position = new Vector3(x, 4f, 0f);
+        piston.openPoint = new GameObject("Open").transform;
+        piston.openPoint.position = new Vector3(x, 2f, 0f);
+        piston.phaseOffset = phase;
+        piston.moveDuration = piston.openWait = piston.closedWait = 0.5f;
+        piston.globalResetTime = 1f;
+        return piston;
+    }
+
+    [Fact]
+    public void K9_PistonsCycleOutOfPhaseAndCrushThePlayer()
+    {
+        PistonController a = null, b = null;
+        GameObject player = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            a = Piston(0f, 2f);
+            b = Piston(3f, 0.5f);
+            player = Player(new Vector3(0f, 1f, -3f));
+            player.AddComponent<PlayerCrushDetector>();
+        });
+
+        // Cycles of 3 s: out 0.5 s, wait 0.5 s, in 0.5 s, wait 0.5 s, then the shared 1 s reset.
+        Run(1.6f);
+        Assert.Equal(2f, a.transform.position.y, 2);
+        Assert.Equal(4f, b.transform.position.y, 2);
+        Run(1.6f);
+        Assert.Equal(4f, a.transform.position.y, 2);
+        Assert.Equal(2f, b.transform.position.y, 2);
+
+        // The player waits under the retracted piston; it comes out on him.
+        Walk(1f, 0.43f);
+        Assert.InRange(player.transform.position.z, -0.5f, 0.5f);
+        Run(1.2f);
+        Assert.Equal(-3f, player.transform.position.z, 1);
+    }
+
+    [Fact]
+    public void K9_ResetCoordinatorSoundsAtEachPistonOnTheSharedReset()
+    {
+        var clip = new AudioClip("reset", 0.5f);
+        Scene(() =>
+        {
+            var coordinator = new GameObject("Pistons").AddComponent<PistonResetCoordinator>();
+            coordinator.pistons = new[] { Piston(0f, 2f), Piston(3f, 0.5f) };
+            coordinator.resetClip = clip;
+        });
+        int Sounds() => Object.FindObjectsOfType<AudioSource>().Count(s => s.clip == clip && s.isPlaying);
+
+        Run(0.1f);
+        Assert.Equal(2, Sounds());
+        Run(2.8f);
+        Assert.Equal(0, Sounds());
+        Run(0.2f);
+        Assert.Equal(2, Sounds());
+    }
+
+    [Fact]
+    public void K9_WeightOnThePlatePressesThePiston()
+    {
+        PhysicalPiston piston = null;
+        int lowered = 0;
+        Scene(() =>
+        {
+            piston = Solid("Plate", new Vector3(0f, 1f, 0f), new Vector3(2f, 0.2f, 2f)).gameObject.AddComponent<PhysicalPiston>();
+            piston.onPistonLowered.AddListener(() => lowered++);
+            Crate("Scrap", new Vector3(0f, 2f, 0f), 1f, 30f);
+        });
+
+        Run(2f);
+        Assert.Equal(0, lowered);
+        Run(3f);
+        Assert.Equal(1, lowered);
+        Run(2f);
+        Assert.Equal(-9f, piston.transform.position.y, 2);
+    }
+
+    static HydraulicPress Press()
+    {
+        var press = Solid("Press", new Vector3(0f, 4f, 0f), new Vector3(2f, 1f, 2f)).gameObject.AddComponent<HydraulicPress>();
+        press.GetComponent<Rigidbody>().isKinematic = true;
+        press.dropDistance = 3f;
+        press.waitAtTop = 0.5f;
+        press.riseDuration = 1f;
+        return press;
+    }
+
+    [Fact]
+    public void K9_LoopingPressSquashesWhatIsUnderIt()
+    {
+        HydraulicPress press = null;
+        Rigidbody crate = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            press = Press();
+            crate = Crate("Crate", new Vector3(0f, 0.8f, 0f), 1.6f);
+        });
+
+        Run(0.4f);
+        Assert.Equal(4f, press.transform.position.y, 2);
+        Run(0.4f);
+        Assert.Equal(1f, press.transform.position.y, 2);
+        Assert.Equal(0.15f, crate.transform.localScale.y, 3);
+        Assert.Equal(1.5f, crate.transform.localScale.x, 3);
+        // Up again and round: the loop goes on.
+        Run(1.4f);
+        Assert.Equal(4f, press.transform.position.y, 2);
+        Run(0.4f);
+        Assert.Equal(1f, press.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void K9_MagnetInTheSlotJamsThePress()
+    {
+        HydraulicPress press = null;
+        Scene(() =>
+        {
+            press = Press();
+            press.canBeJammed = true;
+            press.jamDuration = 1f;
+            var slot = Trigger("Slot", new Vector3(2f, 2f, 0f), Vector3.one * 0.5f).gameObject.AddComponent<PistonJamSlot>();
+            slot.attachedPress = press;
+        });
+        // Thrown while the press rises: it stops for the jam's second, then goes on.
+        Run(1.1f);
+        Throw(new Vector3(2f, 2f, -2f), new Vector3(2f, 2f, 0f));
+        Run(0.3f);
+        float y = press.transform.position.y;
+        Assert.InRange(y, 1.2f, 3.8f);
+        Run(0.6f);
+        Assert.Equal(y, press.transform.position.y, 3);
+        Run(0.6f);
+        Assert.True(press.transform.position.y > y + 0.3f);
+    }
+
+    [Fact]
+    public void K9_GiantCrusherKillsThePlayerAndCrushesLooseDebrisOnly()
+    {
+        GameObject player = null;
+        Rigidbody scrap = null, concrete = null;
+        Magnet magnet = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            var crusher = Solid("Crusher", new Vector3(0f, 1f, 1f), new Vector3(6f, 2f, 1f)).gameObject.AddComponent<GiantCrusher>();
+            crusher.GetComponent<Rigidbody>().useGravity = false;
+            crusher.GetComponent<Rigidbody>().mass = 1000f;
+            crusher.rotatingCylinder = new GameObject("Cylinder").transform;
+            scrap = Crate("Scrap", new Vector3(-2f, 3f, 1f));
+            concrete = Crate("Block", new Vector3(2f, 3f, 1f));
+            concrete.tag = "Concrete";
+            player = Player(new Vector3(0f, 1f, -2f));
+        });
+        magnet = Throw(new Vector3(1f, 3f, 1f), new Vector3(1f, 0f, 1f), 0.1f);
+
+        Walk(1f, 0.4f);
+        Assert.InRange(player.transform.position.z, -2f, -1f);
+        Assert.True(scrap == null);
+        Assert.True(concrete != null && magnet != null);
+    }
 }

@@ -67,7 +67,18 @@ namespace UnityEngine
             oneShots++;
         }
 
-        public static void PlayClipAtPoint(AudioClip shot, Vector3 position, float volume = 1f) { }
+        // Plays from a new object at the point, removed when the clip has played.
+        public static void PlayClipAtPoint(AudioClip shot, Vector3 position, float volume = 1f)
+        {
+            var go = new GameObject("One shot audio");
+            go.transform.position = position;
+            var source = go.AddComponent<AudioSource>();
+            source.clip = shot;
+            source.volume = volume;
+            source.spatialBlend = 1f;
+            source.Play();
+            Object.Destroy(go, shot != null ? shot.length : 0f);
+        }
     }
 
     public static class AudioListener

@@ -56,12 +56,14 @@ namespace UnityEngine
         class Placed
         {
             public readonly Collider collider;
+            public readonly Rigidbody body;
             public readonly Shape shape;
             public readonly Vector3 lo, hi;
 
             public Placed(Collider c)
             {
                 collider = c;
+                body = c.attachedRigidbody;
                 shape = c.WorldShape();
                 Bounds b = shape.Bounds;
                 lo = b.min;
@@ -264,7 +266,7 @@ namespace UnityEngine
                 rb.hasMovePosition = rb.hasMoveRotation = false;
             }
 
-            var supports = colliders.Where(c => !c.isTrigger && (attached[c] == null || attached[c].isKinematic)).Select(c => new Placed(c)).ToList();
+            var supports = colliders.Where(c => !c.isTrigger).Select(c => new Placed(c)).ToList();
             foreach (var pair in before) Land(pair.Key, pair.Value, solids[pair.Key], supports);
 
             var noCollision = new HashSet<PairKey>();
@@ -309,27 +311,44 @@ namespace UnityEngine
             if (speed > 1e-6f) rb.rotation = Quaternion.AngleAxis(speed * dt * Mathf.Rad2Deg, w / speed) * rb.rotation;
         }
 
-        // A body that came down into the top of a static (or kinematic) solid collider rests on it.
+        // A body that came down into the top of a solid collider rests on it; on a loose body, the two share their fall.
         static void Land(Rigidbody rb, Bounds before, List<Collider> own, List<Placed> supports)
         {
             if ((rb.constraints & RigidbodyConstraints.FreezePositionY) != 0) return;
             Bounds now = Union(own);
             Vector3 lo = now.min, hi = now.max, mid = now.center;
             float bottom = lo.y, best = float.NegativeInfinity;
+            Rigidbody on = null;
             const float eps = 1e-3f;
             foreach (Placed s in supports)
             {
-                if (s.hi.y <= bottom || hi.x <= s.lo.x + eps || lo.x >= s.hi.x - eps || hi.z <= s.lo.z + eps || lo.z >= s.hi.z - eps) continue;
-                if (own.Any(c => Ignored(c, s.collider))) continue;
+                if (s.body == rb || s.hi.y <= bottom || hi.x <= s.lo.x + eps || lo.x >= s.hi.x - eps || hi.z <= s.lo.z + eps || lo.z >= s.hi.z - eps) continue;
+                if (own.Any(c => Ignored(c, s.collider)) || Dynamic(s.body) && Jointed(rb, s.body)) continue;
                 Vector3 above = new Vector3(Mathf.Clamp(mid.x, s.lo.x, s.hi.x), s.hi.y + 0.01f, Mathf.Clamp(mid.z, s.lo.z, s.hi.z));
                 float top = s.shape.Raycast(above, Vector3.down, 0f, out float d, out _) ? above.y - d : s.hi.y;
-                if (top > bottom && before.min.y >= top - LandingTolerance && top > best) best = top;
+                if (top > bottom && before.min.y >= top - LandingTolerance && top > best)
+                {
+                    best = top;
+                    on = s.body;
+                }
             }
             if (float.IsNegativeInfinity(best)) return;
             rb.position += new Vector3(0f, best - bottom, 0f);
             Vector3 v = rb.linearVelocity;
-            if (v.y < 0f) rb.linearVelocity = new Vector3(v.x, 0f, v.z);
+            if (Dynamic(on) && (on.constraints & RigidbodyConstraints.FreezePositionY) == 0)
+            {
+                // An inelastic contact: the support takes the pressing body's weight and fall.
+                Vector3 w = on.linearVelocity;
+                if (v.y >= w.y) return;
+                float y = (v.y * rb.mass + w.y * on.mass) / (rb.mass + on.mass);
+                rb.linearVelocity = new Vector3(v.x, y, v.z);
+                on.linearVelocity = new Vector3(w.x, y, w.z);
+            }
+            else if (v.y < 0f) rb.linearVelocity = new Vector3(v.x, 0f, v.z);
         }
+
+        static bool Jointed(Rigidbody a, Rigidbody b)
+            => Engine.Components<Joint>().Any(j => j.Body == a && j.connectedBody == b || j.Body == b && j.connectedBody == a);
 
         // Keeps the connected body at its recorded pose to the joint's body; two loose bodies share the move by mass.
         static void HoldJoint(Joint j)
