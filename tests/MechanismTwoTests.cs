@@ -484,4 +484,138 @@ public class MechanismTwoTests : EngineTest
         Assert.True(scrap == null);
         Assert.True(concrete != null && magnet != null);
     }
+
+    [Fact]
+    public void K10_FloorButtonPressedWhileACrateRidesOverIt()
+    {
+        FloorButton button = null;
+        GameObject lamp = null;
+        Scene(() =>
+        {
+            Belt();
+            Crate("Crate", new Vector3(0f, 0.5f, -4f));
+            button = Trigger("Button", new Vector3(0f, 0.75f, 0f), new Vector3(2f, 0.5f, 1f)).gameObject.AddComponent<FloorButton>();
+            button.buttonPad = new GameObject("Pad").transform;
+            lamp = new GameObject("Lamp");
+            lamp.SetActive(false);
+            button.onActivated.AddListener(() => lamp.SetActive(true));
+            button.onDeactivated.AddListener(() => lamp.SetActive(false));
+        });
+
+        Run(0.6f);
+        Assert.False(lamp.activeSelf);
+        Run(0.4f);
+        Assert.True(lamp.activeSelf);
+        Assert.Equal(-0.1f, button.buttonPad.localPosition.y, 2);
+        Run(0.6f);
+        Assert.False(lamp.activeSelf);
+    }
+
+    [Fact]
+    public void K10_PortalButtonUnderThePlayerSwitchesTheBelt()
+    {
+        Rigidbody crate = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            ConveyorCombined belt = Belt();
+            crate = Crate("Crate", new Vector3(0f, 0.5f, -4f));
+            var button = Trigger("Portal Button", new Vector3(4f, 0.5f, 0f), new Vector3(1.5f, 1f, 1.5f)).gameObject.AddComponent<SimplePortalButton>();
+            Engine.Set(button, "buttonCap", new GameObject("Cap").transform);
+            button.onPressed.AddListener(belt.Deactivate);
+            button.onReleased.AddListener(belt.Activate);
+            Player(new Vector3(4f, 1f, -2.5f));
+        });
+
+        Walk(1f, 0.35f);
+        float z = crate.position.z;
+        Run(0.5f);
+        Assert.Equal(z, crate.position.z, 3);
+        Walk(-1f, 0.35f);
+        Run(0.2f);
+        Assert.True(crate.position.z > z + 0.5f);
+    }
+
+    [Fact]
+    public void K10_MagnetKnocksTheVentGrateOff()
+    {
+        VentGrate grate = null;
+        Scene(() =>
+        {
+            grate = Solid("Grate", new Vector3(0f, 2f, 2f), new Vector3(1f, 1f, 0.1f)).gameObject.AddComponent<VentGrate>();
+            grate.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+        });
+
+        Throw(new Vector3(0f, 2f, 1f), new Vector3(0f, 2f, 2f));
+        Run(1f);
+        Assert.True(grate.isTriggered);
+        Assert.True(grate.transform.position.y < 1f);
+        Assert.True(grate.transform.position.z > 2.5f);
+    }
+
+    [Fact]
+    public void K10_GrateFallsAfterThePlayerStepsOnIt()
+    {
+        Rigidbody grate = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, -2f), new Vector3(4f, 1f, 4f));
+            BoxCollider solid = Solid("Grate", new Vector3(0f, -0.25f, 1f), new Vector3(2f, 0.5f, 2f));
+            BoxCollider zone = solid.gameObject.AddComponent<BoxCollider>();
+            zone.isTrigger = true;
+            zone.center = new Vector3(0f, 0.75f, 0f);
+            zone.size = new Vector3(2f, 1f, 2f);
+            grate = solid.gameObject.AddComponent<FallingGrateFast>().GetComponent<Rigidbody>();
+            Player(new Vector3(0f, 1f, -2f));
+        });
+
+        // It creaks for 0.6 s after he steps on, then drops ahead of him.
+        Walk(1f, 0.3f);
+        Run(0.4f);
+        Assert.Equal(-0.25f, grate.position.y, 2);
+        Run(0.5f);
+        Assert.True(grate.position.y < -3f);
+    }
+
+    [Fact]
+    public void K11_MagnetHitOnTheWallSpinsThePlatformUntilFrictionStopsIt()
+    {
+        RotatingPlatform platform = null;
+        Scene(() =>
+        {
+            platform = new GameObject("Platform").AddComponent<RotatingPlatform>();
+            var wall = new GameObject("Wall").AddComponent<SmartWallTrigger>();
+            wall.transform.SetParent(platform.transform, false);
+            wall.transform.localPosition = new Vector3(2f, 1f, 0f);
+            wall.targetPlatform = platform;
+        });
+
+        // About 316 degrees a second at the hit, losing 4 % a step: some 158 degrees in all.
+        Throw(new Vector3(2f, 1f, -3f), new Vector3(2f, 1f, 0f));
+        Run(5f);
+        float yaw = platform.transform.eulerAngles.y;
+        Assert.InRange(yaw, 195f, 210f);
+        Run(1f);
+        Assert.Equal(yaw, platform.transform.eulerAngles.y, 3);
+    }
+
+    [Fact]
+    public void FloorButtonIgnoresMagnetsAndBodiesUnderItsMass()
+    {
+        FloorButton button = null;
+        Scene(() =>
+        {
+            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            button = Trigger("Button", new Vector3(0f, 0.5f, 0f), new Vector3(2f, 1f, 2f)).gameObject.AddComponent<FloorButton>();
+            button.minMass = 5f;
+            Crate("Light", new Vector3(-0.5f, 2f, 0f), 0.5f, 4f);
+            Crate("Heavy", new Vector3(0.5f, 4f, 0f), 0.5f, 5f);
+        });
+        Throw(new Vector3(0f, 2f, 0f), Vector3.zero, 0.1f);
+
+        Run(0.6f);
+        Assert.False(button.isPressed);
+        Run(0.6f);
+        Assert.True(button.isPressed);
+    }
 }
