@@ -266,6 +266,7 @@ public class SaveManager : MonoBehaviour
                 if (restoredRoom != null)
                 {
                     RoomController.GlobalActiveCheckpoint = restoredRoom;
+                    restoredRoom.SaveRoomState();
                     if (player != null)
                     {
                         PlayerDeathHandler pdh = player.GetComponent<PlayerDeathHandler>();

@@ -183,4 +183,125 @@ public class SaveTests : EngineTest
         Escape();
         Assert.Equal("MainMenu", ActiveScene);
     }
+
+    // ---- P11: the game scene with a lever the player works with F and two collectibles behind ----
+
+    static void SaveScene()
+    {
+        GameScene.Build();
+        // The lever sits on a wide wall panel that the player works with F.
+        var panel = new GameObject("Lever Panel").AddComponent<BoxCollider>();
+        panel.size = new Vector3(6f, 1f, 0.1f);
+        panel.transform.position = new Vector3(0f, 1.6f, 1.5f);
+        var lever = new GameObject("Lever").AddComponent<Lever>();
+        lever.transform.SetParent(panel.transform, false);
+        lever.handle = lever.transform;
+        panel.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(lever.Toggle);
+        Item(1, new Vector3(1.5f, 1f, 0f));
+        Item(2, new Vector3(-1.5f, 1f, 0f));
+    }
+
+    static void Item(int id, Vector3 position)
+    {
+        var box = new GameObject("Item " + id).AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(0.4f, 0.4f, 0.4f);
+        box.transform.position = position;
+        box.gameObject.AddComponent<CollectibleItem>().collectibleID = id;
+    }
+
+    static void Press(KeyCode key)
+    {
+        Engine.Tap(key);
+        Frame();
+    }
+
+    static void WalkUntilGone(KeyCode key, string name)
+    {
+        Engine.KeyDown(key);
+        Engine.RunUntil(() => GameObject.Find(name) == null, 3f);
+        Engine.KeyUp(key);
+        Run(0.3f);
+    }
+
+    static bool SlotLit(int id)
+    {
+        var hud = Object.FindObjectOfType<HUDVisuals>();
+        return hud.collectibleButtons[id].material.GetColor("_EmissionColor") == hud.collectedColor;
+    }
+
+    [Fact]
+    public void P11_SaveAndLoadRestoreTheWorld()
+    {
+        Engine.AddScene("TheGame", SaveScene);
+        Engine.LoadScene("TheGame");
+        GameObject player = GameObject.FindGameObjectWithTag("Player");
+        Assert.True(GameScene.WakeUp(player));
+        Press(KeyCode.F);
+        WalkUntilGone(KeyCode.D, "Item 1");
+        Press(KeyCode.F6);
+        Vector3 saved = player.transform.position;
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "quicksave.json")));
+
+        // The world changes: the lever goes off, the player walks on and takes the second item.
+        Press(KeyCode.F);
+        Assert.False(Object.FindObjectOfType<Lever>().isOn);
+        WalkUntilGone(KeyCode.A, "Item 2");
+
+        Press(KeyCode.F9);
+        Run(0.2f);
+        player = GameObject.FindGameObjectWithTag("Player");
+        Assert.True(Vector3.Distance(saved, player.transform.position) < 0.05f);
+        Assert.True(Object.FindObjectOfType<Lever>().isOn);
+        Assert.Null(GameObject.Find("Item 1"));
+        Assert.NotNull(GameObject.Find("Item 2"));
+        Assert.True(SlotLit(1));
+        Assert.False(SlotLit(2));
+    }
+
+    static RoomController Room(Vector3 position)
+    {
+        var room = new GameObject("Checkpoint Room").AddComponent<RoomController>();
+        room.transform.position = position;
+        room.spawnPoint = room.transform;
+        room.objectsToReset = new System.Collections.Generic.List<ResettableObject>();
+        return room;
+    }
+
+    [Fact]
+    public void P11_CheckpointLoadsTheNearestRoomOfItsNameAndRecordsItsObjects()
+    {
+        Engine.AddScene("TheGame", () =>
+        {
+            GameScene.Build();
+            Room(new Vector3(0f, 0f, 20f));
+            var room = Room(new Vector3(0f, 0f, 2f));
+            var crate = new GameObject("Crate").AddComponent<ResettableObject>();
+            crate.transform.position = new Vector3(3f, 0.5f, 3f);
+            room.objectsToReset.Add(crate);
+            var machine = new GameObject("Machine").AddComponent<BoxCollider>();
+            machine.transform.position = new Vector3(0f, 1.6f, 1.5f);
+            machine.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(room.Interact);
+        });
+        Engine.LoadScene("TheGame");
+        GameObject player = GameObject.FindGameObjectWithTag("Player");
+        Assert.True(GameScene.WakeUp(player));
+
+        // Without a save file F9 leaves the scene as it is.
+        Press(KeyCode.F9);
+        Assert.True(player != null);
+
+        // Working the machine makes it the checkpoint and saves; the load picks that room, not the
+        // farther one of the same name.
+        Press(KeyCode.F);
+        Press(KeyCode.F9);
+        Run(0.2f);
+        Assert.True(player == null);
+        Assert.Equal(2f, Object.FindObjectOfType<PlayerDeathHandler>().currentRoom.transform.position.z);
+
+        // A death after the load puts the room's objects back where they were on load.
+        Press(KeyCode.R);
+        Run(2f);
+        Assert.Equal(new Vector3(3f, 0.5f, 3f), GameObject.Find("Crate").transform.position);
+    }
 }
