@@ -189,7 +189,14 @@ public class SaveTests : EngineTest
     static void SaveScene()
     {
         GameScene.Build();
-        // The lever sits on a wide wall panel that the player works with F.
+        LeverPanel();
+        Item(1, new Vector3(1.5f, 1f, 0f));
+        Item(2, new Vector3(-1.5f, 1f, 0f));
+    }
+
+    /// <summary>A lever on a wide wall panel in front of the player, worked with F.</summary>
+    static Lever LeverPanel()
+    {
         var panel = new GameObject("Lever Panel").AddComponent<BoxCollider>();
         panel.size = new Vector3(6f, 1f, 0.1f);
         panel.transform.position = new Vector3(0f, 1.6f, 1.5f);
@@ -197,8 +204,15 @@ public class SaveTests : EngineTest
         lever.transform.SetParent(panel.transform, false);
         lever.handle = lever.transform;
         panel.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(lever.Toggle);
-        Item(1, new Vector3(1.5f, 1f, 0f));
-        Item(2, new Vector3(-1.5f, 1f, 0f));
+        return lever;
+    }
+
+    static Transform Part(string name, Transform parent, Vector3 localPosition)
+    {
+        var t = new GameObject(name).transform;
+        t.SetParent(parent, false);
+        t.localPosition = localPosition;
+        return t;
     }
 
     static void Item(int id, Vector3 position)
@@ -303,5 +317,79 @@ public class SaveTests : EngineTest
         Press(KeyCode.R);
         Run(2f);
         Assert.Equal(new Vector3(3f, 0.5f, 3f), GameObject.Find("Crate").transform.position);
+    }
+
+    // The lever starts a gate, a lift, the god door, the bridge's fall and the steam on the ice.
+    static void MechanismScene()
+    {
+        GameScene.Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
+        var save = new GameObject("SaveManager").AddComponent<SaveManager>();
+        GameScene.Player(Vector3.zero);
+        var lever = LeverPanel();
+
+        var gate = new GameObject("Gate").AddComponent<MechanicalGate>();
+        gate.leftDoor = Part("Left", gate.transform, Vector3.zero);
+        gate.rightDoor = Part("Right", gate.transform, Vector3.zero);
+        lever.onActivated.AddListener(gate.OpenGate);
+
+        var lift = new GameObject("Lift").AddComponent<IndustrialElevator>();
+        lift.transform.position = new Vector3(-10f, 0f, 10f);
+        lift.mover = Part("Cab", lift.transform, Vector3.zero);
+        lift.pointA = Part("A", lift.transform, Vector3.zero);
+        lift.pointB = Part("B", lift.transform, new Vector3(0f, 5f, 0f));
+        lever.onActivated.AddListener(lift.GoUp);
+
+        save.godDoor = new GameObject("God Door").AddComponent<ShutterDoor>();
+        save.godDoor.blades = new[] { Part("Blade", save.godDoor.transform, Vector3.zero) };
+        save.godDoor.claws = new ClawController[0];
+        lever.onActivated.AddListener(save.godDoor.TryOpen);
+
+        var bridge = new GameObject("Bridge").AddComponent<PhysicsSnapBridge>();
+        bridge.gameObject.AddComponent<Rigidbody>();
+        bridge.transform.position = new Vector3(0f, 5f, 20f);
+        Engine.Set(save, "bridge", bridge);
+        lever.onActivated.AddListener(bridge.StartFalling);
+
+        var ice = new GameObject("Ice").AddComponent<BoxCollider>();
+        ice.transform.position = new Vector3(8f, 1f, 0f);
+        save.iceChunks[0] = ice.gameObject.AddComponent<IceTarget>();
+        var steam = new GameObject("Steam").AddComponent<SteamStream>();
+        steam.transform.position = ice.transform.position;
+        steam.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+        steam.damageZone = steam.gameObject.AddComponent<BoxCollider>();
+        steam.damageZone.isTrigger = true;
+        steam.damagePerSecond = 20f;
+        lever.onActivated.AddListener(() => steam.SetSteamActive(true));
+
+        new GameObject("Left Pickup", typeof(MagnetStaticPickup)).transform.position = new Vector3(20f, 0f, -20f);
+        new GameObject("Right Pickup", typeof(MagnetStaticPickup)).transform.position = new Vector3(-20f, 0f, -20f);
+        GameObject.Find("Right Pickup").GetComponent<MagnetStaticPickup>().IsLeftMagnet = false;
+    }
+
+    [Fact]
+    public void P11_LoadRestoresMagnetsAndMechanisms()
+    {
+        Engine.AddScene("TheGame", MechanismScene);
+        Engine.LoadScene("TheGame");
+        Assert.True(GameScene.WakeUp(GameObject.FindGameObjectWithTag("Player")));
+        Press(KeyCode.F1);
+        Press(KeyCode.F2);
+        Press(KeyCode.F);
+        Run(3f);
+        Press(KeyCode.F6);
+        float iceHealth = Object.FindObjectOfType<IceTarget>().CurrentHealth;
+        Assert.InRange(iceHealth, 1f, 99f);
+
+        Press(KeyCode.F9);
+        Run(0.1f);
+        var magnets = Object.FindObjectOfType<PlayerMagnetController>();
+        Assert.True(magnets.HasLeft && magnets.HasRight && magnets.LeftMagnet.isCharged && magnets.RightMagnet.isCharged);
+        Assert.Empty(Object.FindObjectsOfType<MagnetStaticPickup>());
+        Assert.True(Object.FindObjectOfType<MechanicalGate>().isOpen);
+        Assert.Equal(5f, GameObject.Find("Cab").transform.position.y, 3);
+        Assert.True(Object.FindObjectOfType<ShutterDoor>().IsOpen);
+        Assert.Equal(0f, GameObject.Find("Bridge").transform.position.y, 3);
+        // Saved in the frame's Update before the ice melted one more tick.
+        Assert.InRange(Object.FindObjectOfType<IceTarget>().CurrentHealth, iceHealth, iceHealth + 0.5f);
     }
 }
