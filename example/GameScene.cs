@@ -203,6 +203,18 @@ public static class GameScene
         Engine.KeyUp(KeyCode.W);
         Engine.Run(0.2f);
         Program.Say("after holding W for 1 s the player is at " + player.transform.position);
+
+        // Quicksave here, walk away, quickload: the reloaded scene puts the player back.
+        Engine.Tap(KeyCode.F6);
+        Engine.Step(Engine.FrameStep);
+        Engine.KeyDown(KeyCode.S);
+        Engine.Run(0.5f);
+        Engine.KeyUp(KeyCode.S);
+        Program.Say("saved with F6, then walked back to " + player.transform.position);
+        Engine.Tap(KeyCode.F9);
+        Engine.Run(0.2f);
+        player = GameObject.FindGameObjectWithTag("Player");
+        Program.Say("loaded with F9: the player is restored at " + player.transform.position);
         Program.Say("script errors: " + Engine.Errors.Count);
     }
 }
