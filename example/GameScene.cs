@@ -247,6 +247,18 @@ public static class GameScene
         Program.Say("died at " + player.transform.position);
         WakeUp(player);
         Program.Say("respawned at " + player.transform.position + " (spawn point of " + death.currentRoom.name + " at " + death.currentRoom.spawnPoint.position + "), t = " + Time.time.ToString("0.0") + " s");
+
+        // Quicksave here, walk away, quickload: the reloaded scene puts the player back.
+        Engine.Tap(KeyCode.F6);
+        Engine.Step(Engine.FrameStep);
+        Engine.KeyDown(KeyCode.S);
+        Engine.Run(0.5f);
+        Engine.KeyUp(KeyCode.S);
+        Program.Say("saved with F6, then walked back to " + player.transform.position);
+        Engine.Tap(KeyCode.F9);
+        Engine.Run(0.2f);
+        player = GameObject.FindGameObjectWithTag("Player");
+        Program.Say("loaded with F9: the player is restored at " + player.transform.position);
         Program.Say("script errors: " + Engine.Errors.Count);
     }
 }
