@@ -9,7 +9,7 @@ using UnityEngine;
 public class MagnetTriggerObjectToggle : MonoBehaviour
 {
     [Header("Что ищем")]
-    [SerializeField] private string magnetTag = "magnet";
+    [SerializeField] private string magnetTag = "Magnet";
 
     [Header("Объекты")]
     [SerializeField] private GameObject objectToHide;

@@ -1,0 +1,124 @@
+using UnityEngine;
+using Xunit;
+
+public class MagnetTests : EngineTest
+{
+    // The player as the game scene holds it: wakes up, then equips the claws (until the rig lands).
+    static PlayerMagnetController Player()
+    {
+        var player = new GameObject("Player") { tag = "Player" };
+        var controls = new GameObject("Camera Controls");
+        controls.transform.SetParent(player.transform, false);
+        controls.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+        var camControl = controls.AddComponent<CMF.CameraController>();
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        cam.transform.SetParent(controls.transform, false);
+
+        var pmc = player.AddComponent<PlayerMagnetController>();
+        pmc.PlayerCamera = cam;
+        pmc.LeftMagnetPrefab = MagnetPrefab.Build("Left Magnet");
+        pmc.RightMagnetPrefab = MagnetPrefab.Build("Right Magnet");
+        pmc.LeftHand = Hand(cam.transform, "Left Hand", -0.3f);
+        pmc.RightHand = Hand(cam.transform, "Right Hand", 0.3f);
+        pmc.leftArmAnimator = pmc.LeftHand.gameObject.AddComponent<Animator>();
+        pmc.leftClaw = pmc.LeftHand.gameObject.AddComponent<MagnetClawAnim>();
+        pmc.leftClaw.topPincer = new GameObject("Top Pincer").transform;
+        pmc.leftClaw.topPincer.SetParent(pmc.LeftHand, false);
+        pmc.leftClaw.topCloseOffset = new Vector3(0f, -0.05f, 0f);
+
+        var wake = player.AddComponent<WakeUpCinema>();
+        wake.cameraControl = camControl;
+        wake.topLid = new GameObject("Top Lid").AddComponent<RectTransform>();
+        wake.bottomLid = new GameObject("Bottom Lid").AddComponent<RectTransform>();
+        wake.blinkSpeedMultiplier = 10f;
+        wake.finalOpenDuration = 0.1f;
+        wake.standUpDuration = 1.1f;
+        return pmc;
+    }
+
+    static Transform Hand(Transform cam, string name, float x)
+    {
+        var hand = new GameObject(name).transform;
+        hand.SetParent(cam, false);
+        hand.localPosition = new Vector3(x, -0.3f, 0.5f);
+        return hand;
+    }
+
+    static GameObject Box(string name, string tag, Vector3 position, Vector3 size)
+    {
+        var go = new GameObject(name) { tag = tag };
+        go.transform.position = position;
+        go.AddComponent<BoxCollider>().size = size;
+        return go;
+    }
+
+    // Builds the scene, waits for the claws, then F1 gives both magnets (F2 charges them too).
+    static PlayerMagnetController Begin(System.Action build, bool charge = true)
+    {
+        PlayerMagnetController pmc = null;
+        Engine.Build(() =>
+        {
+            Box("Floor", "Concrete", new Vector3(0f, -0.5f, 0f), new Vector3(60f, 1f, 60f));
+            new GameObject("MagnetWorld").AddComponent<MagnetWorld>();
+            pmc = Player();
+            build();
+        });
+        Frame();
+        Assert.True(Engine.RunUntil(() => !pmc.isInputLocked, 5f));
+        Tap(KeyCode.F1);
+        if (charge) Tap(KeyCode.F2);
+        Run(0.3f);
+        return pmc;
+    }
+
+    static void Tap(KeyCode key)
+    {
+        Engine.Tap(key);
+        Engine.Step(Engine.FrameStep);
+    }
+
+    static void Click(int button)
+    {
+        Engine.Click(button);
+        Engine.Step(Engine.FrameStep);
+    }
+
+    [Fact]
+    public void G1_ThrowSticksToTheWallAndRecallReturnsToTheHand()
+    {
+        var pmc = Begin(() => Box("Wall", "Metal", new Vector3(0f, 1.6f, 10f), new Vector3(20f, 10f, 1f)));
+        Magnet left = pmc.LeftMagnet;
+        Assert.True(left.gameObject.activeSelf && pmc.RightMagnet.gameObject.activeSelf);
+        Assert.True(left.isCharged && pmc.RightMagnet.isCharged);
+        Assert.Equal(pmc.LeftHand, left.transform.parent);
+        Vector3 closed = new Vector3(0f, -0.05f, 0f);
+        Assert.Equal(closed, pmc.leftClaw.topPincer.localPosition);
+
+        Click(0);
+        Run(0.1f);
+        Assert.Equal(pmc.LeftHand, left.transform.parent);
+        Assert.True(Engine.RunUntil(() => left.transform.parent == null, 0.2f));
+        Assert.InRange(left.transform.position.z, 0.4f, 9.4f);
+        Assert.NotEqual(closed, pmc.leftClaw.topPincer.localPosition);
+
+        Assert.True(Engine.RunUntil(() => left.IsAttached, 2f));
+        Assert.Equal(9.4f, left.transform.position.z, 3);
+        Assert.True(left.RigidBody.isKinematic);
+        Run(0.5f);
+        Assert.Equal(9.4f, left.transform.position.z, 3);
+
+        Click(0);
+        Run(0.1f);
+        Assert.Null(left.transform.parent);
+        Assert.InRange(left.transform.position.z, 0.6f, 9.3f);
+        Assert.True(Engine.RunUntil(() => left.transform.parent == pmc.LeftHand, 0.3f));
+        Assert.Equal(Vector3.zero, left.transform.localPosition);
+        Assert.False(left.IsBusy || left.IsActive);
+        Run(0.3f);
+        Assert.Equal(closed, pmc.leftClaw.topPincer.localPosition);
+
+        Click(1);
+        Assert.True(Engine.RunUntil(() => pmc.RightMagnet.IsAttached, 2f));
+        Assert.Empty(Engine.Errors);
+    }
+}
