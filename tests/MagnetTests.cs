@@ -10,6 +10,7 @@ public class MagnetTests : EngineTest
         var controls = new GameObject("Camera Controls");
         controls.transform.SetParent(player.transform, false);
         controls.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+        controls.AddComponent<CMF.CameraMouseInput>();
         var camControl = controls.AddComponent<CMF.CameraController>();
         var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         cam.transform.SetParent(controls.transform, false);
@@ -119,6 +120,52 @@ public class MagnetTests : EngineTest
 
         Click(1);
         Assert.True(Engine.RunUntil(() => pmc.RightMagnet.IsAttached, 2f));
+        Assert.Empty(Engine.Errors);
+    }
+
+    static Rigidbody Body(string name, Vector3 position, Vector3 size, float mass)
+    {
+        var rb = Box(name, "Metal", position, size).AddComponent<Rigidbody>();
+        rb.mass = mass;
+        return rb;
+    }
+
+    [Fact]
+    public void G2_StuckMagnetPullsMetalAndPolesPullThenPush()
+    {
+        Rigidbody scrap = null, crate = null;
+        var pmc = Begin(() =>
+        {
+            Box("Post", "Metal", new Vector3(0f, 1.6f, 8f), new Vector3(4f, 4f, 1f));
+            scrap = Body("Scrap", new Vector3(4f, 0.5f, 7.4f), Vector3.one, 1000f);
+            crate = Body("Crate", new Vector3(0f, 1f, -6f), new Vector3(4f, 2f, 1f), 100f);
+        });
+        Magnet left = pmc.LeftMagnet, right = pmc.RightMagnet;
+        Tap(KeyCode.E);
+        Assert.Equal(Magnet.Pole.South, right.MagneticPole);
+        Assert.Equal(Color.red, right.GetComponent<Renderer>().material.color);
+
+        Click(0);
+        Assert.True(Engine.RunUntil(() => left.IsAttached, 2f));
+        Assert.Equal(Magnet.Pole.North, left.MagneticPole);
+        Run(0.3f);
+        Assert.InRange(scrap.position.x, 0.5f, 3.8f);
+        Run(0.5f);
+        Assert.True(left.radiusVFX.isPlaying);
+        Assert.Equal(left.groundAlpha, left.radiusVFX.GetFloat(left.alphaProperty));
+
+        // Turn around to the crate, 13 m behind the post: out of the post magnet's reach for metal.
+        Engine.SetAxis("Mouse X", 72f);
+        Frame();
+        Click(1);
+        Assert.True(Engine.RunUntil(() => right.IsMetalAttached(crate), 2f));
+        Run(0.3f);
+        Assert.True(crate.linearVelocity.z > 1f);
+
+        Tap(KeyCode.E);
+        Assert.Equal(Color.blue, right.GetComponent<Renderer>().material.color);
+        Run(0.5f);
+        Assert.True(crate.linearVelocity.z < -1f);
         Assert.Empty(Engine.Errors);
     }
 }
