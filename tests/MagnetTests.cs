@@ -27,6 +27,16 @@ public class MagnetTests : EngineTest
         pmc.leftClaw.topPincer.SetParent(pmc.LeftHand, false);
         pmc.leftClaw.topCloseOffset = new Vector3(0f, -0.05f, 0f);
 
+        var laser = controls.AddComponent<ShoulderLaserPro>();
+        laser.mainCamera = cam;
+        laser.hitLayers = Physics.DefaultRaycastLayers;
+        laser.shoulderMount = Hand(cam.transform, "Shoulder Mount", 0.4f);
+        laser.crosshairSprite = new GameObject("Crosshair").transform;
+        laser.crosshairRenderer = laser.crosshairSprite.gameObject.AddComponent<SpriteRenderer>();
+        laser.sourceLaser = new GameObject("Source Laser").AddComponent<LineRenderer>();
+        laser.targetLaser = new GameObject("Target Laser").AddComponent<LineRenderer>();
+        pmc.shoulderLaser = laser;
+
         var wake = player.AddComponent<WakeUpCinema>();
         wake.cameraControl = camControl;
         wake.topLid = new GameObject("Top Lid").AddComponent<RectTransform>();
@@ -156,7 +166,7 @@ public class MagnetTests : EngineTest
 
         // Turn around to the crate, 13 m behind the post: out of the post magnet's reach for metal.
         Engine.SetAxis("Mouse X", 72f);
-        Frame();
+        Run(0.3f);
         Click(1);
         Assert.True(Engine.RunUntil(() => right.IsMetalAttached(crate), 2f));
         Run(0.3f);
@@ -167,5 +177,111 @@ public class MagnetTests : EngineTest
         Run(0.5f);
         Assert.True(crate.linearVelocity.z < -1f);
         Assert.Empty(Engine.Errors);
+    }
+
+    static GameObject Trigger(string name, Vector3 position, Vector3 size)
+    {
+        var go = Box(name, "Untagged", position, size);
+        go.GetComponent<BoxCollider>().isTrigger = true;
+        go.layer = 2;
+        return go;
+    }
+
+    [Fact]
+    public void G4_MagnetReachingTheSlotSnapsInAndStops()
+    {
+        MagnetSlot slot = null;
+        var pmc = Begin(() =>
+        {
+            Box("Socket Plate", "Concrete", new Vector3(0f, 1.6f, 6f), new Vector3(4f, 4f, 0.5f));
+            slot = Trigger("Slot", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f)).AddComponent<MagnetSlot>();
+            slot.snapPoint = new GameObject("Snap Point").transform;
+            slot.snapPoint.SetParent(slot.transform, false);
+            slot.snapPoint.localRotation = Quaternion.Euler(0f, 180f, 0f);
+        }, charge: false);
+        Magnet left = pmc.LeftMagnet;
+
+        Click(0);
+        Assert.True(Engine.RunUntil(() => slot.IsFilled, 2f));
+        Assert.Equal(left, slot.InsertedMagnet);
+        Assert.True(left.RigidBody.isKinematic);
+        Assert.Equal(Vector3.zero, left.RigidBody.linearVelocity);
+        Run(0.3f);
+        Assert.Equal(slot.snapPoint.position, left.transform.position);
+        Assert.Equal(slot.snapPoint.rotation, left.transform.rotation);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void G5_ObjectsShowWhileAMagnetIsInside()
+    {
+        GameObject shown = null, hidden = null;
+        var pmc = Begin(() =>
+        {
+            Box("Wall", "Metal", new Vector3(0f, 1.6f, 6f), new Vector3(4f, 4f, 0.5f));
+            var toggle = Trigger("Switch", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f)).AddComponent<MagnetTriggerObjectToggle>();
+            shown = new GameObject("Lamp On");
+            hidden = new GameObject("Lamp Off");
+            Engine.Set(toggle, "objectToShow", shown);
+            Engine.Set(toggle, "objectToHide", hidden);
+        });
+        Assert.False(shown.activeSelf);
+        Assert.True(hidden.activeSelf);
+
+        Click(0);
+        Assert.True(Engine.RunUntil(() => shown.activeSelf, 2f));
+        Assert.False(hidden.activeSelf);
+        Run(0.5f);
+        Assert.True(shown.activeSelf);
+
+        Click(0);
+        Run(0.5f);
+        Assert.False(shown.activeSelf);
+        Assert.True(hidden.activeSelf);
+    }
+
+    [Fact]
+    public void G6_MagnetLiftsTheDoorAndReleasedItSlams()
+    {
+        Rigidbody door = null;
+        AudioSource doorAudio = null;
+        var pmc = Begin(() =>
+        {
+            Box("Lintel", "Metal", new Vector3(0f, 3.1f, 6f), new Vector3(4f, 3.7f, 1f));
+            door = Body("Door", new Vector3(0f, 0.55f, 6f), new Vector3(2f, 1f, 0.2f), 500f);
+            var magneticDoor = door.gameObject.AddComponent<MagneticDoor>();
+            magneticDoor.maxYOffset = 0.15f;
+            magneticDoor.doorAudio = doorAudio = door.gameObject.AddComponent<AudioSource>();
+            magneticDoor.slamSound = new AudioClip("slam", 1f);
+        });
+
+        Click(0);
+        Assert.True(Engine.RunUntil(() => pmc.LeftMagnet.IsAttached, 2f));
+        Run(0.5f);
+        Assert.InRange(door.position.y, 0.69f, 0.75f);
+        Assert.Equal(0, doorAudio.oneShots);
+
+        Click(0);
+        Run(0.6f);
+        Assert.Equal(0.55f, door.position.y, 2);
+        Assert.Equal("slam", doorAudio.lastOneShot.name);
+        Assert.Equal(6f, door.position.z, 3);
+    }
+
+    [Fact]
+    public void G7_NoPushByMagnetFreezesWhileAMagnetTouches()
+    {
+        Rigidbody crate = null;
+        var pmc = Begin(() =>
+        {
+            crate = Body("Crate", new Vector3(0f, 1.5f, 6f), new Vector3(4f, 3f, 1f), 20f);
+            crate.tag = "Untagged";
+            crate.gameObject.AddComponent<NoPushByMagnet>();
+        }, charge: false);
+
+        Click(0);
+        Assert.True(Engine.RunUntil(() => crate.isKinematic, 2f));
+        Assert.True(pmc.LeftMagnet.IsActive);
+        Assert.True(Engine.RunUntil(() => !crate.isKinematic, 0.5f));
     }
 }
