@@ -284,4 +284,97 @@ public class MagnetTests : EngineTest
         Assert.True(pmc.LeftMagnet.IsActive);
         Assert.True(Engine.RunUntil(() => !crate.isKinematic, 0.5f));
     }
+
+    [Fact]
+    public void P14_LaserAndReticleFollowTheAimAndF10HidesThem()
+    {
+        InteractableObject lever = null;
+        var pmc = Begin(() =>
+        {
+            Box("Wall", "Concrete", new Vector3(0f, 1.6f, 10f), new Vector3(40f, 10f, 1f));
+            lever = Box("Lever", "Untagged", new Vector3(0f, 1.6f, 9.25f), new Vector3(0.5f, 0.5f, 0.5f)).AddComponent<InteractableObject>();
+        });
+        ShoulderLaserPro laser = pmc.shoulderLaser;
+        Transform reticle = laser.crosshairSprite;
+        Run(0.5f);
+        Assert.Equal(8.98f, reticle.position.z, 2);
+        Assert.Equal(lever, laser.CurrentTargetInteractable);
+        Assert.Equal(laser.interactColor.g, laser.crosshairRenderer.color.g, 1);
+        Assert.Equal(laser.shoulderMount.position, laser.sourceLaser.GetPosition(0));
+        Assert.Equal(reticle.position, laser.targetLaser.GetPosition(1));
+
+        // 45 degrees to the right: the aim meets the wall at x = 9.5.
+        Engine.SetAxis("Mouse X", 18f);
+        Run(0.5f);
+        Assert.Equal(9.5f, reticle.position.x, 1);
+        Assert.Equal(9.48f, reticle.position.z, 1);
+        Assert.Null(laser.CurrentTargetInteractable);
+        Assert.Equal(reticle.position, laser.targetLaser.GetPosition(1));
+        Assert.True(laser.sourceLaser.enabled && laser.targetLaser.enabled);
+
+        Tap(KeyCode.F10);
+        Run(1f);
+        Assert.False(laser.sourceLaser.enabled || laser.targetLaser.enabled);
+        Tap(KeyCode.F10);
+        Frame();
+        Assert.True(laser.sourceLaser.enabled && laser.targetLaser.enabled);
+    }
+
+    [Fact]
+    public void Rules_ABusyMagnetIsNotThrownAgainAndAnUnchargedOneDoesNotStick()
+    {
+        Rigidbody scrap = null;
+        var pmc = Begin(() =>
+        {
+            Box("Wall", "Metal", new Vector3(0f, 1.6f, 10f), new Vector3(20f, 10f, 1f));
+            scrap = Body("Scrap", new Vector3(4f, 0.5f, 8f), Vector3.one, 1000f);
+        }, charge: false);
+        Magnet left = pmc.LeftMagnet;
+
+        // Uncharged: it bounces off the metal, and pulls nothing.
+        Click(0);
+        Assert.True(Engine.RunUntil(() => left.IsActive, 2f));
+        Assert.False(left.IsAttached);
+        Assert.False(left.RigidBody.isKinematic);
+        Assert.True(left.RigidBody.linearVelocity.z < -1f);
+        Run(0.5f);
+        Assert.Equal(4f, scrap.position.x, 3);
+        Assert.False(left.radiusVFX.isPlaying);
+
+        Click(0);
+        Assert.True(Engine.RunUntil(() => left.transform.parent == pmc.LeftHand, 1f));
+
+        // A second click while the throw is under way is no second throw: kept for 0.2 s, it recalls the magnet once out.
+        Click(0);
+        Run(0.05f);
+        Click(0);
+        Assert.True(Engine.RunUntil(() => left.transform.parent == null, 0.2f));
+        Assert.True(Engine.RunUntil(() => left.transform.parent == pmc.LeftHand, 0.5f));
+        Run(0.5f);
+        Assert.Equal(pmc.LeftHand, left.transform.parent);
+    }
+
+    [Fact]
+    public void Rules_AFilledSlotIgnoresAnotherMagnetAndARecallEmptiesIt()
+    {
+        MagnetSlot slot = null;
+        var pmc = Begin(() =>
+        {
+            Box("Socket Plate", "Concrete", new Vector3(0f, 1.6f, 6f), new Vector3(4f, 4f, 0.5f));
+            slot = Trigger("Slot", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f)).AddComponent<MagnetSlot>();
+            slot.snapPoint = slot.transform;
+        }, charge: false);
+
+        Click(0);
+        Assert.True(Engine.RunUntil(() => slot.IsFilled, 2f));
+        Click(1);
+        Assert.True(Engine.RunUntil(() => pmc.RightMagnet.IsActive, 2f));
+        Run(0.3f);
+        Assert.Equal(pmc.LeftMagnet, slot.InsertedMagnet);
+        Assert.False(pmc.RightMagnet.RigidBody.isKinematic);
+
+        Click(0);
+        Frame();
+        Assert.False(slot.IsFilled);
+    }
 }

@@ -448,9 +448,8 @@ namespace UnityEngine
 
         static Collision MakeCollision(Collider self, Rigidbody selfBody, Collider other, Rigidbody otherBody, Vector3 relativeVelocity, bool touchingNow, Dictionary<Collider, int> index, Shape[] shapes)
         {
-            float mass = Dynamic(selfBody) && Dynamic(otherBody) ? selfBody.mass * otherBody.mass / (selfBody.mass + otherBody.mass)
-                : Dynamic(selfBody) ? selfBody.mass : Dynamic(otherBody) ? otherBody.mass : 0f;
-            var collision = new Collision { collider = other, rigidbody = otherBody, relativeVelocity = relativeVelocity, impulse = relativeVelocity * mass };
+            // Unity reports the impulse its solver applied to the pair; the step applies none (no collision response), so impulse stays zero.
+            var collision = new Collision { collider = other, rigidbody = otherBody, relativeVelocity = relativeVelocity };
             if (touchingNow && index.TryGetValue(self, out int si) && index.TryGetValue(other, out int oi))
                 collision.contacts_ = new[] { MakeContact(self, shapes[si], other, shapes[oi]) };
             return collision;
