@@ -12,6 +12,8 @@ public static class GameScene
     {
         Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
         new GameObject("SaveManager").AddComponent<SaveManager>();
+        new GameObject("MagnetWorld").AddComponent<MagnetWorld>();
+        Solid("Metal Wall", new Vector3(0f, 2f, 14f), new Vector3(20f, 4f, 1f)).tag = "Metal";
         Player(new Vector3(0f, 0f, 0f));
     }
 
@@ -43,7 +45,7 @@ public static class GameScene
 
     static GameObject assets;
 
-    /// <summary>The magnet prefab: Rigidbody, SphereCollider and Magnet, tag "Magnet".</summary>
+    /// <summary>The magnet prefab: Rigidbody, SphereCollider and Magnet with its sounds and radius effect, tag "Magnet".</summary>
     public static GameObject MagnetPrefab(string name)
     {
         var go = new GameObject(name) { tag = "Magnet" };
@@ -51,7 +53,13 @@ public static class GameScene
         go.AddComponent<Rigidbody>();
         go.AddComponent<SphereCollider>().radius = 0.25f;
         go.AddComponent<MeshRenderer>();
-        go.AddComponent<Magnet>();
+        var magnet = go.AddComponent<Magnet>();
+        magnet.flightAudioSource = go.AddComponent<AudioSource>();
+        magnet.impactAudioSource = go.AddComponent<AudioSource>();
+        magnet.flightLoopSound = new AudioClip("magnet flight loop", 1f);
+        magnet.impactMetalSounds = new[] { new AudioClip("magnet metal impact", 0.3f) };
+        magnet.impactWallSounds = new[] { new AudioClip("magnet wall impact", 0.3f) };
+        magnet.radiusVFX = Child(go.transform, "Radius VFX", Vector3.zero).gameObject.AddComponent<UnityEngine.VFX.VisualEffect>();
         return go;
     }
 
@@ -104,6 +112,17 @@ public static class GameScene
         magnets.RightMagnetPrefab = MagnetPrefab("Right Magnet");
         magnets.leftArmPivot = Arm(claws, "Left", -1f, out magnets.leftArmAnimator, out magnets.leftClaw, out magnets.LeftHand);
         magnets.rightArmPivot = Arm(claws, "Right", 1f, out magnets.rightArmAnimator, out magnets.rightClaw, out magnets.RightHand);
+
+        // The shoulder laser: two beams from the shoulder to the reticle at the aim point.
+        var laser = controls.gameObject.AddComponent<ShoulderLaserPro>();
+        laser.mainCamera = camera;
+        laser.hitLayers = Physics.DefaultRaycastLayers;
+        laser.shoulderMount = Child(controls, "ShoulderMount", new Vector3(0.3f, -0.2f, 0f));
+        laser.crosshairSprite = new GameObject("Reticle").transform;
+        laser.crosshairRenderer = laser.crosshairSprite.gameObject.AddComponent<SpriteRenderer>();
+        laser.sourceLaser = Child(controls, "SourceLaser", Vector3.zero).gameObject.AddComponent<LineRenderer>();
+        laser.targetLaser = Child(controls, "TargetLaser", Vector3.zero).gameObject.AddComponent<LineRenderer>();
+        magnets.shoulderLaser = laser;
 
         var vitals = player.AddComponent<PlayerVitals>();
         vitals.movementController = walker;
@@ -203,6 +222,16 @@ public static class GameScene
         Engine.KeyUp(KeyCode.W);
         Engine.Run(0.2f);
         Program.Say("after holding W for 1 s the player is at " + player.transform.position);
+
+        // F1 and F2 (debug) give and charge both magnets; the left button throws the left one at the wall.
+        var magnets = player.GetComponent<PlayerMagnetController>();
+        Engine.Tap(KeyCode.F1);
+        Engine.Step(Engine.FrameStep);
+        Engine.Tap(KeyCode.F2);
+        Engine.Step(Engine.FrameStep);
+        Engine.Click(0);
+        bool stuck = Engine.RunUntil(() => magnets.LeftMagnet.IsAttached, 2f);
+        Program.Say("left magnet " + (stuck ? "stuck at " : "not stuck, at ") + magnets.LeftMagnet.transform.position);
         Program.Say("script errors: " + Engine.Errors.Count);
     }
 }

@@ -3,58 +3,6 @@ using Xunit;
 
 public class MagnetTests : EngineTest
 {
-    // The player as the game scene holds it: wakes up, then equips the claws (until the rig lands).
-    static PlayerMagnetController Player()
-    {
-        var player = new GameObject("Player") { tag = "Player" };
-        var controls = new GameObject("Camera Controls");
-        controls.transform.SetParent(player.transform, false);
-        controls.transform.localPosition = new Vector3(0f, 1.6f, 0f);
-        controls.AddComponent<CMF.CameraMouseInput>();
-        var camControl = controls.AddComponent<CMF.CameraController>();
-        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        cam.transform.SetParent(controls.transform, false);
-
-        var pmc = player.AddComponent<PlayerMagnetController>();
-        pmc.PlayerCamera = cam;
-        pmc.LeftMagnetPrefab = MagnetPrefab.Build("Left Magnet");
-        pmc.RightMagnetPrefab = MagnetPrefab.Build("Right Magnet");
-        pmc.LeftHand = Hand(cam.transform, "Left Hand", -0.3f);
-        pmc.RightHand = Hand(cam.transform, "Right Hand", 0.3f);
-        pmc.leftArmAnimator = pmc.LeftHand.gameObject.AddComponent<Animator>();
-        pmc.leftClaw = pmc.LeftHand.gameObject.AddComponent<MagnetClawAnim>();
-        pmc.leftClaw.topPincer = new GameObject("Top Pincer").transform;
-        pmc.leftClaw.topPincer.SetParent(pmc.LeftHand, false);
-        pmc.leftClaw.topCloseOffset = new Vector3(0f, -0.05f, 0f);
-
-        var laser = controls.AddComponent<ShoulderLaserPro>();
-        laser.mainCamera = cam;
-        laser.hitLayers = Physics.DefaultRaycastLayers;
-        laser.shoulderMount = Hand(cam.transform, "Shoulder Mount", 0.4f);
-        laser.crosshairSprite = new GameObject("Crosshair").transform;
-        laser.crosshairRenderer = laser.crosshairSprite.gameObject.AddComponent<SpriteRenderer>();
-        laser.sourceLaser = new GameObject("Source Laser").AddComponent<LineRenderer>();
-        laser.targetLaser = new GameObject("Target Laser").AddComponent<LineRenderer>();
-        pmc.shoulderLaser = laser;
-
-        var wake = player.AddComponent<WakeUpCinema>();
-        wake.cameraControl = camControl;
-        wake.topLid = new GameObject("Top Lid").AddComponent<RectTransform>();
-        wake.bottomLid = new GameObject("Bottom Lid").AddComponent<RectTransform>();
-        wake.blinkSpeedMultiplier = 10f;
-        wake.finalOpenDuration = 0.1f;
-        wake.standUpDuration = 1.1f;
-        return pmc;
-    }
-
-    static Transform Hand(Transform cam, string name, float x)
-    {
-        var hand = new GameObject(name).transform;
-        hand.SetParent(cam, false);
-        hand.localPosition = new Vector3(x, -0.3f, 0.5f);
-        return hand;
-    }
-
     static GameObject Box(string name, string tag, Vector3 position, Vector3 size)
     {
         var go = new GameObject(name) { tag = tag };
@@ -63,23 +11,22 @@ public class MagnetTests : EngineTest
         return go;
     }
 
-    // Builds the scene, waits for the claws, then F1 gives both magnets (F2 charges them too).
-    static PlayerMagnetController Begin(System.Action build, bool charge = true)
+    // Builds the scene with the game's player, waits for the wake-up, then F1 gives both magnets (F2 charges them too).
+    static PlayerMagnetController Begin(System.Action build, bool charge = true, bool give = true)
     {
-        PlayerMagnetController pmc = null;
+        GameObject player = null;
         Engine.Build(() =>
         {
             Box("Floor", "Concrete", new Vector3(0f, -0.5f, 0f), new Vector3(60f, 1f, 60f));
             new GameObject("MagnetWorld").AddComponent<MagnetWorld>();
-            pmc = Player();
+            player = GameScene.Player(Vector3.zero);
             build();
         });
-        Frame();
-        Assert.True(Engine.RunUntil(() => !pmc.isInputLocked, 5f));
-        Tap(KeyCode.F1);
+        Assert.True(GameScene.WakeUp(player));
+        if (give) Tap(KeyCode.F1);
         if (charge) Tap(KeyCode.F2);
         Run(0.3f);
-        return pmc;
+        return player.GetComponent<PlayerMagnetController>();
     }
 
     static void Tap(KeyCode key)
@@ -102,8 +49,8 @@ public class MagnetTests : EngineTest
         Assert.True(left.gameObject.activeSelf && pmc.RightMagnet.gameObject.activeSelf);
         Assert.True(left.isCharged && pmc.RightMagnet.isCharged);
         Assert.Equal(pmc.LeftHand, left.transform.parent);
-        Vector3 closed = new Vector3(0f, -0.05f, 0f);
-        Assert.Equal(closed, pmc.leftClaw.topPincer.localPosition);
+        Vector3 closed = new Vector3(0f, 0.02f, 0.05f);
+        Assert.True(closed == pmc.leftClaw.topPincer.localPosition);
 
         Click(0);
         Run(0.1f);
@@ -126,7 +73,7 @@ public class MagnetTests : EngineTest
         Assert.Equal(Vector3.zero, left.transform.localPosition);
         Assert.False(left.IsBusy || left.IsActive);
         Run(0.3f);
-        Assert.Equal(closed, pmc.leftClaw.topPincer.localPosition);
+        Assert.True(closed == pmc.leftClaw.topPincer.localPosition);
 
         Click(1);
         Assert.True(Engine.RunUntil(() => pmc.RightMagnet.IsAttached, 2f));
@@ -274,15 +221,70 @@ public class MagnetTests : EngineTest
         Rigidbody crate = null;
         var pmc = Begin(() =>
         {
-            crate = Body("Crate", new Vector3(0f, 1.5f, 6f), new Vector3(4f, 3f, 1f), 20f);
-            crate.tag = "Untagged";
+            Box("Wall", "Concrete", new Vector3(0f, 1.6f, 6f), new Vector3(4f, 4f, 0.5f));
+            crate = Box("Crate", "Untagged", new Vector3(0f, 0.5f, 4.25f), new Vector3(2f, 1f, 3f)).AddComponent<Rigidbody>();
             crate.gameObject.AddComponent<NoPushByMagnet>();
         }, charge: false);
 
+        // The magnet bounces off the wall and comes down on the crate.
         Click(0);
         Assert.True(Engine.RunUntil(() => crate.isKinematic, 2f));
         Assert.True(pmc.LeftMagnet.IsActive);
-        Assert.True(Engine.RunUntil(() => !crate.isKinematic, 0.5f));
+        Assert.True(Engine.RunUntil(() => !crate.isKinematic, 1f));
+        Assert.Equal(new Vector3(0f, 0.5f, 4.25f), crate.position);
+    }
+
+    [Fact]
+    public void G7_NoPushByPlayerFreezesWhileThePlayerTouches()
+    {
+        Rigidbody crate = null;
+        Begin(() =>
+        {
+            crate = Box("Crate", "Untagged", new Vector3(0f, 0.5f, 3f), Vector3.one).AddComponent<Rigidbody>();
+            crate.gameObject.AddComponent<NoPushByPlayer>();
+        }, charge: false, give: false);
+
+        Engine.KeyDown(KeyCode.W);
+        Assert.True(Engine.RunUntil(() => crate.isKinematic, 1f));
+        Engine.KeyUp(KeyCode.W);
+        Engine.KeyDown(KeyCode.S);
+        Assert.True(Engine.RunUntil(() => !crate.isKinematic, 1f));
+        Engine.KeyUp(KeyCode.S);
+        Assert.Equal(3f, crate.position.z, 3);
+    }
+
+    [Fact]
+    public void G3_TakingTheMagnetFliesItToTheHandAndUnlocksTheClaw()
+    {
+        GameObject pickup = null;
+        var pmc = Begin(() =>
+        {
+            pickup = new GameObject("Left Magnet Pickup");
+            pickup.transform.position = new Vector3(0f, 1f, 4f);
+            pickup.AddComponent<MagnetStaticPickup>();
+        }, charge: false, give: false);
+        var look = pmc.GetComponentInChildren<CMF.CameraMouseInput>();
+        Assert.False(pmc.HasLeft);
+
+        Engine.KeyDown(KeyCode.W);
+        Assert.True(Engine.RunUntil(() => !look.enabled, 1f));
+        Engine.KeyUp(KeyCode.W);
+        float far = Vector3.Distance(pickup.transform.position, pmc.LeftHand.position);
+        Run(1.7f);
+        Assert.True(Vector3.Distance(pickup.transform.position, pmc.LeftHand.position) < far * 0.5f);
+        Assert.True(Engine.RunUntil(() => pickup == null, 0.5f));
+        Assert.True(pmc.HasLeft && !pmc.HasRight && look.enabled);
+        Assert.True(pmc.LeftMagnet.gameObject.activeSelf);
+        Assert.True(pmc.leftArmAnimator.GetBool("DoInspect"));
+
+        // The inspect lock: no throw until catch and inspect (2.5 s) are over.
+        Click(0);
+        Run(0.3f);
+        Assert.Equal(pmc.LeftHand, pmc.LeftMagnet.transform.parent);
+        Run(2.3f);
+        Assert.False(pmc.leftArmAnimator.GetBool("DoInspect") || pmc.isInspectingLeft);
+        Click(0);
+        Assert.True(Engine.RunUntil(() => pmc.LeftMagnet.transform.parent == null, 0.3f));
     }
 
     [Fact]
