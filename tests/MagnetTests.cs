@@ -11,6 +11,23 @@ public class MagnetTests : EngineTest
         return go;
     }
 
+    // A loose metal body.
+    static Rigidbody Body(string name, Vector3 position, Vector3 size, float mass)
+    {
+        var rb = Box(name, "Metal", position, size).AddComponent<Rigidbody>();
+        rb.mass = mass;
+        return rb;
+    }
+
+    // A trigger volume on the Ignore Raycast layer, so aim and flight pass through it.
+    static GameObject Trigger(string name, Vector3 position, Vector3 size)
+    {
+        var go = Box(name, "Untagged", position, size);
+        go.GetComponent<BoxCollider>().isTrigger = true;
+        go.layer = 2;
+        return go;
+    }
+
     // Builds the scene with the game's player, waits for the wake-up, then F1 gives both magnets (F2 charges them too).
     static PlayerMagnetController Begin(System.Action build, bool charge = true, bool give = true)
     {
@@ -80,13 +97,6 @@ public class MagnetTests : EngineTest
         Assert.Empty(Engine.Errors);
     }
 
-    static Rigidbody Body(string name, Vector3 position, Vector3 size, float mass)
-    {
-        var rb = Box(name, "Metal", position, size).AddComponent<Rigidbody>();
-        rb.mass = mass;
-        return rb;
-    }
-
     [Fact]
     public void G2_StuckMagnetPullsMetalAndPolesPullThenPush()
     {
@@ -124,14 +134,6 @@ public class MagnetTests : EngineTest
         Run(0.5f);
         Assert.True(crate.linearVelocity.z < -1f);
         Assert.Empty(Engine.Errors);
-    }
-
-    static GameObject Trigger(string name, Vector3 position, Vector3 size)
-    {
-        var go = Box(name, "Untagged", position, size);
-        go.GetComponent<BoxCollider>().isTrigger = true;
-        go.layer = 2;
-        return go;
     }
 
     [Fact]
