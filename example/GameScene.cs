@@ -232,6 +232,18 @@ public static class GameScene
         Engine.Click(0);
         bool stuck = Engine.RunUntil(() => magnets.LeftMagnet.IsAttached, 2f);
         Program.Say("left magnet " + (stuck ? "stuck at " : "not stuck, at ") + magnets.LeftMagnet.transform.position);
+
+        // Quicksave here, walk away, quickload: the reloaded scene puts the player back.
+        Engine.Tap(KeyCode.F6);
+        Engine.Step(Engine.FrameStep);
+        Engine.KeyDown(KeyCode.S);
+        Engine.Run(0.5f);
+        Engine.KeyUp(KeyCode.S);
+        Program.Say("saved with F6, then walked back to " + player.transform.position);
+        Engine.Tap(KeyCode.F9);
+        Engine.Run(0.2f);
+        player = GameObject.FindGameObjectWithTag("Player");
+        Program.Say("loaded with F9: the player is restored at " + player.transform.position);
         Program.Say("script errors: " + Engine.Errors.Count);
     }
 }
