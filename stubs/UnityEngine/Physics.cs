@@ -443,13 +443,16 @@ namespace UnityEngine
                     }
                 }
             }
-            var exits = touching.Where(p => !now.ContainsKey(p.Key)).Select(p => (p.Value, "Exit")).ToList();
+            // As in Unity, a pair ends with no Exit message when a side was disabled, deactivated or destroyed.
+            var exits = touching.Where(p => !now.ContainsKey(p.Key) && Live(p.Value.a) && Live(p.Value.b)).Select(p => (p.Value, "Exit")).ToList();
             touching = now;
 
             var index = new Dictionary<Collider, int>();
             for (int i = 0; i < n; i++) index[colliders[i]] = i;
             foreach (var (c, kind) in exits.Concat(events)) Dispatch(c, kind, index, shapes);
         }
+
+        static bool Live(Collider c) => c != null && c.enabled && c.gameObject.activeInHierarchy;
 
         static void Dispatch(Contact c, string kind, Dictionary<Collider, int> index, Shape[] shapes)
         {
