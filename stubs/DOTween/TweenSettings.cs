@@ -119,11 +119,6 @@ namespace DG.Tweening
             if (t != null) t.KillNow(complete);
         }
 
-        public static void Complete(this Tween t)
-        {
-            if (t != null) t.CompleteNow();
-        }
-
         public static T Play<T>(this T t) where T : Tween
         {
             if (t != null && t.active) t.playing = true;
@@ -139,11 +134,6 @@ namespace DG.Tweening
         public static bool IsActive(this Tween t)
         {
             return t != null && t.active;
-        }
-
-        public static bool IsPlaying(this Tween t)
-        {
-            return t != null && t.active && t.playing && !t.completed;
         }
 
         public static CustomYieldInstruction WaitForCompletion(this Tween t)

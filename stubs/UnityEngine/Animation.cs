@@ -21,9 +21,6 @@ namespace UnityEngine
         /// <summary>Every trigger given to SetTrigger, in order.</summary>
         public IReadOnlyList<string> triggers => triggerLog;
 
-        /// <summary>Whether a trigger is set and not yet reset.</summary>
-        public bool IsTriggerSet(string name) => setTriggers.Contains(name);
-
         public void SetTrigger(string name)
         {
             setTriggers.Add(name);

@@ -8,9 +8,7 @@ namespace UnityEngine
     {
         public static string persistentDataPath { get; private set; }
         public static bool isPlaying => !Engine.EditMode;
-        public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
-        public static string productName => "Game";
 
         public static void Quit()
         {
@@ -63,12 +61,6 @@ namespace UnityEngine
         public static int width { get; private set; }
         public static int height { get; private set; }
         public static FullScreenMode fullScreenMode { get; set; }
-        public static bool fullScreen
-        {
-            get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
 
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {

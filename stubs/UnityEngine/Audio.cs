@@ -28,7 +28,6 @@ namespace UnityEngine
         public float maxDistance = 500f;
         public float dopplerLevel = 1f;
         public float spread;
-        public bool mute;
         public AudioRolloffMode rolloffMode;
         private bool _playing;
         private float _startTime;
@@ -51,15 +50,8 @@ namespace UnityEngine
             _startTime = Time.time;
         }
 
-        public void PlayDelayed(float delay)
-        {
-            _playing = true;
-            _startTime = Time.time + delay;
-        }
-
         public void Stop() => _playing = false;
         public void Pause() => _playing = false;
-        public void UnPause() => _playing = true;
 
         public void PlayOneShot(AudioClip shot, float volumeScale = 1f)
         {

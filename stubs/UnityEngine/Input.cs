@@ -57,8 +57,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool anyKey => current.Count > 0;
-        public static bool anyKeyDown => current.Count > 0 && !previous.IsSupersetOf(current);
 
         public static float GetAxisRaw(string axisName)
         {

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         [SerializeField] private Rigidbody m_ConnectedBody;
         public float breakForce = float.PositiveInfinity;
-        public float breakTorque = float.PositiveInfinity;
         public bool enableCollision;
 
         [NonSerialized] internal bool recorded;

@@ -66,7 +66,6 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule(this);
 
         public bool isPlaying => playing && !paused;
-        public bool isPaused => paused;
         public bool isEmitting => isPlaying && emissionEnabled;
 
         /// <summary>Particles alive: only what Emit added, until Clear.</summary>

@@ -8,12 +8,6 @@ namespace UnityEngine
     {
         Vector3[] positions = new Vector3[2];
 
-        public int positionCount
-        {
-            get => positions.Length;
-            set => Array.Resize(ref positions, Mathf.Max(0, value));
-        }
-
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
 
         public Vector3 GetPosition(int index) => positions[index];

@@ -10,7 +10,6 @@ namespace UnityEngine
         public float intensity = 1f;
         public Color color = Color.white;
         public float range = 10f;
-        public float spotAngle = 30f;
         public LightType type = LightType.Point;
     }
 
@@ -43,10 +42,7 @@ namespace UnityEngine
         public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
         public void SetVector(string property, Vector4 value) => vectors[property] = value;
         public Vector4 GetVector(string property) => vectors.TryGetValue(property, out var v) ? v : default;
-        public bool HasProperty(string property) => colors.ContainsKey(property) || floats.ContainsKey(property) || vectors.ContainsKey(property);
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public static class Shader
@@ -90,18 +86,6 @@ namespace UnityEngine
             set { _material = value; _instanced = true; }
         }
 
-        public Material[] materials
-        {
-            get => new[] { material };
-            set => material = value.Length > 0 ? value[0] : null;
-        }
-
-        public Material[] sharedMaterials
-        {
-            get => new[] { sharedMaterial };
-            set => sharedMaterial = value.Length > 0 ? value[0] : null;
-        }
-
         public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
 
         // Set replaces the stored block with a copy, so a block shared by clones is never changed in place.
@@ -120,7 +104,6 @@ namespace UnityEngine
             else dest.Clear();
         }
 
-        public bool HasPropertyBlock() => _block != null && !_block.isEmpty;
     }
 
     public class MeshRenderer : Renderer { }
@@ -128,8 +111,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
 
         public static Camera main
         {

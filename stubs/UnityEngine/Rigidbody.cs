@@ -175,7 +175,5 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; internal set; }
         public Vector3 impulse { get; internal set; }
         public ContactPoint[] contacts => (ContactPoint[])contacts_.Clone();
-        public int contactCount => contacts_.Length;
-        public ContactPoint GetContact(int index) => contacts_[index];
     }
 }

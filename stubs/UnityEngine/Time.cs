@@ -13,8 +13,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
         public static bool inFixedTimeStep { get; internal set; }
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
 
         internal static void Reset()
         {

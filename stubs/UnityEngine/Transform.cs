@@ -61,7 +61,6 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
         public Matrix4x4 localToWorldMatrix => _parent == null ? Matrix4x4.TRS(_localPosition, _localRotation, _localScale) : _parent.localToWorldMatrix * Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -100,12 +99,6 @@ namespace UnityEngine
             position = pos;
         }
 
-        public void SetLocalPositionAndRotation(Vector3 pos, Quaternion rot)
-        {
-            localRotation = rot;
-            localPosition = pos;
-        }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = _localRotation * Vector3.Scale(_localScale, p) + _localPosition;
@@ -124,8 +117,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)
         {
@@ -147,13 +138,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
@@ -178,11 +162,6 @@ namespace UnityEngine
             foreach (Transform c in children)
                 if (c.name == n) return c;
             return null;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray()) c.SetParent(null);
         }
     }
 }

@@ -38,18 +38,6 @@ namespace UnityEngine
             return names;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= 32)
-            {
-                return "";
-            }
-            lock (s_Lock)
-            {
-                return s_Names[layer] ?? "";
-            }
-        }
-
         // Unknown names get the next free layer from 8 up; -1 when none is left.
         public static int NameToLayer(string layerName)
         {
@@ -78,22 +66,5 @@ namespace UnityEngine
             }
         }
 
-        public static int GetMask(params string[] layerNames)
-        {
-            if (layerNames == null)
-            {
-                throw new ArgumentNullException(nameof(layerNames));
-            }
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 }

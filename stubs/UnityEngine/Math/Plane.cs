@@ -44,16 +44,6 @@ namespace UnityEngine
             return Vector3.Dot(m_Normal, point) + m_Distance;
         }
 
-        public bool GetSide(Vector3 point)
-        {
-            return GetDistanceToPoint(point) > 0f;
-        }
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            return point - m_Normal * GetDistanceToPoint(point);
-        }
-
         // enter is the distance along the ray; negative when the plane is behind, 0 when parallel.
         public bool Raycast(Ray ray, out float enter)
         {

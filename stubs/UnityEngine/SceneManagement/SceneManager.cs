@@ -5,13 +5,11 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex { get; internal set; }
         public string name => Engine.SceneName(buildIndex);
-        public bool IsValid() => buildIndex >= 0;
     }
 
     public static class SceneManager
     {
         public static Scene GetActiveScene() => new Scene { buildIndex = Engine.activeScene };
-        public static int sceneCountInBuildSettings => Engine.SceneCount;
         public static void LoadScene(int sceneBuildIndex) => Engine.RequestLoad(sceneBuildIndex);
         public static void LoadScene(string sceneName) => Engine.RequestLoad(Engine.SceneIndex(sceneName));
     }
