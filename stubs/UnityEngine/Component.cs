@@ -91,6 +91,5 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
 
         public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-
     }
 }

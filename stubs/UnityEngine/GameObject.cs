@@ -140,7 +140,6 @@ namespace UnityEngine
         public static GameObject Find(string name) => Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 
         public static GameObject FindGameObjectWithTag(string tag) => Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

@@ -40,7 +40,6 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
 
-
         public static void Save()
         {
             var lines = new List<string>();

@@ -103,7 +103,6 @@ namespace UnityEngine
             if (_block != null) _block.CopyTo(dest);
             else dest.Clear();
         }
-
     }
 
     public class MeshRenderer : Renderer { }

@@ -65,6 +65,5 @@ namespace UnityEngine
                 return -1;
             }
         }
-
     }
 }
