@@ -10,14 +10,7 @@ public class CinematicToolTests : EngineTest
     /// <summary>The player as the game has it: the CMF walker and a camera child with the CMF camera.</summary>
     static GameObject Player(Vector3 at)
     {
-        var player = new GameObject("Player");
-        player.tag = "Player";
-        player.transform.position = at;
-        player.AddComponent<Rigidbody>();
-        player.AddComponent<CapsuleCollider>();
-        player.AddComponent<Mover>();
-        player.AddComponent<CharacterKeyboardInput>();
-        var walker = player.AddComponent<AdvancedWalkerController>();
+        GameObject player = Walker(at);
         var cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";
         cam.transform.SetParent(player.transform, false);
@@ -25,18 +18,8 @@ public class CinematicToolTests : EngineTest
         cam.AddComponent<Camera>();
         cam.AddComponent<CameraMouseInput>();
         cam.AddComponent<CameraController>();
-        walker.cameraTransform = cam.transform;
+        player.GetComponent<AdvancedWalkerController>().cameraTransform = cam.transform;
         return player;
-    }
-
-    static GameObject Volume(string name, Vector3 at, Vector3 size)
-    {
-        var volume = new GameObject(name);
-        volume.transform.position = at;
-        var box = volume.AddComponent<BoxCollider>();
-        box.size = size;
-        box.isTrigger = true;
-        return volume;
     }
 
     static Transform Point(string name, Vector3 at)
@@ -62,7 +45,7 @@ public class CinematicToolTests : EngineTest
             director.fogTransitionDuration = 0.5f;
             foreach (bool start in new[] { true, false })
             {
-                var relay = Volume(start ? "Fall Start" : "Fall End", new Vector3(0f, start ? 20f : -10f, 0f), new Vector3(6f, 4f, 6f)).AddComponent<FallTriggerRelay>();
+                var relay = Trigger(start ? "Fall Start" : "Fall End", new Vector3(0f, start ? 20f : -10f, 0f), new Vector3(6f, 4f, 6f)).gameObject.AddComponent<FallTriggerRelay>();
                 relay.isStartTrigger = start;
                 relay.director = director;
             }
@@ -157,7 +140,7 @@ public class CinematicToolTests : EngineTest
             ending.giantFoot = foot;
             ending.footStartPoint = Point("Foot Start", new Vector3(0f, 50f, 20f));
             ending.footImpactPoint = impact;
-            Volume("Ending Trigger", new Vector3(0f, 1f, 3f), new Vector3(6f, 2f, 1f)).AddComponent<EndingCutsceneTrigger>().endingCutscene = ending;
+            Trigger("Ending Trigger", new Vector3(0f, 1f, 3f), new Vector3(6f, 2f, 1f)).gameObject.AddComponent<EndingCutsceneTrigger>().endingCutscene = ending;
         });
 
         Engine.KeyDown(KeyCode.W);

@@ -5,9 +5,8 @@ public class MagnetTests : EngineTest
 {
     static GameObject Box(string name, string tag, Vector3 position, Vector3 size)
     {
-        var go = new GameObject(name) { tag = tag };
-        go.transform.position = position;
-        go.AddComponent<BoxCollider>().size = size;
+        GameObject go = GameScene.Solid(name, position, size).gameObject;
+        go.tag = tag;
         return go;
     }
 
@@ -19,14 +18,8 @@ public class MagnetTests : EngineTest
         return rb;
     }
 
-    // A trigger volume on the Ignore Raycast layer, so aim and flight pass through it.
-    static GameObject Trigger(string name, Vector3 position, Vector3 size)
-    {
-        var go = Box(name, "Untagged", position, size);
-        go.GetComponent<BoxCollider>().isTrigger = true;
-        go.layer = 2;
-        return go;
-    }
+    // Trigger volumes go on this layer, so aim and flight pass through them.
+    const int IgnoreRaycast = 2;
 
     // Builds the scene with the game's player, waits for the wake-up, then F1 gives both magnets (F2 charges them too).
     static PlayerMagnetController Begin(System.Action build, bool charge = true, bool give = true)
@@ -34,7 +27,7 @@ public class MagnetTests : EngineTest
         GameObject player = null;
         Engine.Build(() =>
         {
-            Box("Floor", "Concrete", new Vector3(0f, -0.5f, 0f), new Vector3(60f, 1f, 60f));
+            Floor(60f).tag = "Concrete";
             new GameObject("MagnetWorld").AddComponent<MagnetWorld>();
             player = GameScene.Player(Vector3.zero);
             build();
@@ -44,12 +37,6 @@ public class MagnetTests : EngineTest
         if (charge) Tap(KeyCode.F2);
         Run(0.3f);
         return player.GetComponent<PlayerMagnetController>();
-    }
-
-    static void Tap(KeyCode key)
-    {
-        Engine.Tap(key);
-        Engine.Step(Engine.FrameStep);
     }
 
     static void Click(int button)
@@ -143,7 +130,7 @@ public class MagnetTests : EngineTest
         var pmc = Begin(() =>
         {
             Box("Socket Plate", "Concrete", new Vector3(0f, 1.6f, 6f), new Vector3(4f, 4f, 0.5f));
-            slot = Trigger("Slot", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f)).AddComponent<MagnetSlot>();
+            slot = Trigger("Slot", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f), IgnoreRaycast).gameObject.AddComponent<MagnetSlot>();
             slot.snapPoint = new GameObject("Snap Point").transform;
             slot.snapPoint.SetParent(slot.transform, false);
             slot.snapPoint.localRotation = Quaternion.Euler(0f, 180f, 0f);
@@ -168,7 +155,7 @@ public class MagnetTests : EngineTest
         var pmc = Begin(() =>
         {
             Box("Wall", "Metal", new Vector3(0f, 1.6f, 6f), new Vector3(4f, 4f, 0.5f));
-            var toggle = Trigger("Switch", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f)).AddComponent<MagnetTriggerObjectToggle>();
+            var toggle = Trigger("Switch", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f), IgnoreRaycast).gameObject.AddComponent<MagnetTriggerObjectToggle>();
             shown = new GameObject("Lamp On");
             hidden = new GameObject("Lamp Off");
             Engine.Set(toggle, "objectToShow", shown);
@@ -365,7 +352,7 @@ public class MagnetTests : EngineTest
         var pmc = Begin(() =>
         {
             Box("Socket Plate", "Concrete", new Vector3(0f, 1.6f, 6f), new Vector3(4f, 4f, 0.5f));
-            slot = Trigger("Slot", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f)).AddComponent<MagnetSlot>();
+            slot = Trigger("Slot", new Vector3(0f, 1.6f, 5.3f), new Vector3(4f, 4f, 0.8f), IgnoreRaycast).gameObject.AddComponent<MagnetSlot>();
             slot.snapPoint = slot.transform;
         }, charge: false);
 

@@ -27,24 +27,6 @@ public class MechanismTests : EngineTest
         return box;
     }
 
-    // A magnet as the game makes it: tagged, with body, sphere and Magnet; kept out of the way until thrown.
-    static Magnet MakeMagnet()
-    {
-        GameObject go = Make("Magnet", new Vector3(0f, -100f, 0f));
-        go.tag = "Magnet";
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<SphereCollider>().radius = 0.2f;
-        return go.AddComponent<Magnet>();
-    }
-
-    // A magnet as its launch leaves it (Magnet.CompleteAirLaunch): active, flying with the throw's velocity.
-    static void Throw(Magnet magnet, Vector3 from, Vector3 velocity)
-    {
-        magnet.transform.position = from;
-        magnet.Activate();
-        magnet.RigidBody.linearVelocity = velocity;
-    }
-
     // A throw at a target straight along +Z from 3 m short of it, at 12 m/s.
     static void Hit(Magnet magnet, Component target) => Throw(magnet, target.transform.position - new Vector3(0f, 0f, 3f), new Vector3(0f, 0f, 12f));
 
@@ -74,8 +56,8 @@ public class MechanismTests : EngineTest
         Scene(() =>
         {
             lever = MakeLever(Vector3.zero, log);
-            first = MakeMagnet();
-            second = MakeMagnet();
+            first = MagnetWithoutRig();
+            second = MagnetWithoutRig();
         });
         Frame();
         Assert.Equal(new[] { "off" }, log);
@@ -114,7 +96,7 @@ public class MechanismTests : EngineTest
         {
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
             zone = MakeZone(platform, Vector3.zero, 1);
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Frame();
         Hit(magnet, zone);
@@ -171,9 +153,9 @@ public class MechanismTests : EngineTest
             ch.fizzleVFX = Make<ParticleSystem>("Fizzle", Vector3.zero);
             ch.onChargeComplete.AddListener(() => c.log.Add("charged"));
             c.lever.onActivated.AddListener(ch.SendElectricalPulse);
-            c.hitter = MakeMagnet();
-            c.magnet1 = MakeMagnet();
-            c.magnet2 = MakeMagnet();
+            c.hitter = MagnetWithoutRig();
+            c.magnet1 = MagnetWithoutRig();
+            c.magnet2 = MagnetWithoutRig();
         });
         Frame();
         return c;
@@ -229,7 +211,7 @@ public class MechanismTests : EngineTest
             platform.OnReachedBottom = () => log.Add("bottom");
             up = MakeZone(platform, Vector3.zero, 1);
             down = MakeZone(platform, new Vector3(0f, 3f, 0f), -1);
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Frame();
         Hit(magnet, up);
@@ -262,7 +244,7 @@ public class MechanismTests : EngineTest
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
             platform.maxStep = 1;
             up = MakeZone(platform, Vector3.zero, 1);
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Frame();
         Hit(magnet, up);
@@ -286,7 +268,7 @@ public class MechanismTests : EngineTest
             lever = MakeLever(Vector3.zero);
             lever.overrideMagnetHit = true;
             lever.onMagnetHitOverride.AddListener(() => elevator.HitLever(1f));
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Frame();
         Hit(magnet, lever);
@@ -323,7 +305,7 @@ public class MechanismTests : EngineTest
             callUp = MakeLever(new Vector3(3f, 6f, 0f));
             callUp.overrideMagnetHit = true;
             callUp.onMagnetHitOverride.AddListener(() => lift.CallElevatorUp(callUp));
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Frame();
         Hit(magnet, callUp);
@@ -346,35 +328,36 @@ public class MechanismTests : EngineTest
         Assert.Equal(new[] { "off", "off" }, inside);
     }
 
-    static (MovingBucket, HighStrikerGong) BuildHighStriker()
-    {
-        HighStrikerGong gong = Make<HighStrikerGong>("Gong", Vector3.zero);
-        Box(gong);
-        gong.leverPivot = Make("Gong Lever", Vector3.zero, gong.transform).transform;
-        MovingBucket bucket = Make<MovingBucket>("Bucket", new Vector3(5f, 0f, 0f));
-        Transform Point(float y) => Make("Point", new Vector3(5f, y, 0f)).transform;
-        bucket.startPoint = Point(0f);
-        bucket.level1Point = Point(3f);
-        bucket.level2Point = Point(6f);
-        bucket.dropPoints = new[] { Point(4f), Point(2f) };
-        bucket.gong = gong;
-        gong.targetBucket = bucket;
-        return (bucket, gong);
-    }
-
-    [Fact]
-    public void K2_GongComboSendsBucketToTheTop()
+    // The gong and its bucket, with two magnets to throw.
+    static (MovingBucket, HighStrikerGong, Magnet, Magnet) BuildHighStriker()
     {
         MovingBucket bucket = null;
         HighStrikerGong gong = null;
         Magnet left = null, right = null;
         Scene(() =>
         {
-            (bucket, gong) = BuildHighStriker();
-            left = MakeMagnet();
-            right = MakeMagnet();
+            gong = Make<HighStrikerGong>("Gong", Vector3.zero);
+            Box(gong);
+            gong.leverPivot = Make("Gong Lever", Vector3.zero, gong.transform).transform;
+            bucket = Make<MovingBucket>("Bucket", new Vector3(5f, 0f, 0f));
+            Transform Point(float y) => Make("Point", new Vector3(5f, y, 0f)).transform;
+            bucket.startPoint = Point(0f);
+            bucket.level1Point = Point(3f);
+            bucket.level2Point = Point(6f);
+            bucket.dropPoints = new[] { Point(4f), Point(2f) };
+            bucket.gong = gong;
+            gong.targetBucket = bucket;
+            left = MagnetWithoutRig();
+            right = MagnetWithoutRig();
         });
         Frame();
+        return (bucket, gong, left, right);
+    }
+
+    [Fact]
+    public void K2_GongComboSendsBucketToTheTop()
+    {
+        var (bucket, gong, left, right) = BuildHighStriker();
         Hit(left, gong);
         Run(0.2f);
         Hit(right, gong);
@@ -391,16 +374,7 @@ public class MechanismTests : EngineTest
     [Fact]
     public void GongSingleHitClimbsOneLevelAndBusyBucketIgnoresHits()
     {
-        MovingBucket bucket = null;
-        HighStrikerGong gong = null;
-        Magnet left = null, right = null;
-        Scene(() =>
-        {
-            (bucket, gong) = BuildHighStriker();
-            left = MakeMagnet();
-            right = MakeMagnet();
-        });
-        Frame();
+        var (bucket, gong, left, right) = BuildHighStriker();
         Hit(left, gong);
         Run(1.5f);
         Assert.Equal(3f, bucket.transform.position.y, 1);
@@ -427,7 +401,7 @@ public class MechanismTests : EngineTest
             lever = MakeLever(Vector3.zero);
             lever.onActivated.AddListener(gate.OpenGate);
             lever.onDeactivated.AddListener(gate.CloseGate);
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Frame();
         Hit(magnet, lever);
@@ -460,7 +434,7 @@ public class MechanismTests : EngineTest
             lever = MakeLever(Vector3.zero);
             lever.onActivated.AddListener(portcullis.OpenGate);
             lever.onDeactivated.AddListener(portcullis.CloseGate);
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         // The lever's start event closes the closed gate: its gears turn back once.
         Run(1.2f);
@@ -534,7 +508,7 @@ public class MechanismTests : EngineTest
             sh.lever = MakeLever(Vector3.zero);
             sh.lever.overrideMagnetHit = true;
             sh.lever.onMagnetHitOverride.AddListener(sh.door.TryOpen);
-            sh.magnet = MakeMagnet();
+            sh.magnet = MagnetWithoutRig();
         });
         Frame();
         return sh;
@@ -657,7 +631,7 @@ public class MechanismTests : EngineTest
             valve.OnSpinStart.AddListener(pipe.OpenValve);
             valve.OnValveUpdate.AddListener(pipe.SetIntensity);
             valve.OnSpinStop.AddListener(pipe.CloseValve);
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Frame();
         Assert.False(pipe.steamEffect.emission.enabled);
@@ -724,7 +698,7 @@ public class MechanismTests : EngineTest
             weakPoint = Make<BridgeHitZone>("Weak Point", new Vector3(0f, 5f, 0f), bridge.transform);
             Box(weakPoint, 0.5f, false);
             weakPoint.bridgeMainScript = bridge;
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Run(0.5f);
         Assert.False(bridge.isFallen);
@@ -753,7 +727,7 @@ public class MechanismTests : EngineTest
             lever = MakeLever(Vector3.zero);
             lever.onActivated.AddListener(cascade.OpenBridge);
             lever.onDeactivated.AddListener(cascade.CloseBridge);
-            magnet = MakeMagnet();
+            magnet = MagnetWithoutRig();
         });
         Frame();
         Assert.Equal(90f, Pitch(cascade.segments[2]), 1);

@@ -1,32 +1,9 @@
 using System.Linq;
-using CMF;
 using UnityEngine;
 using Xunit;
 
 public class MechanismTwoTests : EngineTest
 {
-    static BoxCollider Solid(string name, Vector3 position, Vector3 size)
-    {
-        var box = new GameObject(name).AddComponent<BoxCollider>();
-        box.transform.position = position;
-        box.size = size;
-        return box;
-    }
-
-    static BoxCollider Trigger(string name, Vector3 position, Vector3 size)
-    {
-        BoxCollider box = Solid(name, position, size);
-        box.isTrigger = true;
-        return box;
-    }
-
-    static Rigidbody Crate(string name, Vector3 position, float size = 0.5f, float mass = 1f)
-    {
-        Rigidbody body = Solid(name, position, Vector3.one * size).gameObject.AddComponent<Rigidbody>();
-        body.mass = mass;
-        return body;
-    }
-
     /// <summary>A prefab asset: kept under an inactive holder, so only its copies live.</summary>
     static GameObject Prefab(Component part)
     {
@@ -39,17 +16,7 @@ public class MechanismTwoTests : EngineTest
     static Rigidbody[] Copies(string name) => Object.FindObjectsOfType<Rigidbody>().Where(b => b.name == name + "(Clone)").ToArray();
 
     /// <summary>The player as the game has it, with its death handler; it walks with the Vertical axis.</summary>
-    static GameObject Player(Vector3 position)
-    {
-        var player = new GameObject("Player") { tag = "Player" };
-        player.transform.position = position;
-        player.AddComponent<Rigidbody>();
-        player.AddComponent<CapsuleCollider>();
-        player.AddComponent<CharacterKeyboardInput>();
-        player.AddComponent<AdvancedWalkerController>();
-        player.AddComponent<PlayerDeathHandler>();
-        return player;
-    }
+    static GameObject Player(Vector3 position) => Walker(position).AddComponent<PlayerDeathHandler>().gameObject;
 
     static void Walk(float axis, float seconds)
     {
@@ -61,19 +28,14 @@ public class MechanismTwoTests : EngineTest
     /// <summary>A magnet in the flight a throw gives it once out of the hand: active, at throw speed.</summary>
     static Magnet Throw(Vector3 from, Vector3 to, float speed = 12.5f)
     {
-        var go = new GameObject("Magnet") { tag = "Magnet" };
-        go.transform.position = from;
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<SphereCollider>().radius = 0.2f;
-        var magnet = go.AddComponent<Magnet>();
-        magnet.Activate();
-        magnet.RigidBody.linearVelocity = (to - from).normalized * speed;
+        Magnet magnet = MagnetWithoutRig();
+        Throw(magnet, from, (to - from).normalized * speed);
         return magnet;
     }
 
     static ConveyorCombined Belt()
     {
-        var belt = Solid("Belt", Vector3.zero, new Vector3(2f, 0.5f, 10f)).gameObject.AddComponent<ConveyorCombined>();
+        var belt = GameScene.Solid("Belt", Vector3.zero, new Vector3(2f, 0.5f, 10f)).gameObject.AddComponent<ConveyorCombined>();
         belt.GetComponent<Rigidbody>().isKinematic = true;
         belt.direction = ConveyorCombined.RelativeDirection.Forward;
         belt.speed = 4f;
@@ -95,7 +57,7 @@ public class MechanismTwoTests : EngineTest
         var buckets = new CoalBucket[2];
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             GameObject coal = Prefab(Crate("Coal", Vector3.zero, 0.3f));
             coal.tag = "Coal";
             puzzle = new GameObject("Puzzle").AddComponent<PachinkoPuzzleManager>();
@@ -137,7 +99,7 @@ public class MechanismTwoTests : EngineTest
         GameObject can = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             var spawner = new GameObject("Spawner").AddComponent<ConveyorSpawner>();
             spawner.transform.position = new Vector3(0f, 2f, 0f);
             can = Prefab(Crate("Can", Vector3.zero));
@@ -202,11 +164,11 @@ public class MechanismTwoTests : EngineTest
             bucket = Bucket(new Vector3(0f, 1f, 0f));
             bucket.requiredCoalAmount = 2;
             // A floor under the left half only: coal on the right falls through.
-            Solid("Bucket Floor", new Vector3(-0.5f, -0.5f, 0f), new Vector3(1f, 1f, 2f));
+            GameScene.Solid("Bucket Floor", new Vector3(-0.5f, -0.5f, 0f), new Vector3(1f, 1f, 2f));
             Crate("Coal", new Vector3(0.5f, 3f, 0f), 0.3f).tag = "Coal";
             Rigidbody two = Crate("Coal", new Vector3(-0.5f, 7f, 0f), 0.3f);
             two.tag = "Coal";
-            Solid("Second Collider", Vector3.zero, Vector3.one * 0.2f).transform.SetParent(two.transform, false);
+            GameScene.Solid("Second Collider", Vector3.zero, Vector3.one * 0.2f).transform.SetParent(two.transform, false);
             two.transform.GetChild(0).tag = "Coal";
             Crate("Coal", new Vector3(-0.5f, 12f, 0f), 0.3f).tag = "Coal";
         });
@@ -229,7 +191,7 @@ public class MechanismTwoTests : EngineTest
             {
                 var body = new GameObject("Body") { tag = tag }.AddComponent<Rigidbody>();
                 body.useGravity = false;
-                Solid("Part", Vector3.zero, Vector3.one).transform.SetParent(body.transform, false);
+                GameScene.Solid("Part", Vector3.zero, Vector3.one).transform.SetParent(body.transform, false);
                 if (tag == "Player") player = body;
                 else crate = body;
             }
@@ -255,7 +217,7 @@ public class MechanismTwoTests : EngineTest
         GameObject player = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             Fan(Vector3.zero);
             crate = Crate("Crate", new Vector3(0.5f, 0.25f, 0f));
             player = Player(new Vector3(0f, 1f, -3f));
@@ -284,7 +246,7 @@ public class MechanismTwoTests : EngineTest
         GameObject player = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             Trigger("Blades", new Vector3(0f, 1f, 2f), Vector3.one).gameObject.AddComponent<LethalFan>();
             player = Player(new Vector3(0f, 1f, 0f));
         });
@@ -300,10 +262,10 @@ public class MechanismTwoTests : EngineTest
         Rigidbody crate = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             IndustrialFan fan = Fan(Vector3.zero);
             crate = Crate("Crate", new Vector3(0f, 0.25f, 0f));
-            var target = Solid("Target", new Vector3(5f, 1f, 0f), Vector3.one).gameObject.AddComponent<ImpactTarget>();
+            var target = GameScene.Solid("Target", new Vector3(5f, 1f, 0f), Vector3.one).gameObject.AddComponent<ImpactTarget>();
             target.OnHit.AddListener(fan.Toggle);
         });
         Run(2f);
@@ -320,7 +282,7 @@ public class MechanismTwoTests : EngineTest
 
     static PistonController Piston(float x, float phase)
     {
-        var piston = Solid("Piston", Vector3.zero, Vector3.one).gameObject.AddComponent<PistonController>();
+        var piston = GameScene.Solid("Piston", Vector3.zero, Vector3.one).gameObject.AddComponent<PistonController>();
         piston.closedPoint = new GameObject("Closed").transform;
         piston.closedPoint.position = new Vector3(x, 4f, 0f);
         piston.openPoint = new GameObject("Open").transform;
@@ -338,7 +300,7 @@ public class MechanismTwoTests : EngineTest
         GameObject player = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             a = Piston(0f, 2f);
             b = Piston(3f, 0.5f);
             player = Player(new Vector3(0f, 1f, -3f));
@@ -387,7 +349,7 @@ public class MechanismTwoTests : EngineTest
         int lowered = 0;
         Scene(() =>
         {
-            piston = Solid("Plate", new Vector3(0f, 1f, 0f), new Vector3(2f, 0.2f, 2f)).gameObject.AddComponent<PhysicalPiston>();
+            piston = GameScene.Solid("Plate", new Vector3(0f, 1f, 0f), new Vector3(2f, 0.2f, 2f)).gameObject.AddComponent<PhysicalPiston>();
             piston.onPistonLowered.AddListener(() => lowered++);
             Crate("Scrap", new Vector3(0f, 2f, 0f), 1f, 30f);
         });
@@ -402,7 +364,7 @@ public class MechanismTwoTests : EngineTest
 
     static HydraulicPress Press()
     {
-        var press = Solid("Press", new Vector3(0f, 4f, 0f), new Vector3(2f, 1f, 2f)).gameObject.AddComponent<HydraulicPress>();
+        var press = GameScene.Solid("Press", new Vector3(0f, 4f, 0f), new Vector3(2f, 1f, 2f)).gameObject.AddComponent<HydraulicPress>();
         press.GetComponent<Rigidbody>().isKinematic = true;
         press.dropDistance = 3f;
         press.waitAtTop = 0.5f;
@@ -417,7 +379,7 @@ public class MechanismTwoTests : EngineTest
         Rigidbody crate = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             press = Press();
             crate = Crate("Crate", new Vector3(0f, 0.8f, 0f), 1.6f);
         });
@@ -467,8 +429,8 @@ public class MechanismTwoTests : EngineTest
         Magnet magnet = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
-            var crusher = Solid("Crusher", new Vector3(0f, 1f, 1f), new Vector3(6f, 2f, 1f)).gameObject.AddComponent<GiantCrusher>();
+            Floor(20f);
+            var crusher = GameScene.Solid("Crusher", new Vector3(0f, 1f, 1f), new Vector3(6f, 2f, 1f)).gameObject.AddComponent<GiantCrusher>();
             crusher.GetComponent<Rigidbody>().useGravity = false;
             crusher.GetComponent<Rigidbody>().mass = 1000f;
             crusher.rotatingCylinder = new GameObject("Cylinder").transform;
@@ -517,7 +479,7 @@ public class MechanismTwoTests : EngineTest
         Rigidbody crate = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             ConveyorCombined belt = Belt();
             crate = Crate("Crate", new Vector3(0f, 0.5f, -4f));
             var button = Trigger("Portal Button", new Vector3(4f, 0.5f, 0f), new Vector3(1.5f, 1f, 1.5f)).gameObject.AddComponent<SimplePortalButton>();
@@ -542,7 +504,7 @@ public class MechanismTwoTests : EngineTest
         VentGrate grate = null;
         Scene(() =>
         {
-            grate = Solid("Grate", new Vector3(0f, 2f, 2f), new Vector3(1f, 1f, 0.1f)).gameObject.AddComponent<VentGrate>();
+            grate = GameScene.Solid("Grate", new Vector3(0f, 2f, 2f), new Vector3(1f, 1f, 0.1f)).gameObject.AddComponent<VentGrate>();
             grate.gameObject.AddComponent<Rigidbody>().isKinematic = true;
         });
 
@@ -559,8 +521,8 @@ public class MechanismTwoTests : EngineTest
         Rigidbody grate = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, -2f), new Vector3(4f, 1f, 4f));
-            BoxCollider solid = Solid("Grate", new Vector3(0f, -0.25f, 1f), new Vector3(2f, 0.5f, 2f));
+            GameScene.Solid("Floor", new Vector3(0f, -0.5f, -2f), new Vector3(4f, 1f, 4f));
+            BoxCollider solid = GameScene.Solid("Grate", new Vector3(0f, -0.25f, 1f), new Vector3(2f, 0.5f, 2f));
             BoxCollider zone = solid.gameObject.AddComponent<BoxCollider>();
             zone.isTrigger = true;
             zone.center = new Vector3(0f, 0.75f, 0f);
@@ -605,7 +567,7 @@ public class MechanismTwoTests : EngineTest
         FloorButton button = null;
         Scene(() =>
         {
-            Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f));
+            Floor(20f);
             button = Trigger("Button", new Vector3(0f, 0.5f, 0f), new Vector3(2f, 1f, 2f)).gameObject.AddComponent<FloorButton>();
             button.minMass = 5f;
             Crate("Light", new Vector3(-0.5f, 2f, 0f), 0.5f, 4f);

@@ -6,25 +6,11 @@ using static WorldButton.ButtonType;
 
 public class MenuControlTests : EngineTest
 {
-    static void LoadMenu()
-    {
-        Engine.AddScene("MainMenu", MenuScene.Build);
-        Engine.AddScene("TheGame", () => { });
-        Engine.LoadScene("MainMenu");
-    }
-
     // A relaunch from the same data folder: a fresh engine and a fresh menu scene.
     static void Relaunch()
     {
         Engine.Reset(Application.persistentDataPath);
         LoadMenu();
-        Frame();
-    }
-
-    static void Click(WorldButton.ButtonType type)
-    {
-        Engine.SetMousePosition(MenuScene.ScreenPointOf(type));
-        Engine.Click(0);
         Frame();
     }
 

@@ -3,20 +3,6 @@ using Xunit;
 
 public class MenuTests : EngineTest
 {
-    static void LoadMenu()
-    {
-        Engine.AddScene("MainMenu", MenuScene.Build);
-        Engine.AddScene("TheGame", () => { });
-        Engine.LoadScene("MainMenu");
-    }
-
-    static void Click(WorldButton.ButtonType type)
-    {
-        Engine.SetMousePosition(MenuScene.ScreenPointOf(type));
-        Engine.Click(0);
-        Engine.Step(Engine.FrameStep);
-    }
-
     static float PivotYaw => GameObject.Find("Console Pivot").transform.eulerAngles.y;
 
     [Fact]

@@ -10,7 +10,7 @@ public class PlayerTests : EngineTest
         GameObject player = null;
         Scene(() =>
         {
-            GameScene.Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
+            Floor();
             player = GameScene.Player(Vector3.zero);
             more?.Invoke(player);
         });
@@ -174,9 +174,7 @@ public class PlayerTests : EngineTest
     {
         GameObject player = AwakePlayer(_ =>
         {
-            BoxCollider zone = GameScene.Solid("KillZone", new Vector3(0f, 1f, 3f), new Vector3(2f, 2f, 1f));
-            zone.isTrigger = true;
-            zone.gameObject.AddComponent<KillZone>();
+            Trigger("KillZone", new Vector3(0f, 1f, 3f), new Vector3(2f, 2f, 1f)).gameObject.AddComponent<KillZone>();
             GameScene.Solid("Fan Blades", new Vector3(3f, 1f, 0f), new Vector3(1f, 2f, 2f)).gameObject.AddComponent<LethalFan>();
         });
         var walker = player.GetComponent<AdvancedWalkerController>();

@@ -164,11 +164,7 @@ public class SaveTests : EngineTest
         Engine.AddScene("MainMenu", () => { });
         Engine.AddScene("TheGame", () =>
         {
-            var pit = new GameObject("Pit").AddComponent<BoxCollider>();
-            pit.isTrigger = true;
-            pit.size = new Vector3(10f, 1f, 10f);
-            pit.transform.position = new Vector3(0f, -4f, 0f);
-            pit.gameObject.AddComponent<LevelExitManager>();
+            Trigger("Pit", new Vector3(0f, -4f, 0f), new Vector3(10f, 1f, 10f)).gameObject.AddComponent<LevelExitManager>();
             var player = new GameObject("Player") { tag = "Player" };
             player.AddComponent<Rigidbody>();
             player.AddComponent<CapsuleCollider>();
@@ -197,9 +193,7 @@ public class SaveTests : EngineTest
     /// <summary>A lever on a wide wall panel in front of the player, worked with F.</summary>
     static Lever LeverPanel()
     {
-        var panel = new GameObject("Lever Panel").AddComponent<BoxCollider>();
-        panel.size = new Vector3(6f, 1f, 0.1f);
-        panel.transform.position = new Vector3(0f, 1.6f, 1.5f);
+        var panel = GameScene.Solid("Lever Panel", new Vector3(0f, 1.6f, 1.5f), new Vector3(6f, 1f, 0.1f));
         var lever = new GameObject("Lever").AddComponent<Lever>();
         lever.transform.SetParent(panel.transform, false);
         lever.handle = lever.transform;
@@ -217,17 +211,7 @@ public class SaveTests : EngineTest
 
     static void Item(int id, Vector3 position)
     {
-        var box = new GameObject("Item " + id).AddComponent<BoxCollider>();
-        box.isTrigger = true;
-        box.size = new Vector3(0.4f, 0.4f, 0.4f);
-        box.transform.position = position;
-        box.gameObject.AddComponent<CollectibleItem>().collectibleID = id;
-    }
-
-    static void Press(KeyCode key)
-    {
-        Engine.Tap(key);
-        Frame();
+        Trigger("Item " + id, position, new Vector3(0.4f, 0.4f, 0.4f)).gameObject.AddComponent<CollectibleItem>().collectibleID = id;
     }
 
     static void WalkUntilGone(KeyCode key, string name)
@@ -251,18 +235,18 @@ public class SaveTests : EngineTest
         Engine.LoadScene("TheGame");
         GameObject player = GameObject.FindGameObjectWithTag("Player");
         Assert.True(GameScene.WakeUp(player));
-        Press(KeyCode.F);
+        Tap(KeyCode.F);
         WalkUntilGone(KeyCode.D, "Item 1");
-        Press(KeyCode.F6);
+        Tap(KeyCode.F6);
         Vector3 saved = player.transform.position;
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "quicksave.json")));
 
         // The world changes: the lever goes off, the player walks on and takes the second item.
-        Press(KeyCode.F);
+        Tap(KeyCode.F);
         Assert.False(Object.FindObjectOfType<Lever>().isOn);
         WalkUntilGone(KeyCode.A, "Item 2");
 
-        Press(KeyCode.F9);
+        Tap(KeyCode.F9);
         Run(0.2f);
         player = GameObject.FindGameObjectWithTag("Player");
         Assert.True(Vector3.Distance(saved, player.transform.position) < 0.05f);
@@ -302,19 +286,19 @@ public class SaveTests : EngineTest
         Assert.True(GameScene.WakeUp(player));
 
         // Without a save file F9 leaves the scene as it is.
-        Press(KeyCode.F9);
+        Tap(KeyCode.F9);
         Assert.True(player != null);
 
         // Working the machine makes it the checkpoint and saves; the load picks that room, not the
         // farther one of the same name.
-        Press(KeyCode.F);
-        Press(KeyCode.F9);
+        Tap(KeyCode.F);
+        Tap(KeyCode.F9);
         Run(0.2f);
         Assert.True(player == null);
         Assert.Equal(2f, Object.FindObjectOfType<PlayerDeathHandler>().currentRoom.transform.position.z);
 
         // A death after the load puts the room's objects back where they were on load.
-        Press(KeyCode.R);
+        Tap(KeyCode.R);
         Run(2f);
         Assert.Equal(new Vector3(3f, 0.5f, 3f), GameObject.Find("Crate").transform.position);
     }
@@ -322,7 +306,7 @@ public class SaveTests : EngineTest
     // The lever starts a gate, a lift, the god door, the bridge's fall and the steam on the ice.
     static void MechanismScene()
     {
-        GameScene.Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
+        Floor();
         var save = new GameObject("SaveManager").AddComponent<SaveManager>();
         GameScene.Player(Vector3.zero);
         var lever = LeverPanel();
@@ -372,15 +356,15 @@ public class SaveTests : EngineTest
         Engine.AddScene("TheGame", MechanismScene);
         Engine.LoadScene("TheGame");
         Assert.True(GameScene.WakeUp(GameObject.FindGameObjectWithTag("Player")));
-        Press(KeyCode.F1);
-        Press(KeyCode.F2);
-        Press(KeyCode.F);
+        Tap(KeyCode.F1);
+        Tap(KeyCode.F2);
+        Tap(KeyCode.F);
         Run(3f);
-        Press(KeyCode.F6);
+        Tap(KeyCode.F6);
         float iceHealth = Object.FindObjectOfType<IceTarget>().CurrentHealth;
         Assert.InRange(iceHealth, 1f, 99f);
 
-        Press(KeyCode.F9);
+        Tap(KeyCode.F9);
         Run(0.1f);
         var magnets = Object.FindObjectOfType<PlayerMagnetController>();
         Assert.True(magnets.HasLeft && magnets.HasRight && magnets.LeftMagnet.isCharged && magnets.RightMagnet.isCharged);

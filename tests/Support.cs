@@ -1,4 +1,5 @@
 using System;
+using CMF;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -20,4 +21,78 @@ public abstract class EngineTest : IDisposable
     protected static void Scene(Action build) => Engine.Build(build);
 
     protected static string ActiveScene => SceneManager.GetActiveScene().name;
+
+    /// <summary>A key tapped, and a frame.</summary>
+    protected static void Tap(KeyCode key)
+    {
+        Engine.Tap(key);
+        Frame();
+    }
+
+    /// <summary>The menu scene loaded, with an empty game scene to go to.</summary>
+    protected static void LoadMenu()
+    {
+        Engine.AddScene("MainMenu", MenuScene.Build);
+        Engine.AddScene("TheGame", () => { });
+        Engine.LoadScene("MainMenu");
+    }
+
+    /// <summary>A click on the menu console's button of that type, and a frame.</summary>
+    protected static void Click(WorldButton.ButtonType type)
+    {
+        Engine.SetMousePosition(MenuScene.ScreenPointOf(type));
+        Engine.Click(0);
+        Frame();
+    }
+
+    /// <summary>A square floor of that width with its top at y = 0.</summary>
+    protected static BoxCollider Floor(float width = 50f) => GameScene.Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(width, 1f, width));
+
+    /// <summary>A static trigger box (on the given layer).</summary>
+    protected static BoxCollider Trigger(string name, Vector3 center, Vector3 size, int layer = 0)
+    {
+        BoxCollider box = GameScene.Solid(name, center, size);
+        box.isTrigger = true;
+        box.gameObject.layer = layer;
+        return box;
+    }
+
+    /// <summary>A loose box, a cube of that size.</summary>
+    protected static Rigidbody Crate(string name, Vector3 center, float size = 0.5f, float mass = 1f)
+    {
+        Rigidbody body = GameScene.Solid(name, center, Vector3.one * size).gameObject.AddComponent<Rigidbody>();
+        body.mass = mass;
+        return body;
+    }
+
+    /// <summary>A bare player tagged "Player": the CMF walker with keyboard input on a body and a capsule around the position.</summary>
+    protected static GameObject Walker(Vector3 position)
+    {
+        var player = new GameObject("Player") { tag = "Player" };
+        player.transform.position = position;
+        player.AddComponent<Rigidbody>();
+        player.AddComponent<CapsuleCollider>();
+        player.AddComponent<Mover>();
+        player.AddComponent<CharacterKeyboardInput>();
+        player.AddComponent<AdvancedWalkerController>();
+        return player;
+    }
+
+    /// <summary>A magnet without the player's rig: tagged, with body, sphere and Magnet; kept out of the way until thrown.</summary>
+    protected static Magnet MagnetWithoutRig(float radius = 0.2f)
+    {
+        var go = new GameObject("Magnet") { tag = "Magnet" };
+        go.transform.position = new Vector3(0f, -100f, 0f);
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<SphereCollider>().radius = radius;
+        return go.AddComponent<Magnet>();
+    }
+
+    /// <summary>A magnet as its launch leaves it (Magnet.CompleteAirLaunch): active, flying with the throw's velocity.</summary>
+    protected static void Throw(Magnet magnet, Vector3 from, Vector3 velocity)
+    {
+        magnet.transform.position = from;
+        magnet.Activate();
+        magnet.RigidBody.linearVelocity = velocity;
+    }
 }

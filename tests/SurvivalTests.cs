@@ -9,27 +9,15 @@ using Xunit;
 
 public class SurvivalTests : EngineTest
 {
-    static void Floor()
+    /// <summary>The bare walker with its capsule's feet at the transform, vitals and the death handler.</summary>
+    static PlayerVitals WalkerWithVitals(Vector3 position)
     {
-        var floor = new GameObject("Floor").AddComponent<BoxCollider>();
-        floor.size = new Vector3(50f, 1f, 50f);
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
-    }
-
-    /// <summary>A bare player: the walker on a capsule (feet at the transform), vitals and the death handler.</summary>
-    static PlayerVitals Walker(Vector3 position)
-    {
-        var player = new GameObject("Player") { tag = "Player" };
-        player.transform.position = position;
-        player.AddComponent<Rigidbody>();
-        var capsule = player.AddComponent<CapsuleCollider>();
+        GameObject player = Walker(position);
+        var capsule = player.GetComponent<CapsuleCollider>();
         capsule.center = new Vector3(0f, 1f, 0f);
-        capsule.height = 2f;
         capsule.radius = 0.4f;
-        player.AddComponent<Mover>();
-        player.AddComponent<CharacterKeyboardInput>();
         var vitals = player.AddComponent<PlayerVitals>();
-        vitals.movementController = player.AddComponent<AdvancedWalkerController>();
+        vitals.movementController = player.GetComponent<AdvancedWalkerController>();
         player.AddComponent<PlayerDeathHandler>();
         return vitals;
     }
@@ -52,16 +40,24 @@ public class SurvivalTests : EngineTest
         Engine.KeyUp(key);
     }
 
-    [Fact]
-    public void P6_HeatZoneBurnsThenHealthRegenerates()
+    // The walker on the floor before a temperature zone 5 m ahead, and what else the test adds to the scene.
+    static PlayerVitals BeforeTemperatureZone(float center, float edge, System.Action<PlayerVitals> more = null)
     {
         PlayerVitals vitals = null;
         Scene(() =>
         {
             Floor();
-            vitals = Walker(Vector3.zero);
-            TemperatureZone(new Vector3(0f, 0f, 5f), 200f, 100f);
+            vitals = WalkerWithVitals(Vector3.zero);
+            TemperatureZone(new Vector3(0f, 0f, 5f), center, edge);
+            more?.Invoke(vitals);
         });
+        return vitals;
+    }
+
+    [Fact]
+    public void P6_HeatZoneBurnsThenHealthRegenerates()
+    {
+        PlayerVitals vitals = BeforeTemperatureZone(200f, 100f);
         Hold(KeyCode.W, () => vitals.transform.position.z > 5f);
         Run(3f);
         Assert.True(vitals.currentTemp > 150f);
@@ -80,13 +76,7 @@ public class SurvivalTests : EngineTest
     [Fact]
     public void P6_ColdZoneSlowsTheWalkerAndKills()
     {
-        PlayerVitals vitals = null;
-        Scene(() =>
-        {
-            Floor();
-            vitals = Walker(Vector3.zero);
-            TemperatureZone(new Vector3(0f, 0f, 5f), -60f, -40f);
-        });
+        PlayerVitals vitals = BeforeTemperatureZone(-60f, -40f);
         var walker = vitals.GetComponent<AdvancedWalkerController>();
         Hold(KeyCode.W, () => vitals.transform.position.z > 5f);
         Run(2f);
@@ -108,7 +98,7 @@ public class SurvivalTests : EngineTest
         Scene(() =>
         {
             Floor();
-            vitals = Walker(new Vector3(3f, 0f, 0f));
+            vitals = WalkerWithVitals(new Vector3(3f, 0f, 0f));
             var zone = new GameObject("Hypothermia Zone").AddComponent<HypothermiaManualZone>();
             zone.GetComponent<BoxCollider>().size = new Vector3(10f, 4f, 10f);
             zone.transform.position = new Vector3(0f, 0f, 10f);
@@ -131,18 +121,14 @@ public class SurvivalTests : EngineTest
     [Fact]
     public void P6_NeedlesWarningAndVignettesFollowVitals()
     {
-        PlayerVitals vitals = null;
         DynamicVignette vignette = null;
         HUDVisuals hud = null;
-        Scene(() =>
+        PlayerVitals vitals = BeforeTemperatureZone(200f, 100f, player =>
         {
-            Floor();
-            vitals = Walker(Vector3.zero);
-            TemperatureZone(new Vector3(0f, 0f, 5f), 200f, 100f);
             var camera = new GameObject("Camera");
-            camera.transform.SetParent(vitals.transform, false);
+            camera.transform.SetParent(player.transform, false);
             vignette = camera.AddComponent<DynamicVignette>();
-            vignette.vitals = vitals;
+            vignette.vitals = player;
             vignette.shakeTransform = camera.transform;
             vignette.globalLowPass = camera.AddComponent<AudioLowPassFilter>();
             vignette.globalVolume = camera.AddComponent<Volume>();
@@ -152,7 +138,7 @@ public class SurvivalTests : EngineTest
             vignette.heatImg = new GameObject("Heat").AddComponent<Image>();
             vignette.coldImg = new GameObject("Cold").AddComponent<Image>();
             hud = new GameObject("HUD").AddComponent<HUDVisuals>();
-            hud.playerVitals = vitals;
+            hud.playerVitals = player;
             hud.tempNeedle = new GameObject("Temp Needle").transform;
             hud.healthNeedle = new GameObject("Health Needle").transform;
             hud.warningLight = new GameObject("Warning").AddComponent<Light>();
@@ -188,7 +174,7 @@ public class SurvivalTests : EngineTest
         {
             var zone = TemperatureZone(Vector3.zero, 120f, 20f);
             zone.GetComponent<BoxCollider>().size = new Vector3(10f, 10f, 10f);
-            vitals = Walker(position);
+            vitals = WalkerWithVitals(position);
         });
         Run(0.1f);
         return Engine.Get<float>(vitals, "targetTemp");
@@ -203,16 +189,6 @@ public class SurvivalTests : EngineTest
         Assert.Equal(20f, ZoneTemperatureAt(new Vector3(0f, 0f, 5.2f)), 3);
     }
 
-    static GameObject MagnetBody(string name, Vector3 position)
-    {
-        var magnet = new GameObject(name) { tag = "Magnet" };
-        magnet.transform.position = position;
-        magnet.AddComponent<Rigidbody>();
-        magnet.AddComponent<SphereCollider>().radius = 0.25f;
-        magnet.AddComponent<Magnet>();
-        return magnet;
-    }
-
     [Fact]
     public void P10_WalkerCollectsAndLightsItsHudSlot()
     {
@@ -222,7 +198,7 @@ public class SurvivalTests : EngineTest
         Scene(() =>
         {
             Floor();
-            vitals = Walker(Vector3.zero);
+            vitals = WalkerWithVitals(Vector3.zero);
             hud = new GameObject("HUD").AddComponent<HUDVisuals>();
             for (int i = 0; i < hud.collectibleButtons.Length; i++)
                 hud.collectibleButtons[i] = new GameObject("Slot " + i).AddComponent<MeshRenderer>();
@@ -233,7 +209,7 @@ public class SurvivalTests : EngineTest
             item.collectibleID = 3;
             item.loopSound = new AudioClip("hum", 2f);
             // A magnet resting in it does not collect it.
-            MagnetBody("Magnet", item.transform.position);
+            MagnetWithoutRig(0.25f).transform.position = item.transform.position;
         });
         Run(0.5f);
         Assert.True(item != null);
@@ -249,7 +225,7 @@ public class SurvivalTests : EngineTest
 
     static GameObject Rig(Vector3 position)
     {
-        GameScene.Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(50f, 1f, 50f));
+        Floor();
         return GameScene.Player(position);
     }
 
@@ -315,12 +291,12 @@ public class SurvivalTests : EngineTest
         Assert.Equal(2, fired);
     }
 
-    static Rigidbody Crate(Vector3 position)
+    static Rigidbody PickableCrate(Vector3 position)
     {
-        var crate = GameScene.Solid("Crate", position, new Vector3(0.8f, 0.8f, 0.8f)).gameObject;
-        crate.AddComponent<PickableItem>();
-        crate.AddComponent<ResettableObject>();
-        return crate.AddComponent<Rigidbody>();
+        Rigidbody crate = Crate("Crate", position, 0.8f);
+        crate.gameObject.AddComponent<PickableItem>();
+        crate.gameObject.AddComponent<ResettableObject>();
+        return crate;
     }
 
     [Fact]
@@ -332,7 +308,7 @@ public class SurvivalTests : EngineTest
         {
             player = Rig(Vector3.zero);
             GameScene.Solid("Pedestal", new Vector3(0f, 0.5f, 3f), Vector3.one);
-            crate = Crate(new Vector3(0f, 1.4f, 3f));
+            crate = PickableCrate(new Vector3(0f, 1.4f, 3f));
         });
         var pickup = player.GetComponentInChildren<PickupController2>();
         Transform hold = Engine.Get<Transform>(pickup, "holdArea");
@@ -390,7 +366,7 @@ public class SurvivalTests : EngineTest
             new GameObject("SaveManager").AddComponent<SaveManager>();
             first = GameScene.Machine("Machine A", new Vector3(0f, 1.6f, 6f), new Vector3(0f, 0f, 4f));
             second = GameScene.Machine("Machine B", new Vector3(3.5f, 1.6f, 2f), new Vector3(3.5f, 0f, 0f));
-            crate = Crate(new Vector3(-3f, 0.4f, 3f));
+            crate = PickableCrate(new Vector3(-3f, 0.4f, 3f));
             first.objectsToReset.Add(crate.GetComponent<ResettableObject>());
         });
         var magnets = player.GetComponent<PlayerMagnetController>();
@@ -430,13 +406,11 @@ public class SurvivalTests : EngineTest
             player = Rig(Vector3.zero);
             room = GameScene.Machine("Machine", new Vector3(0f, 1.6f, 2f), new Vector3(-4f, 0f, -1f));
             GameScene.Solid("Pedestal", new Vector3(3.5f, 0.5f, 3f), Vector3.one);
-            crate = Crate(new Vector3(3.5f, 1.4f, 3f));
+            crate = PickableCrate(new Vector3(3.5f, 1.4f, 3f));
             room.objectsToReset.Add(crate.GetComponent<ResettableObject>());
             GameScene.Solid("Wall", new Vector3(0f, 2f, 12f), new Vector3(30f, 4f, 1f));
             TemperatureZone(new Vector3(3.5f, 0f, -5f), 300f, 300f);
-            var kill = GameScene.Solid("Kill Zone", new Vector3(3.5f, 1f, -5f), new Vector3(4f, 2f, 1f));
-            kill.isTrigger = true;
-            kill.gameObject.AddComponent<KillZone>();
+            Trigger("Kill Zone", new Vector3(3.5f, 1f, -5f), new Vector3(4f, 2f, 1f)).gameObject.AddComponent<KillZone>();
         });
         var magnets = player.GetComponent<PlayerMagnetController>();
         var vitals = player.GetComponent<PlayerVitals>();
@@ -488,7 +462,7 @@ public class SurvivalTests : EngineTest
         Scene(() =>
         {
             Floor();
-            vitals = Walker(Vector3.zero);
+            vitals = WalkerWithVitals(Vector3.zero);
             vitals.gameObject.AddComponent<PlayerCrushDetector>();
             vitals.GetComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
             // Free height through the capsule centre (1 m up): 1.7 m under the first slab, 1.5 m under the second.
