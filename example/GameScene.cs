@@ -201,7 +201,8 @@ public static class GameScene
         return player;
     }
 
-    static Transform Child(Transform parent, string name, Vector3 localPosition)
+    /// <summary>An empty child at a local position.</summary>
+    public static Transform Child(Transform parent, string name, Vector3 localPosition)
     {
         var t = new GameObject(name).transform;
         t.SetParent(parent, false);

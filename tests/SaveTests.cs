@@ -201,14 +201,6 @@ public class SaveTests : EngineTest
         return lever;
     }
 
-    static Transform Part(string name, Transform parent, Vector3 localPosition)
-    {
-        var t = new GameObject(name).transform;
-        t.SetParent(parent, false);
-        t.localPosition = localPosition;
-        return t;
-    }
-
     static void Item(int id, Vector3 position)
     {
         Trigger("Item " + id, position, new Vector3(0.4f, 0.4f, 0.4f)).gameObject.AddComponent<CollectibleItem>().collectibleID = id;
@@ -312,19 +304,19 @@ public class SaveTests : EngineTest
         var lever = LeverPanel();
 
         var gate = new GameObject("Gate").AddComponent<MechanicalGate>();
-        gate.leftDoor = Part("Left", gate.transform, Vector3.zero);
-        gate.rightDoor = Part("Right", gate.transform, Vector3.zero);
+        gate.leftDoor = GameScene.Child(gate.transform, "Left", Vector3.zero);
+        gate.rightDoor = GameScene.Child(gate.transform, "Right", Vector3.zero);
         lever.onActivated.AddListener(gate.OpenGate);
 
         var lift = new GameObject("Lift").AddComponent<IndustrialElevator>();
         lift.transform.position = new Vector3(-10f, 0f, 10f);
-        lift.mover = Part("Cab", lift.transform, Vector3.zero);
-        lift.pointA = Part("A", lift.transform, Vector3.zero);
-        lift.pointB = Part("B", lift.transform, new Vector3(0f, 5f, 0f));
+        lift.mover = GameScene.Child(lift.transform, "Cab", Vector3.zero);
+        lift.pointA = GameScene.Child(lift.transform, "A", Vector3.zero);
+        lift.pointB = GameScene.Child(lift.transform, "B", new Vector3(0f, 5f, 0f));
         lever.onActivated.AddListener(lift.GoUp);
 
         save.godDoor = new GameObject("God Door").AddComponent<ShutterDoor>();
-        save.godDoor.blades = new[] { Part("Blade", save.godDoor.transform, Vector3.zero) };
+        save.godDoor.blades = new[] { GameScene.Child(save.godDoor.transform, "Blade", Vector3.zero) };
         save.godDoor.claws = new ClawController[0];
         lever.onActivated.AddListener(save.godDoor.TryOpen);
 
