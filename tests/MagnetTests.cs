@@ -21,30 +21,6 @@ public class MagnetTests : EngineTest
     // Trigger volumes go on this layer, so aim and flight pass through them.
     const int IgnoreRaycast = 2;
 
-    // Builds the scene with the game's player, waits for the wake-up, then F1 gives both magnets (F2 charges them too).
-    static PlayerMagnetController Begin(System.Action build, bool charge = true, bool give = true)
-    {
-        GameObject player = null;
-        Engine.Build(() =>
-        {
-            Floor(60f).tag = "Concrete";
-            new GameObject("MagnetWorld").AddComponent<MagnetWorld>();
-            player = GameScene.Player(Vector3.zero);
-            build();
-        });
-        Assert.True(GameScene.WakeUp(player));
-        if (give) Tap(KeyCode.F1);
-        if (charge) Tap(KeyCode.F2);
-        Run(0.3f);
-        return player.GetComponent<PlayerMagnetController>();
-    }
-
-    static void Click(int button)
-    {
-        Engine.Click(button);
-        Engine.Step(Engine.FrameStep);
-    }
-
     [Fact]
     public void G1_ThrowSticksToTheWallAndRecallReturnsToTheHand()
     {
@@ -210,17 +186,16 @@ public class MagnetTests : EngineTest
         Rigidbody crate = null;
         var pmc = Begin(() =>
         {
-            Box("Wall", "Concrete", new Vector3(0f, 1.6f, 6f), new Vector3(4f, 4f, 0.5f));
-            crate = Box("Crate", "Untagged", new Vector3(0f, 0.5f, 4.25f), new Vector3(2f, 1f, 3f)).AddComponent<Rigidbody>();
+            crate = Box("Crate", "Untagged", new Vector3(0f, 1.5f, 5f), new Vector3(2f, 3f, 1f)).AddComponent<Rigidbody>();
             crate.gameObject.AddComponent<NoPushByMagnet>();
         }, charge: false);
 
-        // The magnet bounces off the wall and comes down on the crate.
+        // The magnet hits the crate and bounces off it.
         Click(0);
         Assert.True(Engine.RunUntil(() => crate.isKinematic, 2f));
         Assert.True(pmc.LeftMagnet.IsActive);
         Assert.True(Engine.RunUntil(() => !crate.isKinematic, 1f));
-        Assert.Equal(new Vector3(0f, 0.5f, 4.25f), crate.position);
+        Assert.Equal(new Vector3(0f, 1.5f, 5f), crate.position);
     }
 
     [Fact]

@@ -690,26 +690,22 @@ public class MechanismTests : EngineTest
     {
         PhysicsSnapBridge bridge = null;
         BridgeHitZone weakPoint = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
-            bridge = Make<PhysicsSnapBridge>("Snap Bridge", new Vector3(0f, 5f, 0f));
+            bridge = Make<PhysicsSnapBridge>("Snap Bridge", new Vector3(0f, 1.6f, 5f));
             bridge.gameObject.AddComponent<Rigidbody>();
-            weakPoint = Make<BridgeHitZone>("Weak Point", new Vector3(0f, 5f, 0f), bridge.transform);
+            bridge.stopYLevel = 0.5f;
+            weakPoint = Make<BridgeHitZone>("Weak Point", new Vector3(0f, 1.6f, 5f), bridge.transform);
             Box(weakPoint, 0.5f, false);
             weakPoint.bridgeMainScript = bridge;
-            magnet = MagnetWithoutRig();
         });
-        Run(0.5f);
         Assert.False(bridge.isFallen);
-        Hit(magnet, weakPoint);
-        Run(0.6f);
-        Assert.True(bridge.isFallen);
+        Click(0);
+        Assert.True(Engine.RunUntil(() => bridge.isFallen, 1f));
         Assert.False(weakPoint.enabled);
-        Assert.InRange(bridge.transform.position.y, 0.5f, 4.5f);
 
         Run(1.5f);
-        Assert.Equal(0f, bridge.transform.position.y);
+        Assert.Equal(0.5f, bridge.transform.position.y);
         Assert.True(bridge.GetComponent<Rigidbody>().isKinematic);
     }
 

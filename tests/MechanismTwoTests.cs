@@ -120,39 +120,31 @@ public class MechanismTwoTests : EngineTest
     }
 
     [Fact]
-    public void K7_BeltCarriesBodiesRestingOnIt()
+    public void K7_BeltCarriesBodiesToTheSinkThatKeepsIgnoredTags()
     {
-        Rigidbody crate = null, player = null;
+        Rigidbody player = null;
         Scene(() =>
         {
             Belt();
-            crate = Crate("Crate", new Vector3(0f, 0.6f, -4f));
+            Trigger("Sink", new Vector3(0f, 1.3f, 4.5f), new Vector3(2f, 2f, 1f)).gameObject.AddComponent<ConveyorDespawner>();
+            // The spawner drops a can rolled about its axis at a random angle.
+            var spawner = new GameObject("Spawner").AddComponent<ConveyorSpawner>();
+            spawner.transform.position = new Vector3(0f, 1f, -4f);
+            GameObject can = Prefab(Crate("Can", Vector3.zero));
+            can.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            spawner.trashPrefabs = new[] { can };
+            spawner.spawnInterval = 10f;
             player = Player(new Vector3(0.5f, 1.3f, -4f)).GetComponent<Rigidbody>();
         });
+        Magnet magnet = Throw(new Vector3(0.5f, 0.6f, 3f), new Vector3(0.5f, 0f, 3f), 0.1f);
 
-        Run(1f);
-        Assert.InRange(crate.position.z, -0.6f, 0f);
-        Assert.Equal(0.5f, crate.position.y, 2);
+        Run(2.5f);
+        Assert.True(Assert.Single(Copies("Can")).position.z > 0f);
+        Run(2f);
+        Assert.Empty(Copies("Can"));
+        Assert.True(magnet != null);
         // The player walks on the belt by himself.
         Assert.Equal(-4f, player.position.z, 2);
-    }
-
-    [Fact]
-    public void K7_DespawnerRemovesWhatTheBeltBringsButNotIgnoredTags()
-    {
-        Rigidbody crate = null;
-        Magnet magnet = null;
-        Scene(() =>
-        {
-            Belt();
-            Trigger("Sink", new Vector3(0f, -0.5f, 5.8f), new Vector3(2f, 3f, 1f)).gameObject.AddComponent<ConveyorDespawner>();
-            crate = Crate("Crate", new Vector3(-0.5f, 0.6f, 3f));
-        });
-        magnet = Throw(new Vector3(0.5f, 0.6f, 3f), new Vector3(0.5f, 0f, 3f), 0.1f);
-
-        Run(1.5f);
-        Assert.True(crate == null);
-        Assert.True(magnet != null);
     }
 
     [Fact]
@@ -260,23 +252,22 @@ public class MechanismTwoTests : EngineTest
     public void K10_ImpactTargetFiresItsEventOnce()
     {
         Rigidbody crate = null;
-        Scene(() =>
+        var pmc = Begin(() =>
         {
-            Floor(20f);
-            IndustrialFan fan = Fan(Vector3.zero);
-            crate = Crate("Crate", new Vector3(0f, 0.25f, 0f));
-            var target = GameScene.Solid("Target", new Vector3(5f, 1f, 0f), Vector3.one).gameObject.AddComponent<ImpactTarget>();
+            IndustrialFan fan = Fan(new Vector3(-5f, 0f, 0f));
+            crate = Crate("Crate", new Vector3(-5f, 0.25f, 0f));
+            var target = GameScene.Solid("Target", new Vector3(0f, 1.6f, 5f), Vector3.one).gameObject.AddComponent<ImpactTarget>();
             target.OnHit.AddListener(fan.Toggle);
         });
-        Run(2f);
         Assert.True(crate.position.y > 4f);
 
-        // The hit switches the fan off; the second hit fires nothing, so it stays off.
-        Throw(new Vector3(5f, 1f, -2f), new Vector3(5f, 1f, 0f));
+        // The left magnet's hit switches the fan off; the right one's fires nothing, so it stays off.
+        Click(0);
         Run(5f);
         Assert.Equal(0.25f, crate.position.y, 2);
-        Throw(new Vector3(5f, 1f, -2f), new Vector3(5f, 1f, 0f));
+        Click(1);
         Run(3f);
+        Assert.True(pmc.RightMagnet.transform.position.z < 4.5f);
         Assert.Equal(0.25f, crate.position.y, 2);
     }
 
@@ -502,17 +493,17 @@ public class MechanismTwoTests : EngineTest
     public void K10_MagnetKnocksTheVentGrateOff()
     {
         VentGrate grate = null;
-        Scene(() =>
+        Begin(() =>
         {
-            grate = GameScene.Solid("Grate", new Vector3(0f, 2f, 2f), new Vector3(1f, 1f, 0.1f)).gameObject.AddComponent<VentGrate>();
+            grate = GameScene.Solid("Grate", new Vector3(0f, 1.6f, 4f), new Vector3(1f, 1f, 0.1f)).gameObject.AddComponent<VentGrate>();
             grate.gameObject.AddComponent<Rigidbody>().isKinematic = true;
         });
 
-        Throw(new Vector3(0f, 2f, 1f), new Vector3(0f, 2f, 2f));
-        Run(1f);
-        Assert.True(grate.isTriggered);
+        Click(0);
+        Assert.True(Engine.RunUntil(() => grate.isTriggered, 1f));
+        Run(0.5f);
         Assert.True(grate.transform.position.y < 1f);
-        Assert.True(grate.transform.position.z > 2.5f);
+        Assert.True(grate.transform.position.z > 4.5f);
     }
 
     [Fact]

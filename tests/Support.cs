@@ -45,6 +45,31 @@ public abstract class EngineTest : IDisposable
         Frame();
     }
 
+    // Builds the scene with the game's player, waits for the wake-up, then F1 gives both magnets (F2 charges them too).
+    protected static PlayerMagnetController Begin(Action build, bool charge = true, bool give = true)
+    {
+        GameObject player = null;
+        Engine.Build(() =>
+        {
+            Floor(60f).tag = "Concrete";
+            new GameObject("MagnetWorld").AddComponent<MagnetWorld>();
+            player = GameScene.Player(Vector3.zero);
+            build();
+        });
+        Assert.True(GameScene.WakeUp(player));
+        if (give) Tap(KeyCode.F1);
+        if (charge) Tap(KeyCode.F2);
+        Run(0.3f);
+        return player.GetComponent<PlayerMagnetController>();
+    }
+
+    /// <summary>A click of that mouse button, and a frame.</summary>
+    protected static void Click(int button)
+    {
+        Engine.Click(button);
+        Frame();
+    }
+
     /// <summary>A square floor of that width with its top at y = 0.</summary>
     protected static BoxCollider Floor(float width = 50f) => GameScene.Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(width, 1f, width));
 

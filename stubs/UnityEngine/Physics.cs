@@ -240,6 +240,12 @@ namespace UnityEngine
                 if (!solids.TryGetValue(rb, out var list)) solids[rb] = list = new List<Collider>();
                 list.Add(c);
             }
+            var noCollision = new HashSet<PairKey>();
+            List<Joint> joints = Engine.Components<Joint>().Where(j => j.gameObject.activeInHierarchy).ToList();
+            foreach (Joint j in joints)
+                if (!j.enableCollision && j.connectedBody != null) noCollision.Add(new PairKey(j.Body, j.connectedBody));
+            // As in Unity, the pairs that overlap at the start of the step are reported.
+            Dictionary<PairKey, Contact> atStart = Touching(colliders, attached, noCollision, out _);
 
             foreach (Rigidbody rb in bodies)
             {
@@ -269,15 +275,9 @@ namespace UnityEngine
             var supports = colliders.Where(c => !c.isTrigger).Select(c => new Placed(c)).ToList();
             foreach (var pair in before) Land(pair.Key, pair.Value, solids[pair.Key], supports);
 
-            var noCollision = new HashSet<PairKey>();
-            foreach (Joint j in Engine.Components<Joint>())
-            {
-                if (!j.gameObject.activeInHierarchy) continue;
-                HoldJoint(j);
-                if (!j.enableCollision && j.connectedBody != null) noCollision.Add(new PairKey(j.Body, j.connectedBody));
-            }
+            foreach (Joint j in joints) HoldJoint(j);
 
-            FindContacts(colliders, attached, noCollision);
+            FindContacts(colliders, attached, noCollision, atStart);
         }
 
         static Bounds Union(List<Collider> list)
@@ -400,10 +400,11 @@ namespace UnityEngine
             return c is CharacterController cc ? cc.velocity : Vector3.zero;
         }
 
-        static void FindContacts(List<Collider> colliders, Dictionary<Collider, Rigidbody> attached, HashSet<PairKey> noCollision)
+        // The pairs that touch as the colliders stand now.
+        static Dictionary<PairKey, Contact> Touching(List<Collider> colliders, Dictionary<Collider, Rigidbody> attached, HashSet<PairKey> noCollision, out Shape[] shapes)
         {
             int n = colliders.Count;
-            var shapes = new Shape[n];
+            shapes = new Shape[n];
             var lo = new Vector3[n];
             var hi = new Vector3[n];
             var movers = new bool[n];
@@ -418,7 +419,6 @@ namespace UnityEngine
             }
 
             var now = new Dictionary<PairKey, Contact>();
-            var events = new List<(Contact c, string kind)>();
             for (int i = 0; i < n; i++)
             {
                 if (!movers[i]) continue;
@@ -432,15 +432,26 @@ namespace UnityEngine
                     bool trigger = ca.isTrigger || cb.isTrigger;
                     if (!trigger && (!Dynamic(ra) && !Dynamic(rb) || ra != null && rb != null && noCollision.Contains(new PairKey(ra, rb)))) continue;
                     if (Ignored(ca, cb) || !Shape.Overlap(shapes[i], shapes[j], trigger ? 0f : ContactOffset)) continue;
-                    var key = new PairKey(ca, cb);
-                    var contact = new Contact { a = ca, b = cb, ra = ra, rb = rb, trigger = trigger, relativeVelocity = VelocityOf(cb, rb) - VelocityOf(ca, ra) };
-                    now[key] = contact;
-                    if (touching.TryGetValue(key, out Contact old) && old.trigger == trigger) events.Add((contact, "Stay"));
-                    else
-                    {
-                        if (old != null) events.Insert(0, (old, "Exit"));
-                        events.Add((contact, "Enter"));
-                    }
+                    now[new PairKey(ca, cb)] = new Contact { a = ca, b = cb, ra = ra, rb = rb, trigger = trigger };
+                }
+            }
+            return now;
+        }
+
+        // Messages for the pairs that touched at the start of the step or touch at its end.
+        static void FindContacts(List<Collider> colliders, Dictionary<Collider, Rigidbody> attached, HashSet<PairKey> noCollision, Dictionary<PairKey, Contact> atStart)
+        {
+            Dictionary<PairKey, Contact> now = Touching(colliders, attached, noCollision, out Shape[] shapes);
+            foreach (var pair in atStart) now.TryAdd(pair.Key, pair.Value);
+            var events = new List<(Contact c, string kind)>();
+            foreach (var (key, contact) in now)
+            {
+                contact.relativeVelocity = VelocityOf(contact.b, contact.rb) - VelocityOf(contact.a, contact.ra);
+                if (touching.TryGetValue(key, out Contact old) && old.trigger == contact.trigger) events.Add((contact, "Stay"));
+                else
+                {
+                    if (old != null) events.Insert(0, (old, "Exit"));
+                    events.Add((contact, "Enter"));
                 }
             }
             // As in Unity, a pair ends with no Exit message when a side was disabled, deactivated or destroyed.
@@ -448,7 +459,7 @@ namespace UnityEngine
             touching = now;
 
             var index = new Dictionary<Collider, int>();
-            for (int i = 0; i < n; i++) index[colliders[i]] = i;
+            for (int i = 0; i < colliders.Count; i++) index[colliders[i]] = i;
             foreach (var (c, kind) in exits.Concat(events)) Dispatch(c, kind, index, shapes);
         }
 
