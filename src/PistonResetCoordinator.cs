@@ -26,8 +26,8 @@ public class PistonResetCoordinator : MonoBehaviour
         // their timing and reset time.
         float cycleLength = firstPiston.activeCycleLength + firstPiston.globalResetTime;
 
-        // Вычисляем время с учетом наибольшего смещения фазы
-        float t = (Time.time + pistons.Max(p => p.phaseOffset)) % cycleLength;
+        // Вычисляем время с учетом наименьшего смещения фазы
+        float t = (Time.time + pistons.Min(p => p.phaseOffset)) % cycleLength;
 
         // Проверяем, все ли поршни в периоде сброса
         bool isGlobalReset = t >= firstPiston.activeCycleLength;

@@ -329,16 +329,18 @@ public class MechanismTwoTests : EngineTest
         Scene(() =>
         {
             var coordinator = new GameObject("Pistons").AddComponent<PistonResetCoordinator>();
-            coordinator.pistons = new[] { Piston(0f, 2f), Piston(3f, 0.5f) };
+            coordinator.pistons = new[] { Piston(0f, 0f), Piston(3f, 0.8f) };
             coordinator.resetClip = clip;
         });
         int Sounds() => Object.FindObjectsOfType<AudioSource>().Count(s => s.clip == clip && s.isPlaying);
 
-        Run(0.1f);
-        Assert.Equal(2, Sounds());
-        Run(2.8f);
+        // Cycles of 3 s ending in the 1 s reset: the second piston is in it from 1.2 s, the first
+        // (still closing) only from 2 s.
+        Run(1.4f);
         Assert.Equal(0, Sounds());
-        Run(0.2f);
+        Run(0.7f);
+        Assert.Equal(2, Sounds());
+        Run(3f);
         Assert.Equal(2, Sounds());
     }
 
