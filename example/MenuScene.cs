@@ -23,9 +23,12 @@ public static class MenuScene
         var trapdoor = new GameObject("Trapdoor").transform;
         trapdoor.position = new Vector3(0f, -1f, 0f);
 
+        // The cap rests at local 0 in its housing; MenuController presses it to buttonPressDepth.
+        var housing = new GameObject("Red Button Housing").transform;
+        housing.SetParent(pivot, false);
+        housing.localPosition = new Vector3(0f, -0.3f, 0.9f);
         var cap = new GameObject("Red Button Cap").transform;
-        cap.SetParent(pivot, false);
-        cap.localPosition = new Vector3(0f, -0.3f, 0.9f);
+        cap.SetParent(housing, false);
 
         var menu = pivot.gameObject.AddComponent<MenuController>();
         menu.consolePivot = pivot;
@@ -137,7 +140,9 @@ public static class MenuScene
         box.size = new Vector3(0.3f, 0.3f, 0.1f);
         var button = go.AddComponent<WorldButton>();
         button.type = type;
-        button.pushDirection = new Vector3(0f, 0f, 0.02f);
+        // Pushed 2 cm into its own face: the face is the side (x or z) the button sits on.
+        Vector3 face = Mathf.Abs(localPos.x) > Mathf.Abs(localPos.z) ? new Vector3(localPos.x, 0f, 0f) : new Vector3(0f, 0f, localPos.z);
+        button.pushDirection = -0.02f * face.normalized;
         return button;
     }
 
