@@ -1,23 +1,11 @@
 // Stand-in for UnityEngine's AnimationCurve and Keyframe: Hermite curve evaluation, for running the game's scripts without Unity.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public struct Keyframe
     {
-        public float time;
-        public float value;
-        public float inTangent;
-        public float outTangent;
-
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-            inTangent = 0f;
-            outTangent = 0f;
-        }
+        public float time, value, inTangent, outTangent;
 
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
@@ -28,93 +16,30 @@ namespace UnityEngine
         }
     }
 
-    [Serializable]
+    // Its keys never change after construction, so copies may share it.
     public class AnimationCurve
     {
-        private readonly List<Keyframe> m_Keys = new List<Keyframe>();
-
-        public AnimationCurve()
-        {
-        }
+        readonly Keyframe[] keys;
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            SetKeys(keys);
-        }
-
-        public Keyframe[] keys
-        {
-            get { return m_Keys.ToArray(); }
-            set { SetKeys(value); }
-        }
-
-        public int length { get { return m_Keys.Count; } }
-
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-        private void SetKeys(Keyframe[] keys)
-        {
-            m_Keys.Clear();
-            if (keys != null)
-            {
-                m_Keys.AddRange(keys);
-            }
-            m_Keys.Sort((p, q) => p.time.CompareTo(q.time));
-        }
-
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
-        }
-
-        // Returns the new key's index, or -1 if a key already sits at that time.
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Keys.Count && m_Keys[i].time < key.time)
-            {
-                i++;
-            }
-            if (i < m_Keys.Count && m_Keys[i].time == key.time)
-            {
-                return -1;
-            }
-            m_Keys.Insert(i, key);
-            return i;
+            this.keys = (Keyframe[])keys.Clone();
+            Array.Sort(this.keys, (p, q) => p.time.CompareTo(q.time));
         }
 
         // Cubic Hermite between neighbouring keys; clamped to the end values outside.
         public float Evaluate(float time)
         {
-            int n = m_Keys.Count;
-            if (n == 0)
-            {
-                return 0f;
-            }
-            if (n == 1 || time <= m_Keys[0].time)
-            {
-                return m_Keys[0].value;
-            }
-            if (time >= m_Keys[n - 1].time)
-            {
-                return m_Keys[n - 1].value;
-            }
+            int n = keys.Length;
+            if (n == 1 || time <= keys[0].time) return keys[0].value;
+            if (time >= keys[n - 1].time) return keys[n - 1].value;
             int i = 0;
-            while (time > m_Keys[i + 1].time)
-            {
-                i++;
-            }
-            Keyframe k0 = m_Keys[i];
-            Keyframe k1 = m_Keys[i + 1];
+            while (time > keys[i + 1].time) i++;
+            Keyframe k0 = keys[i];
+            Keyframe k1 = keys[i + 1];
             float dt = k1.time - k0.time;
-            if (dt <= 0f)
-            {
-                return k1.value;
-            }
-            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent))
-            {
-                return k0.value;
-            }
+            if (dt <= 0f) return k1.value;
+            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
             float t = (time - k0.time) / dt;
             float t2 = t * t;
             float t3 = t2 * t;
@@ -125,23 +50,10 @@ namespace UnityEngine
             return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
         }
 
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
+        // Flat at both ends.
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
+            timeStart == timeEnd
+                ? new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f))
+                : new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
     }
 }

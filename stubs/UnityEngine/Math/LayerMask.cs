@@ -6,64 +6,29 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        private const int FirstUserLayer = 8;
-        private static readonly string[] s_Names = NewNameTable();
-        private static readonly object s_Lock = new object();
+        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+        static readonly string[] userNames = new string[24];
 
-        private int m_Mask;
+        int mask;
 
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-
-        public static implicit operator LayerMask(int intVal)
-        {
-            LayerMask m = new LayerMask();
-            m.m_Mask = intVal;
-            return m;
-        }
-
-        private static string[] NewNameTable()
-        {
-            string[] names = new string[32];
-            names[0] = "Default";
-            names[1] = "TransparentFX";
-            names[2] = "Ignore Raycast";
-            names[4] = "Water";
-            names[5] = "UI";
-            return names;
-        }
+        public static implicit operator int(LayerMask m) => m.mask;
+        public static implicit operator LayerMask(int bits) => new LayerMask { mask = bits };
 
         // Unknown names get the next free layer from 8 up; -1 when none is left.
         public static int NameToLayer(string layerName)
         {
-            if (string.IsNullOrEmpty(layerName))
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            int i = Array.IndexOf(names, layerName);
+            if (i >= 0) return i;
+            lock (userNames)
             {
-                return -1;
-            }
-            lock (s_Lock)
-            {
-                for (int i = 0; i < 32; i++)
+                for (i = 0; i < userNames.Length; i++)
                 {
-                    if (s_Names[i] == layerName)
-                    {
-                        return i;
-                    }
+                    if (userNames[i] == null) userNames[i] = layerName;
+                    if (userNames[i] == layerName) return i + 8;
                 }
-                for (int i = FirstUserLayer; i < 32; i++)
-                {
-                    if (s_Names[i] == null)
-                    {
-                        s_Names[i] = layerName;
-                        return i;
-                    }
-                }
-                return -1;
             }
+            return -1;
         }
     }
 }

@@ -1,17 +1,11 @@
 // Stand-in for UnityEngine's Quaternion: real math, for running the game's scripts without Unity.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     public struct Quaternion : IEquatable<Quaternion>
     {
-        public const float kEpsilon = 1e-6f;
-
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        public float x, y, z, w;
 
         public Quaternion(float x, float y, float z, float w)
         {
@@ -21,30 +15,15 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
+        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
         public Quaternion normalized
         {
             get
             {
-                Quaternion q = this;
-                q.Normalize();
-                return q;
+                float length = (float)Math.Sqrt(Dot(this, this));
+                return length < Mathf.Epsilon ? identity : new Quaternion(x / length, y / length, z / length, w / length);
             }
-        }
-
-        public void Normalize()
-        {
-            float mag = (float)Math.Sqrt(Dot(this, this));
-            if (mag < Mathf.Epsilon)
-            {
-                this = identity;
-                return;
-            }
-            x /= mag;
-            y /= mag;
-            z /= mag;
-            w /= mag;
         }
 
         // Angles in degrees, each in [0,360); applied Z, then X, then Y.
@@ -76,73 +55,42 @@ namespace UnityEngine
                 }
                 return new Vector3(WrapDegrees(ex * Mathf.Rad2Deg), WrapDegrees(ey * Mathf.Rad2Deg), WrapDegrees(ez * Mathf.Rad2Deg));
             }
-            set
-            {
-                this = Euler(value);
-            }
         }
 
-        private static float WrapDegrees(float a)
+        static float WrapDegrees(float a)
         {
             a %= 360f;
-            if (a < 0f)
-            {
-                a += 360f;
-            }
-            if (a >= 360f)
-            {
-                a -= 360f;
-            }
-            return a;
+            if (a < 0f) a += 360f;
+            return a >= 360f ? a - 360f : a;
         }
 
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        }
-
-        public static Quaternion Euler(Vector3 euler)
-        {
-            return Euler(euler.x, euler.y, euler.z);
-        }
+        public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             Vector3 n = axis.normalized;
-            if (n.sqrMagnitude == 0f)
-            {
-                return identity;
-            }
+            if (n.sqrMagnitude == 0f) return identity;
             float half = angle * Mathf.Deg2Rad * 0.5f;
             float s = (float)Math.Sin(half);
             return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
         }
 
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            return LookRotation(forward, Vector3.up);
-        }
+        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;
-            if (f.sqrMagnitude == 0f)
-            {
-                return identity;
-            }
+            if (f.sqrMagnitude == 0f) return identity;
             Vector3 r = Vector3.Cross(upwards, f);
-            if (r.sqrMagnitude < 1e-12f)
-            {
-                // Up is parallel to forward: turn from +Z without a roll constraint.
-                return FromToRotation(Vector3.forward, f);
-            }
+            // Up is parallel to forward: turn from +Z without a roll constraint.
+            if (r.sqrMagnitude < 1e-12f) return FromToRotation(Vector3.forward, f);
             r.Normalize();
-            Vector3 u = Vector3.Cross(f, r);
-            return FromBasis(r, u, f);
+            return FromBasis(r, Vector3.Cross(f, r), f);
         }
 
         // Columns of the rotation matrix are the rotated right, up and forward.
-        private static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
+        static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {
             float m00 = r.x, m01 = u.x, m02 = f.x;
             float m10 = r.y, m11 = u.y, m12 = f.y;
@@ -176,49 +124,35 @@ namespace UnityEngine
         {
             Vector3 a = fromDirection.normalized;
             Vector3 b = toDirection.normalized;
-            if (a.sqrMagnitude == 0f || b.sqrMagnitude == 0f)
-            {
-                return identity;
-            }
+            if (a.sqrMagnitude == 0f || b.sqrMagnitude == 0f) return identity;
             float d = Vector3.Dot(a, b);
             if (d < -0.999999f)
             {
+                // Opposite: half a turn about any axis square to a.
                 Vector3 axis = Vector3.Cross(Vector3.right, a);
-                if (axis.sqrMagnitude < 1e-6f)
-                {
-                    axis = Vector3.Cross(Vector3.up, a);
-                }
+                if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, a);
                 return AngleAxis(180f, axis);
             }
             Vector3 c = Vector3.Cross(a, b);
             return new Quaternion(c.x, c.y, c.z, 1f + d).normalized;
         }
 
-        public static float Dot(Quaternion a, Quaternion b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        }
+        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
+        // In degrees; rotations closer than a millionth of the dot product count as the same.
         public static float Angle(Quaternion a, Quaternion b)
         {
             float d = Math.Min(Math.Abs(Dot(a.normalized, b.normalized)), 1f);
-            return d > 1f - kEpsilon ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
+            return d > 1f - 1e-6f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
         }
 
-        public static Quaternion Inverse(Quaternion rotation)
+        public static Quaternion Inverse(Quaternion q)
         {
-            float n = Dot(rotation, rotation);
-            if (n < Mathf.Epsilon)
-            {
-                return identity;
-            }
-            return new Quaternion(-rotation.x / n, -rotation.y / n, -rotation.z / n, rotation.w / n);
+            float n = Dot(q, q);
+            return n < Mathf.Epsilon ? identity : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
 
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
@@ -230,10 +164,7 @@ namespace UnityEngine
                 b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
                 cos = -cos;
             }
-            if (cos > 0.9995f)
-            {
-                return LerpUnclamped(a, b, t);
-            }
+            if (cos > 0.9995f) return LerpUnclamped(a, b, t);
             double theta = Math.Acos(cos);
             double sin = Math.Sin(theta);
             float wa = (float)(Math.Sin((1.0 - t) * theta) / sin);
@@ -241,29 +172,20 @@ namespace UnityEngine
             return new Quaternion(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w).normalized;
         }
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
+        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
-            if (Dot(a, b) < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            }
+            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
             float s = 1f - t;
             return new Quaternion(s * a.x + t * b.x, s * a.y + t * b.y, s * a.z + t * b.z, s * a.w + t * b.w).normalized;
         }
 
-        public static Quaternion operator *(Quaternion a, Quaternion b)
-        {
-            return new Quaternion(
-                a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
-                a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
-                a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
-                a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-        }
+        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+            a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+            a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+            a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+            a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
 
         public static Vector3 operator *(Quaternion q, Vector3 v)
         {
@@ -277,17 +199,6 @@ namespace UnityEngine
                 v.z + q.w * tz + (q.x * ty - q.y * tx));
         }
 
-        public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 1f - kEpsilon; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-        public bool Equals(Quaternion other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
-        public override bool Equals(object other) { return other is Quaternion q && Equals(q); }
-        public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
-
-        public override string ToString()
-        {
-            CultureInfo c = CultureInfo.InvariantCulture;
-            return "(" + x.ToString("F5", c) + ", " + y.ToString("F5", c) + ", " + z.ToString("F5", c) + ", " + w.ToString("F5", c) + ")";
-        }
+        public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
     }
 }

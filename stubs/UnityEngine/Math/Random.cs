@@ -1,40 +1,22 @@
 // Stand-in for UnityEngine's Random: a seedable System.Random, for running the game's scripts without Unity.
-using System;
-
 namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random s_Rng = new System.Random();
+        static System.Random rng = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            s_Rng = new System.Random(seed);
-        }
+        public static void InitState(int seed) => rng = new System.Random(seed);
 
         // In [0,1], both ends included.
-        public static float value
-        {
-            get { return s_Rng.Next(0, 16777217) / 16777216f; }
-        }
+        public static float value => rng.Next(0, 16777217) / 16777216f;
 
-        public static float Range(float minInclusive, float maxInclusive)
-        {
-            return minInclusive + (maxInclusive - minInclusive) * value;
-        }
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
 
-        public static int Range(int minInclusive, int maxExclusive)
-        {
-            if (minInclusive == maxExclusive)
-            {
-                return minInclusive;
-            }
-            if (minInclusive < maxExclusive)
-            {
-                return s_Rng.Next(minInclusive, maxExclusive);
-            }
-            return s_Rng.Next(maxExclusive + 1, minInclusive + 1);
-        }
+        // A reversed range counts from max + 1 up to min, both included.
+        public static int Range(int minInclusive, int maxExclusive) =>
+            minInclusive == maxExclusive ? minInclusive
+            : minInclusive < maxExclusive ? rng.Next(minInclusive, maxExclusive)
+            : rng.Next(maxExclusive + 1, minInclusive + 1);
 
         public static Vector3 insideUnitSphere
         {
@@ -43,10 +25,7 @@ namespace UnityEngine
                 while (true)
                 {
                     Vector3 v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.sqrMagnitude <= 1f)
-                    {
-                        return v;
-                    }
+                    if (v.sqrMagnitude <= 1f) return v;
                 }
             }
         }
@@ -58,10 +37,7 @@ namespace UnityEngine
                 while (true)
                 {
                     Vector2 v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.sqrMagnitude <= 1f)
-                    {
-                        return v;
-                    }
+                    if (v.sqrMagnitude <= 1f) return v;
                 }
             }
         }
@@ -73,10 +49,7 @@ namespace UnityEngine
                 while (true)
                 {
                     Vector3 v = insideUnitSphere;
-                    if (v.sqrMagnitude > 1e-4f)
-                    {
-                        return v.normalized;
-                    }
+                    if (v.sqrMagnitude > 1e-4f) return v.normalized;
                 }
             }
         }
