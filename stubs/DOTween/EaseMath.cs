@@ -24,33 +24,10 @@ namespace DG.Tweening
                 case Ease.InCubic: return t * t * t;
                 case Ease.OutCubic: return 1f - MathF.Pow(1f - t, 3f);
                 case Ease.InOutCubic: return InOut(t, 3);
-                case Ease.InQuart: return MathF.Pow(t, 4f);
-                case Ease.OutQuart: return 1f - MathF.Pow(1f - t, 4f);
-                case Ease.InOutQuart: return InOut(t, 4);
-                case Ease.InQuint: return MathF.Pow(t, 5f);
-                case Ease.OutQuint: return 1f - MathF.Pow(1f - t, 5f);
-                case Ease.InOutQuint: return InOut(t, 5);
                 case Ease.InExpo: return MathF.Pow(2f, 10f * t - 10f);
                 case Ease.OutExpo: return 1f - MathF.Pow(2f, -10f * t);
-                case Ease.InOutExpo:
-                    return t < 0.5f ? MathF.Pow(2f, 20f * t - 10f) / 2f : (2f - MathF.Pow(2f, -20f * t + 10f)) / 2f;
-                case Ease.InCirc: return 1f - MathF.Sqrt(1f - t * t);
-                case Ease.OutCirc: return MathF.Sqrt(1f - (t - 1f) * (t - 1f));
-                case Ease.InOutCirc:
-                    return t < 0.5f
-                        ? (1f - MathF.Sqrt(1f - 4f * t * t)) / 2f
-                        : (MathF.Sqrt(1f - MathF.Pow(-2f * t + 2f, 2f)) + 1f) / 2f;
-                case Ease.InElastic:
-                    return -MathF.Pow(2f, 10f * t - 10f) * MathF.Sin((t * 10f - 10.75f) * (2f * Pi / 3f));
                 case Ease.OutElastic:
                     return MathF.Pow(2f, -10f * t) * MathF.Sin((t * 10f - 0.75f) * (2f * Pi / 3f)) + 1f;
-                case Ease.InOutElastic:
-                {
-                    float c = 2f * Pi / 4.5f;
-                    return t < 0.5f
-                        ? -(MathF.Pow(2f, 20f * t - 10f) * MathF.Sin((20f * t - 11.125f) * c)) / 2f
-                        : MathF.Pow(2f, -20f * t + 10f) * MathF.Sin((20f * t - 11.125f) * c) / 2f + 1f;
-                }
                 case Ease.InBack: return t * t * ((s + 1f) * t - s);
                 case Ease.OutBack:
                 {
@@ -64,10 +41,7 @@ namespace DG.Tweening
                         ? MathF.Pow(2f * t, 2f) * ((k + 1f) * 2f * t - k) / 2f
                         : (MathF.Pow(2f * t - 2f, 2f) * ((k + 1f) * (t * 2f - 2f) + k) + 2f) / 2f;
                 }
-                case Ease.InBounce: return 1f - OutBounce(1f - t);
                 case Ease.OutBounce: return OutBounce(t);
-                case Ease.InOutBounce:
-                    return t < 0.5f ? (1f - OutBounce(1f - 2f * t)) / 2f : (1f + OutBounce(2f * t - 1f)) / 2f;
                 case Ease.Flash:
                 {
                     // Blinks between 0 and 1 (an odd number of half waves, so it ends at 1).
@@ -78,12 +52,8 @@ namespace DG.Tweening
             }
         }
 
-        static float InOut(float t, int power)
-        {
-            return t < 0.5f
-                ? MathF.Pow(2f, power - 1) * MathF.Pow(t, power)
-                : 1f - MathF.Pow(-2f * t + 2f, power) / 2f;
-        }
+        static float InOut(float t, int power) =>
+            t < 0.5f ? MathF.Pow(2f, power - 1) * MathF.Pow(t, power) : 1f - MathF.Pow(-2f * t + 2f, power) / 2f;
 
         static float OutBounce(float t)
         {

@@ -2,8 +2,6 @@
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public delegate T DOGetter<out T>();
-    public delegate void DOSetter<in T>(T pNewValue);
 
     public enum Ease
     {
@@ -11,13 +9,10 @@ namespace DG.Tweening
         InSine, OutSine, InOutSine,
         InQuad, OutQuad, InOutQuad,
         InCubic, OutCubic, InOutCubic,
-        InQuart, OutQuart, InOutQuart,
-        InQuint, OutQuint, InOutQuint,
-        InExpo, OutExpo, InOutExpo,
-        InCirc, OutCirc, InOutCirc,
-        InElastic, OutElastic, InOutElastic,
+        InExpo, OutExpo,
+        OutElastic,
         InBack, OutBack, InOutBack,
-        InBounce, OutBounce, InOutBounce,
+        OutBounce,
         Flash
     }
 
@@ -25,7 +20,7 @@ namespace DG.Tweening
 
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
 
-    public enum UpdateType { Normal, Late, Fixed, Manual }
+    public enum UpdateType { Normal, Late, Fixed }
 
-    public enum AxisConstraint { None, X, Y, Z, W }
+    public enum AxisConstraint { None }
 }

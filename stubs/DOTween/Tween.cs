@@ -28,7 +28,6 @@ namespace DG.Tweening
         internal TweenCallback onStart;
         internal TweenCallback onUpdate;
         internal TweenCallback onComplete;
-        internal TweenCallback onKill;
 
         /// <summary>Scales the speed at which this tween plays.</summary>
         public float timeScale = 1f;
@@ -113,7 +112,6 @@ namespace DG.Tweening
             if (!active) return;
             active = false;
             playing = false;
-            Fire(onKill);
         }
 
         internal static void Fire(TweenCallback callback)

@@ -7,15 +7,9 @@ namespace DG.Tweening
 {
     public static class DOTween
     {
-        public static Sequence Sequence()
-        {
-            return new Sequence();
-        }
+        public static Sequence Sequence() => new Sequence();
 
-        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
-        {
-            return Shortcuts.Float(null, duration, () => getter(), x => setter(x), endValue);
-        }
+        public static Tweener To(Func<float> getter, Action<float> setter, float endValue, float duration) => Shortcuts.Float(null, duration, getter, setter, endValue);
 
         // Kills the running tweens whose target or id is targetOrId.
         public static int Kill(object targetOrId, bool complete = false)

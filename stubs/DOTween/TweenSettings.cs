@@ -103,12 +103,6 @@ namespace DG.Tweening
             t.onComplete = action;
             return t;
         }
-
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onKill = action;
-            return t;
-        }
     }
 
     public static class TweenExtensions
