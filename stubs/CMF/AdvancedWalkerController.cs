@@ -26,14 +26,12 @@ namespace CMF
         private bool grounded;
         private bool jumpLatched;
         private bool jumpLocked;
-        private float fallStartHeight;
 
         void Awake()
         {
             rb = GetComponent<Rigidbody>();
             mover = GetComponent<Mover>();
             characterInput = GetComponent<CharacterInput>();
-            fallStartHeight = transform.position.y;
         }
 
         void Update()
@@ -67,7 +65,6 @@ namespace CMF
             if (grounded)
             {
                 momentum.y = 0f;
-                fallStartHeight = transform.position.y;
                 if (jumpPressed && !jumpLocked)
                 {
                     momentum.y = jumpSpeed;
@@ -153,10 +150,7 @@ namespace CMF
             momentum += addedMomentum;
         }
 
-        // Starts the fall height over from the current position (after a teleport or respawn).
-        public void ResetFallHeight()
-        {
-            fallStartHeight = transform.position.y;
-        }
+        // Called after a teleport or respawn; the walker keeps no fall height, so nothing to reset.
+        public void ResetFallHeight() { }
     }
 }
