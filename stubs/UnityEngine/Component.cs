@@ -13,14 +13,11 @@ namespace UnityEngine
         public string tag { get => gameObject_.tag; set => gameObject_.tag = value; }
         public bool CompareTag(string t) => gameObject_.CompareTag(t);
         public T GetComponent<T>() => gameObject_.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject_.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObject_.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject_.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject_.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject_.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject_.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject_.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -60,21 +57,9 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-                if (c.Root == routine) c.Stop();
         }
 
         public void StopAllCoroutines()
@@ -82,14 +67,8 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines.ToArray()) c.Stop();
         }
 
-        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
-
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
 
-        public void CancelInvoke() => Engine.CancelInvokes(this, null);
-
         public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
-
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 }

@@ -15,8 +15,6 @@ namespace UnityEngine
 
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -25,34 +23,12 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float _until;
-        public WaitForSecondsRealtime(float time) { _until = Time.unscaledTime + time; }
-        public override bool keepWaiting => Time.unscaledTime < _until;
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => _predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Wait { Frame, Time, Realtime, Fixed, EndOfFrame, Custom, Routine }
+        internal enum Wait { Frame, Time, Fixed, Custom, Routine }
 
         internal readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-        internal IEnumerator Root { get; }
         internal bool done;
         internal Wait wait;
         private float _until;
@@ -63,7 +39,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            Root = routine;
             _stack.Push(routine);
         }
 
@@ -82,7 +57,6 @@ namespace UnityEngine
                 case Wait.Frame: return phase == Wait.Frame && Time.frameCount >= readyFrame;
                 case Wait.Time: return phase == Wait.Frame && Time.time >= _until;
                 case Wait.Fixed: return phase == Wait.Fixed;
-                case Wait.EndOfFrame: return phase == Wait.EndOfFrame;
                 case Wait.Custom: return phase == Wait.Frame && !_custom.keepWaiting;
                 case Wait.Routine: return phase == Wait.Frame && _inner.done;
             }
@@ -117,8 +91,6 @@ namespace UnityEngine
                         wait = Wait.Time; _until = Time.time + w.seconds; return;
                     case WaitForFixedUpdate _:
                         wait = Wait.Fixed; return;
-                    case WaitForEndOfFrame _:
-                        wait = Wait.EndOfFrame; return;
                     case CustomYieldInstruction c:
                         if (!c.keepWaiting) { wait = Wait.Frame; readyFrame = Time.frameCount + 1; return; }
                         wait = Wait.Custom; _custom = c; return;

@@ -16,9 +16,6 @@ namespace UnityEngine
         public int layer;
         public bool isStatic;
         public Transform transform { get; private set; }
-        public GameObject gameObject => this;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, false) { }
 
@@ -40,8 +37,6 @@ namespace UnityEngine
         public bool activeSelf => activeSelf_;
 
         public bool activeInHierarchy => !destroyed && activeSelf_ && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-
-        public UnityEngine.SceneManagement.Scene scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene();
 
         internal void Attach(Component c)
         {
@@ -67,8 +62,7 @@ namespace UnityEngine
             if (type == typeof(RectTransform))
                 return transform is RectTransform ? transform : transform = RectTransform.Replace(this, transform);
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (r != null && GetComponent(r) == null) AddComponent(r == typeof(Collider) ? typeof(BoxCollider) : r);
+                if (GetComponent(req.type) == null) AddComponent(req.type == typeof(Collider) ? typeof(BoxCollider) : req.type);
             var c = (Component)Activator.CreateInstance(type, true);
             if (c is MonoBehaviour) FillSerialized(c);
             Attach(c);
@@ -129,18 +123,10 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Component c in components.ToArray())
-                if (c is MonoBehaviour mb) Engine.Call(mb, methodName, value);
-        }
-
         public static GameObject CreatePrimitive(PrimitiveType type) => Primitives.Create(type);
 
         public static GameObject Find(string name) => Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 
         public static GameObject FindGameObjectWithTag(string tag) => Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
     }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

@@ -61,30 +61,13 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>(false).FirstOrDefault();
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
-
         public static Object FindObjectOfType(Type type) => Engine.FindAll(type, false).FirstOrDefault();
 
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
-
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
-
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            T copy = Clone(original);
-            Transform t = TransformOf(copy);
-            if (t != null && parent != null) t.SetParent(parent, worldPositionStays);
-            Engine.Activate(copy);
-            return copy;
-        }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => Instantiate(original, position, rotation, null);

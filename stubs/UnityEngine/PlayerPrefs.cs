@@ -38,8 +38,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f)
             => Values.TryGetValue(key, out var v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float r) ? r : defaultValue;
 
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
-
         public static void Save()
         {
             var lines = new List<string>();

@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static bool inFixedTimeStep { get; internal set; }
 
         internal static void Reset()
         {
@@ -20,7 +19,6 @@ namespace UnityEngine
             fixedDeltaTime = 0.02f;
             timeScale = 1f;
             frameCount = 0;
-            inFixedTimeStep = false;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace UnityEngine
             half = size * 0.5f;
         }
 
-        public Vector3 size { get => half * 2f; set => half = value * 0.5f; }
+        public Vector3 size => half * 2f;
         public Vector3 min => center - half;
         public Vector3 max => center + half;
 
