@@ -41,16 +41,12 @@ namespace UnityEngine.Rendering
         }
     }
 
-    public class VolumeComponent : ScriptableObject
-    {
-        public bool active = true;
-    }
+    public class VolumeComponent : ScriptableObject { }
 
     [Serializable]
     public class VolumeParameter<T>
     {
         T _value;
-        public bool overrideState;
 
         public virtual T value
         {
@@ -58,17 +54,13 @@ namespace UnityEngine.Rendering
             set => _value = value;
         }
 
-        public VolumeParameter(T value, bool overrideState = false)
-        {
-            _value = value;
-            this.overrideState = overrideState;
-        }
+        public VolumeParameter(T value) => _value = value;
     }
 
     [Serializable]
     public class FloatParameter : VolumeParameter<float>
     {
-        public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
+        public FloatParameter(float value) : base(value) { }
     }
 
     [Serializable]
@@ -76,7 +68,7 @@ namespace UnityEngine.Rendering
     {
         public float min, max;
 
-        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState)
+        public ClampedFloatParameter(float value, float min, float max) : base(value)
         {
             this.min = min;
             this.max = max;

@@ -8,31 +8,23 @@ namespace UnityEngine
     {
         public float speed = 1f;
         [NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        [NonSerialized] readonly HashSet<string> setTriggers = new HashSet<string>();
         [NonSerialized] readonly List<string> triggerLog = new List<string>();
-        [NonSerialized] readonly List<string> playLog = new List<string>();
 
         /// <summary>The state last given to Play, or null.</summary>
-        public string lastPlayed => playLog.Count > 0 ? playLog[playLog.Count - 1] : null;
-
-        /// <summary>Every state given to Play, in order.</summary>
-        public IReadOnlyList<string> played => playLog;
+        [field: NonSerialized] public string lastPlayed { get; private set; }
 
         /// <summary>Every trigger given to SetTrigger, in order.</summary>
         public IReadOnlyList<string> triggers => triggerLog;
 
-        public void SetTrigger(string name)
-        {
-            setTriggers.Add(name);
-            triggerLog.Add(name);
-        }
+        public void SetTrigger(string name) => triggerLog.Add(name);
 
-        public void ResetTrigger(string name) => setTriggers.Remove(name);
+        // Nothing reads a trigger's state, only the log above.
+        public void ResetTrigger(string name) { }
 
         public void SetBool(string name, bool value) => bools[name] = value;
 
         public bool GetBool(string name) => bools.TryGetValue(name, out bool b) && b;
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => playLog.Add(stateName);
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => lastPlayed = stateName;
     }
 }

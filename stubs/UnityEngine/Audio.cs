@@ -1,13 +1,11 @@
 // Stand-in for UnityEngine's audio: an AudioSource knows whether it plays and which clip; nothing sounds.
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic }
 
     public class AudioClip : Object
     {
         public float length { get; private set; }
-
-        public AudioClip() : this("clip", 1f) { }
 
         public AudioClip(string name, float length)
         {
@@ -37,12 +35,6 @@ namespace UnityEngine
         public int oneShots { get; private set; }
 
         public bool isPlaying => _playing && isActiveAndEnabled && (loop || clip == null || Time.time - _startTime < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
-
-        public float time
-        {
-            get => _playing ? Time.time - _startTime : 0f;
-            set => _startTime = Time.time - value;
-        }
 
         public void Play()
         {
@@ -76,6 +68,5 @@ namespace UnityEngine
     public static class AudioListener
     {
         public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's audio filters: plain Behaviours holding their settings; nothing sounds.
 namespace UnityEngine
 {
-    public enum AudioReverbPreset { Off, Forest, User }
+    public enum AudioReverbPreset { Forest, User }
 
     public class AudioReverbFilter : Behaviour
     {

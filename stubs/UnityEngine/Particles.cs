@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
+    public enum ParticleSystemCurveMode { Constant, TwoConstants }
 
     public class ParticleSystem : Component
     {
@@ -17,7 +17,6 @@ namespace UnityEngine
         internal bool emissionEnabled = true;
         internal MinMaxCurve rateOverTime = 10f;
         [NonSerialized] bool playing, paused;
-        [NonSerialized] int count;
         [NonSerialized] readonly Dictionary<GameObject, List<ParticleCollisionEvent>> collisions = new Dictionary<GameObject, List<ParticleCollisionEvent>>();
 
         public struct MinMaxCurve
@@ -68,8 +67,8 @@ namespace UnityEngine
         public bool isPlaying => playing && !paused;
         public bool isEmitting => isPlaying && emissionEnabled;
 
-        /// <summary>Particles alive: only what Emit added, until Clear.</summary>
-        public int particleCount => count;
+        /// <summary>Particles alive: none, as nothing is simulated.</summary>
+        public int particleCount => 0;
 
         // Like Unity, these act on child systems too unless withChildren is false.
         public void Play(bool withChildren = true)
@@ -86,19 +85,7 @@ namespace UnityEngine
             foreach (ParticleSystem ps in Family(withChildren)) ps.playing = false;
         }
 
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Family(withChildren)) ps.paused = true;
-        }
-
-        public void Clear(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Family(withChildren)) ps.count = 0;
-        }
-
         ParticleSystem[] Family(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-
-        public void Emit(int n) => count += Mathf.Max(0, n);
 
         /// <summary>For the host: particles hit other. Sends OnParticleCollision to both objects' scripts, as Unity does.</summary>
         public void AddCollisionEvent(GameObject other, params ParticleCollisionEvent[] events)
@@ -122,18 +109,8 @@ namespace UnityEngine
 
     public struct ParticleCollisionEvent
     {
-        public Vector3 intersection { get; }
-        public Vector3 normal { get; }
-        public Vector3 velocity { get; }
-        public Component colliderComponent { get; }
-
-        public ParticleCollisionEvent(Vector3 intersection, Vector3 normal, Vector3 velocity, Component colliderComponent)
-        {
-            this.intersection = intersection;
-            this.normal = normal;
-            this.velocity = velocity;
-            this.colliderComponent = colliderComponent;
-        }
+        // The scripts only count the events, so the hit's details are not kept.
+        public ParticleCollisionEvent(Vector3 intersection, Vector3 normal, Vector3 velocity, Component colliderComponent) { }
     }
 
     public static class ParticlePhysicsExtensions

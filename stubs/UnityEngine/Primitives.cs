@@ -24,7 +24,7 @@ namespace UnityEngine
                     break;
             }
             go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
-            go.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = "Default-Material" };
+            go.AddComponent<MeshRenderer>().material = new Material { name = "Default-Material" };
             switch (type)
             {
                 case PrimitiveType.Sphere:

@@ -26,12 +26,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-
-        public Mesh mesh
-        {
-            get => sharedMesh;
-            set => sharedMesh = value;
-        }
     }
 
     public sealed class MaterialPropertyBlock
@@ -41,8 +35,6 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
         public void SetVector(int id, Vector4 value) => SetVector(Shader.NameOf(id), value);
         public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var v) ? v : default;
-        public Vector4 GetVector(int id) => GetVector(Shader.NameOf(id));
-        public bool isEmpty => vectors.Count == 0;
         public void Clear() => vectors.Clear();
 
         internal void CopyTo(MaterialPropertyBlock dest)

@@ -3,21 +3,16 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum LightType { Spot, Directional, Point, Area }
-
     public class Light : Behaviour
     {
         public float intensity = 1f;
         public Color color = Color.white;
-        public float range = 10f;
-        public LightType type = LightType.Point;
     }
 
     public class Material : Object
     {
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
         readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material() { }
@@ -26,7 +21,6 @@ namespace UnityEngine
         {
             foreach (var kv in source.colors) colors[kv.Key] = kv.Value;
             foreach (var kv in source.floats) floats[kv.Key] = kv.Value;
-            foreach (var kv in source.vectors) vectors[kv.Key] = kv.Value;
             keywords.UnionWith(source.keywords);
             name = source.name;
         }
@@ -34,14 +28,10 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string property, Color value) => colors[property] = value;
         public Color GetColor(string property) => colors.TryGetValue(property, out var c) ? c : Color.white;
-        public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
-        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
         public void SetFloat(string property, float value) => floats[property] = value;
         public float GetFloat(string property) => floats.TryGetValue(property, out var f) ? f : 0f;
-        public void SetFloat(int id, float value) => SetFloat(Shader.NameOf(id), value);
-        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
-        public void SetVector(string property, Vector4 value) => vectors[property] = value;
-        public Vector4 GetVector(string property) => vectors.TryGetValue(property, out var v) ? v : default;
+        // Nothing sets vectors on a material, so each reads as zero.
+        public Vector4 GetVector(string property) => default;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
     }
 
@@ -64,12 +54,6 @@ namespace UnityEngine
         private Material _material;
         private bool _instanced;
         public bool enabled = true;
-
-        public Material sharedMaterial
-        {
-            get => _material;
-            set { _material = value; _instanced = false; }
-        }
 
         // Reading .material gives this renderer its own copy, as Unity does.
         public Material material
