@@ -6,7 +6,7 @@ namespace UnityEngine
     [RequireComponent(typeof(Rigidbody))]
     public class Joint : Component
     {
-        [SerializeField] private Rigidbody m_ConnectedBody;
+        Rigidbody connectedBody_;
         public float breakForce = float.PositiveInfinity;
         public bool enableCollision;
 
@@ -16,10 +16,10 @@ namespace UnityEngine
 
         public Rigidbody connectedBody
         {
-            get => m_ConnectedBody;
+            get => connectedBody_;
             set
             {
-                m_ConnectedBody = value;
+                connectedBody_ = value;
                 recorded = false;
                 Record();
             }
@@ -31,10 +31,10 @@ namespace UnityEngine
         internal void Record()
         {
             Rigidbody a = Body;
-            if (a == null || m_ConnectedBody == null) return;
+            if (a == null || connectedBody_ == null) return;
             Quaternion inv = Quaternion.Inverse(a.rotation);
-            relativePosition = inv * (m_ConnectedBody.position - a.position);
-            relativeRotation = inv * m_ConnectedBody.rotation;
+            relativePosition = inv * (connectedBody_.position - a.position);
+            relativeRotation = inv * connectedBody_.rotation;
             recorded = true;
         }
     }

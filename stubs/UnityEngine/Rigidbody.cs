@@ -24,14 +24,8 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        [SerializeField] private float m_Mass = 1f;
-        [SerializeField] private float m_LinearDamping;
-        [SerializeField] private float m_AngularDamping = 0.05f;
-        [SerializeField] private bool m_UseGravity = true;
-        [SerializeField] private bool m_IsKinematic;
-        [SerializeField] private RigidbodyConstraints m_Constraints;
-        [SerializeField] private RigidbodyInterpolation m_Interpolation;
-        [SerializeField] private CollisionDetectionMode m_CollisionDetection;
+        float mass_ = 1f, linearDamping_, angularDamping_ = 0.05f;
+        bool isKinematic_;
 
         [NonSerialized] internal Vector3 velocity_, angularVelocity_;
         // Pushes gathered until the next step: force (N), acceleration, velocity change, and their turning kin.
@@ -42,31 +36,31 @@ namespace UnityEngine
         // Velocity over the last step (before resting on a surface), for collision reports.
         [NonSerialized] internal Vector3 stepVelocity;
 
-        public float mass { get => m_Mass; set => m_Mass = Mathf.Max(1e-7f, value); }
-        public float linearDamping { get => m_LinearDamping; set => m_LinearDamping = Mathf.Max(0f, value); }
-        public float angularDamping { get => m_AngularDamping; set => m_AngularDamping = Mathf.Max(0f, value); }
-        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
-        public RigidbodyConstraints constraints { get => m_Constraints; set => m_Constraints = value; }
+        public float mass { get => mass_; set => mass_ = Mathf.Max(1e-7f, value); }
+        public float linearDamping { get => linearDamping_; set => linearDamping_ = Mathf.Max(0f, value); }
+        public float angularDamping { get => angularDamping_; set => angularDamping_ = Mathf.Max(0f, value); }
+        public bool useGravity { get; set; } = true;
+        public RigidbodyConstraints constraints { get; set; }
         public bool freezeRotation
         {
-            get => (m_Constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation;
-            set => m_Constraints = value ? m_Constraints | RigidbodyConstraints.FreezeRotation : m_Constraints & ~RigidbodyConstraints.FreezeRotation;
+            get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation;
+            set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation;
         }
 
-        public RigidbodyInterpolation interpolation { get => m_Interpolation; set => m_Interpolation = value; }
-        public CollisionDetectionMode collisionDetectionMode { get => m_CollisionDetection; set => m_CollisionDetection = value; }
+        public RigidbodyInterpolation interpolation { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
 
         public bool isKinematic
         {
-            get => m_IsKinematic;
+            get => isKinematic_;
             set
             {
-                if (m_IsKinematic && !value)
+                if (isKinematic_ && !value)
                 {
                     hasMovePosition = false;
                     hasMoveRotation = false;
                 }
-                m_IsKinematic = value;
+                isKinematic_ = value;
             }
         }
 
@@ -97,19 +91,19 @@ namespace UnityEngine
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
-            if (m_IsKinematic) return;
+            if (isKinematic_) return;
             switch (mode)
             {
                 case ForceMode.Force: this.force += force; break;
                 case ForceMode.Acceleration: acceleration += force; break;
-                case ForceMode.Impulse: deltaV += force / m_Mass; break;
+                case ForceMode.Impulse: deltaV += force / mass_; break;
                 case ForceMode.VelocityChange: deltaV += force; break;
             }
         }
 
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
-            if (m_IsKinematic) return;
+            if (isKinematic_) return;
             switch (mode)
             {
                 case ForceMode.Force: this.torque += torque; break;
@@ -128,7 +122,7 @@ namespace UnityEngine
         // Kinematic: moves at the next step. Otherwise: placed at once.
         public void MovePosition(Vector3 position)
         {
-            if (m_IsKinematic)
+            if (isKinematic_)
             {
                 movePosition = position;
                 hasMovePosition = true;
@@ -138,7 +132,7 @@ namespace UnityEngine
 
         public void MoveRotation(Quaternion rotation)
         {
-            if (m_IsKinematic)
+            if (isKinematic_)
             {
                 moveRotation = rotation;
                 hasMoveRotation = true;
