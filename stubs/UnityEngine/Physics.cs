@@ -130,18 +130,12 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask, q);
 
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, q);
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
             RaycastHit[] hits = Cast(origin, direction, 0f, maxDistance, layerMask, q);
             hit = hits.FirstOrDefault();
             return hits.Length > 0;
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Raycast(origin, direction, out _, maxDistance, layerMask, q);
 
         // A ray against shapes grown by the radius; colliders that the sphere starts in are not reported.
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
@@ -175,51 +169,8 @@ namespace UnityEngine
 
         static bool IsZero(Quaternion r) => r.x == 0f && r.y == 0f && r.z == 0f && r.w == 0f;
 
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Overlap(Shape.Capsule(position, position, radius), layerMask, q).Length > 0;
-
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Overlap(Shape.Capsule(start, end, radius), layerMask, q).Length > 0;
-
-        // ---- character controller ----
-
-        // Moves the controller by delta, or as far as it goes before a static solid collider; true when stopped.
-        internal static bool MoveBlocked(CharacterController cc, Vector3 delta)
-        {
-            Shape start = cc.WorldShape();
-            Rigidbody own = cc.attachedRigidbody;
-            var blockers = new List<Shape>();
-            foreach (Collider c in Engine.Components<Collider>())
-            {
-                if (c == cc || !c.Live || c.isTrigger || c.transform.IsChildOf(cc.transform) || Ignored(cc, c)) continue;
-                Rigidbody rb = c.attachedRigidbody;
-                if (rb != null && (!rb.isKinematic || rb == own)) continue;
-                Shape s = c.WorldShape();
-                // Already touching: not in the way, so the controller can get out.
-                if (!Shape.Overlap(start, s, 0f)) blockers.Add(s);
-            }
-            bool Hit(float f)
-            {
-                Shape moved = start.Moved(delta * f);
-                foreach (Shape s in blockers)
-                    if (Shape.Overlap(moved, s, 0f)) return true;
-                return false;
-            }
-            if (!Hit(1f))
-            {
-                cc.transform.position += delta;
-                return false;
-            }
-            float lo = 0f, hi = 1f;
-            for (int i = 0; i < 12; i++)
-            {
-                float mid = (lo + hi) * 0.5f;
-                if (Hit(mid)) hi = mid;
-                else lo = mid;
-            }
-            cc.transform.position += delta * lo;
-            return true;
-        }
 
         // ---- the step ----
 
@@ -394,11 +345,7 @@ namespace UnityEngine
 
         static bool Dynamic(Rigidbody rb) => rb != null && !rb.isKinematic;
 
-        static Vector3 VelocityOf(Collider c, Rigidbody rb)
-        {
-            if (rb != null) return rb.stepVelocity;
-            return c is CharacterController cc ? cc.velocity : Vector3.zero;
-        }
+        static Vector3 VelocityOf(Rigidbody rb) => rb != null ? rb.stepVelocity : Vector3.zero;
 
         // The pairs that touch as the colliders stand now.
         static Dictionary<PairKey, Contact> Touching(List<Collider> colliders, Dictionary<Collider, Rigidbody> attached, HashSet<PairKey> noCollision, out Shape[] shapes)
@@ -446,7 +393,7 @@ namespace UnityEngine
             var events = new List<(Contact c, string kind)>();
             foreach (var (key, contact) in now)
             {
-                contact.relativeVelocity = VelocityOf(contact.b, contact.rb) - VelocityOf(contact.a, contact.ra);
+                contact.relativeVelocity = VelocityOf(contact.rb) - VelocityOf(contact.ra);
                 if (touching.TryGetValue(key, out Contact old) && old.trigger == contact.trigger) events.Add((contact, "Stay"));
                 else
                 {
