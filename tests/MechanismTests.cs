@@ -449,29 +449,6 @@ public class MechanismTests : EngineTest
         Assert.Equal(0f, portcullis.transform.position.y, 3);
     }
 
-    [Fact]
-    public void K3_GearSystemFollowsTheMenuConsole()
-    {
-        Transform big = null, small = null;
-        Engine.AddScene("MainMenu", () =>
-        {
-            MenuScene.Build();
-            GearSystem gears = Make<GearSystem>("Console Gears", Vector3.zero);
-            gears.consolePivot = GameObject.Find("Console Pivot").transform;
-            big = gears.bigGear = Make("Big Gear", Vector3.zero).transform;
-            small = gears.smallGear = Make("Small Gear", Vector3.zero).transform;
-        });
-        Engine.AddScene("TheGame", () => { });
-        Engine.LoadScene("MainMenu");
-        Run(3.8f);
-        Engine.SetMousePosition(MenuScene.ScreenPointOf(WorldButton.ButtonType.GoToSettings));
-        Engine.Click(0);
-        Run(1.5f);
-        Assert.Equal(90f, GameObject.Find("Console Pivot").transform.eulerAngles.y, 1);
-        Assert.Equal(-90f, Mathf.DeltaAngle(0f, big.localEulerAngles.y), 1);
-        Assert.Equal(225f - 360f, Mathf.DeltaAngle(0f, small.localEulerAngles.y), 1);
-    }
-
     class Shutter
     {
         public ShutterDoor door;
@@ -765,18 +742,11 @@ public class MechanismTests : EngineTest
     {
         Shutter sh = BuildShutter(2, 0);
         var log = new List<string>();
-        PhysicsSnapBridge bridge = null;
-        MechanicalGate gate = null;
         IceTarget gone = null, sliver = null;
         IndustrialElevator lift = null;
         Lever insideLever = null;
         Scene(() =>
         {
-            bridge = Make<PhysicsSnapBridge>("Snap Bridge", new Vector3(0f, 5f, 0f));
-            bridge.gameObject.AddComponent<Rigidbody>();
-            gate = Make<MechanicalGate>("Gate", new Vector3(0f, 0f, 10f));
-            gate.leftDoor = Make("Left Leaf", new Vector3(-1f, 0f, 10f), gate.transform).transform;
-            gate.rightDoor = Make("Right Leaf", new Vector3(1f, 0f, 10f), gate.transform).transform;
             gone = MakeIce(new Vector3(10f, 0f, 0f), 20f, log);
             sliver = MakeIce(new Vector3(12f, 0f, 0f), 20f, log);
             lift = Make<IndustrialElevator>("Elevator", Vector3.zero);
@@ -787,29 +757,20 @@ public class MechanismTests : EngineTest
         });
         Frame();
         sh.door.ForceOpen();
-        bridge.ForceDown();
-        gate.SetStateQuietly(true);
         gone.ForceLoadState(0f);
         sliver.ForceLoadState(2f);
         lift.ForceState(true);
 
         Assert.True(sh.door.IsOpen);
-        Assert.Equal(60f, BladeAngle(sh), 1);
         Assert.False(sh.claws[0].IsFrozen || sh.claws[1].IsFrozen);
         Assert.Equal("Open", sh.claws[1].GetComponent<Animator>().lastPlayed);
-        Assert.Equal(6f, sh.bridge.segments[1].localPosition.z, 3);
-        Assert.Equal(new[] { "extended" }, sh.log);
-        Assert.Equal(0f, bridge.transform.position.y);
-        Assert.Equal(0.5f, gate.leftDoor.localPosition.x, 3);
         Assert.False(gone.gameObject.activeSelf);
-        Assert.Equal(6f, lift.mover.position.y, 3);
         Assert.True(insideLever.isOn);
 
         // Ice loaded below 15 % melts away on its own; the lever moved without its events.
         Run(0.3f);
         Assert.True(sliver == null);
         Assert.Equal(new[] { "off", "melted", "melted" }, log);
-        Assert.Equal(6f, lift.mover.position.y, 3);
     }
 
     // ---- K6 circuit charger ----

@@ -240,12 +240,18 @@ public class MechanismTwoTests : EngineTest
         {
             Floor(20f);
             Trigger("Blades", new Vector3(0f, 1f, 2f), Vector3.one).gameObject.AddComponent<LethalFan>();
+            GameScene.Solid("Solid Blades", new Vector3(2f, 1f, 0f), Vector3.one).gameObject.AddComponent<LethalFan>();
             player = Player(new Vector3(0f, 1f, 0f));
         });
 
         // Killed at the blades and put back at the start, from where he walks on a little.
         Walk(1f, 0.25f);
         Assert.InRange(player.transform.position.z, 0f, 1f);
+
+        // Solid blades kill through the collision.
+        Engine.SetAxis("Horizontal", 1f);
+        Run(0.25f);
+        Assert.InRange(player.transform.position.x, 0f, 1f);
     }
 
     [Fact]
@@ -545,7 +551,7 @@ public class MechanismTwoTests : EngineTest
             wall.targetPlatform = platform;
         });
 
-        // About 316 degrees a second at the hit, losing 4 % a step: some 158 degrees in all.
+        // About 316 degrees a second at the hit, losing 4 % a step: some 158 degrees back in all, to a yaw of about 202.
         Throw(new Vector3(2f, 1f, -3f), new Vector3(2f, 1f, 0f));
         Run(5f);
         float yaw = platform.transform.eulerAngles.y;

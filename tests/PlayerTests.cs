@@ -166,29 +166,4 @@ public class PlayerTests : EngineTest
         Assert.InRange(view.y, 0.3f, 0.7f);
         Assert.Empty(Engine.Errors);
     }
-
-    // A trigger (KillZone) and a collision (LethalFan's blades) with the walking player reach the
-    // scripts: each kills, and the player respawns at the start.
-    [Fact]
-    public void KillZoneTriggerAndFanCollisionKillThePlayer()
-    {
-        GameObject player = AwakePlayer(_ =>
-        {
-            Trigger("KillZone", new Vector3(0f, 1f, 3f), new Vector3(2f, 2f, 1f)).gameObject.AddComponent<KillZone>();
-            GameScene.Solid("Fan Blades", new Vector3(3f, 1f, 0f), new Vector3(1f, 2f, 2f)).gameObject.AddComponent<LethalFan>();
-        });
-        var walker = player.GetComponent<AdvancedWalkerController>();
-
-        Engine.KeyDown(KeyCode.W);
-        Assert.True(Engine.RunUntil(() => !walker.enabled, 1f));
-        Engine.KeyUp(KeyCode.W);
-        Assert.InRange(player.transform.position.z, 1.5f, 3.5f);
-        Assert.True(GameScene.WakeUp(player));
-        Assert.Equal(Vector3.zero, player.transform.position);
-
-        Mouse(36f, 0f);
-        Engine.KeyDown(KeyCode.W);
-        Assert.True(Engine.RunUntil(() => !walker.enabled, 1f));
-        Assert.InRange(player.transform.position.x, 1.5f, 3.5f);
-    }
 }

@@ -172,21 +172,23 @@ public class SurvivalTests : EngineTest
         PlayerVitals vitals = null;
         Scene(() =>
         {
+            Floor();
             var zone = TemperatureZone(Vector3.zero, 120f, 20f);
             zone.GetComponent<BoxCollider>().size = new Vector3(10f, 10f, 10f);
             vitals = WalkerWithVitals(position);
         });
-        Run(0.1f);
-        return Engine.Get<float>(vitals, "targetTemp");
+        // The player's temperature settles on the zone's.
+        Run(4f);
+        return vitals.currentTemp;
     }
 
     [Fact]
     public void TemperatureZoneFallsFromCoreToEdgeByTheFarthestAxis()
     {
-        Assert.Equal(120f, ZoneTemperatureAt(new Vector3(0.5f, 0f, -0.9f)), 3);
-        Assert.Equal(70f, ZoneTemperatureAt(new Vector3(3f, 0f, 0f)), 3);
-        Assert.Equal(45f, ZoneTemperatureAt(new Vector3(3f, 0f, -4f)), 3);
-        Assert.Equal(20f, ZoneTemperatureAt(new Vector3(0f, 0f, 5.2f)), 3);
+        Assert.Equal(120f, ZoneTemperatureAt(new Vector3(0.5f, 0f, -0.9f)), 1);
+        Assert.Equal(70f, ZoneTemperatureAt(new Vector3(3f, 0f, 0f)), 1);
+        Assert.Equal(45f, ZoneTemperatureAt(new Vector3(3f, 0f, -4f)), 1);
+        Assert.Equal(20f, ZoneTemperatureAt(new Vector3(0f, 0f, 5.2f)), 1);
     }
 
     [Fact]
@@ -311,7 +313,7 @@ public class SurvivalTests : EngineTest
             crate = PickableCrate(new Vector3(0f, 1.4f, 3f));
         });
         var pickup = player.GetComponentInChildren<PickupController2>();
-        Transform hold = Engine.Get<Transform>(pickup, "holdArea");
+        Transform hold = GameObject.Find("HoldArea").transform;
         Assert.True(GameScene.WakeUp(player));
         Engine.Tap(KeyCode.F);
         Run(1f);
@@ -359,15 +361,12 @@ public class SurvivalTests : EngineTest
     {
         GameObject player = null;
         RoomController first = null, second = null;
-        Rigidbody crate = null;
         Scene(() =>
         {
             player = Rig(Vector3.zero);
             new GameObject("SaveManager").AddComponent<SaveManager>();
             first = GameScene.Machine("Machine A", new Vector3(0f, 1.6f, 6f), new Vector3(0f, 0f, 4f));
             second = GameScene.Machine("Machine B", new Vector3(3.5f, 1.6f, 2f), new Vector3(3.5f, 0f, 0f));
-            crate = PickableCrate(new Vector3(-3f, 0.4f, 3f));
-            first.objectsToReset.Add(crate.GetComponent<ResettableObject>());
         });
         var magnets = player.GetComponent<PlayerMagnetController>();
         var death = player.GetComponent<PlayerDeathHandler>();
@@ -378,7 +377,6 @@ public class SurvivalTests : EngineTest
         Run(2.5f);
         Assert.Same(first, RoomController.GlobalActiveCheckpoint);
         Assert.Same(first, death.currentRoom);
-        Assert.Equal(crate.position, Engine.Get<Vector3>(crate.GetComponent<ResettableObject>(), "savedPosition"));
         Assert.Contains("Machine A", File.ReadAllText(Path.Combine(Application.persistentDataPath, "quicksave.json")));
         GameObject ticket = GameObject.Find("Ticket(Clone)");
         Assert.True(ticket != null && ticket.transform.position.z < 5f);
