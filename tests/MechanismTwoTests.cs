@@ -542,17 +542,19 @@ public class MechanismTwoTests : EngineTest
     public void K11_MagnetHitOnTheWallSpinsThePlatformUntilFrictionStopsIt()
     {
         RotatingPlatform platform = null;
-        Scene(() =>
+        SmartWallTrigger wall = null;
+        Begin(() =>
         {
             platform = new GameObject("Platform").AddComponent<RotatingPlatform>();
-            var wall = new GameObject("Wall").AddComponent<SmartWallTrigger>();
+            platform.transform.position = new Vector3(0f, 0f, 5f);
+            wall = new GameObject("Wall").AddComponent<SmartWallTrigger>();
             wall.transform.SetParent(platform.transform, false);
             wall.transform.localPosition = new Vector3(2f, 1f, 0f);
             wall.targetPlatform = platform;
         });
 
         // About 316 degrees a second at the hit, losing 4 % a step: some 158 degrees back in all, to a yaw of about 202.
-        Throw(new Vector3(2f, 1f, -3f), new Vector3(2f, 1f, 0f));
+        ThrowAt(wall.transform.position);
         Run(5f);
         float yaw = platform.transform.eulerAngles.y;
         Assert.InRange(yaw, 195f, 210f);

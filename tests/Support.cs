@@ -70,6 +70,22 @@ public abstract class EngineTest : IDisposable
         Frame();
     }
 
+    /// <summary>The mouse turns the view onto a point, then a click of that button throws its magnet there.</summary>
+    protected static void ThrowAt(Vector3 point, int button = 0)
+    {
+        Transform view = Camera.main.transform;
+        var controller = view.GetComponentInParent<CameraController>();
+        float degreesPerUnit = controller.cameraSpeed * controller.GetComponent<CameraMouseInput>().mouseInputMultiplier;
+        Vector3 to = point - view.position;
+        float yaw = Mathf.DeltaAngle(view.eulerAngles.y, Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg);
+        float pitch = Mathf.DeltaAngle(view.eulerAngles.x, -Mathf.Atan2(to.y, Mathf.Sqrt(to.x * to.x + to.z * to.z)) * Mathf.Rad2Deg);
+        Engine.SetAxis("Mouse X", yaw / degreesPerUnit);
+        Engine.SetAxis("Mouse Y", -pitch / degreesPerUnit);
+        // The reticle, the throw's aim point, follows the view smoothly: the player waits for it.
+        Run(0.5f);
+        Click(button);
+    }
+
     /// <summary>A square floor of that width with its top at y = 0.</summary>
     protected static BoxCollider Floor(float width = 50f) => GameScene.Solid("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(width, 1f, width));
 
