@@ -134,17 +134,17 @@ public class MechanismTwoTests : EngineTest
             can.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
             spawner.trashPrefabs = new[] { can };
             spawner.spawnInterval = 10f;
-            player = Player(new Vector3(0.5f, 1.3f, -4f)).GetComponent<Rigidbody>();
+            // The player stands in the sink.
+            player = Player(new Vector3(0.5f, 1.3f, 4.5f)).GetComponent<Rigidbody>();
         });
-        Magnet magnet = Throw(new Vector3(0.5f, 0.6f, 3f), new Vector3(0.5f, 0f, 3f), 0.1f);
 
         Run(2.5f);
         Assert.True(Assert.Single(Copies("Can")).position.z > 0f);
         Run(2f);
         Assert.Empty(Copies("Can"));
-        Assert.True(magnet != null);
-        // The player walks on the belt by himself.
-        Assert.Equal(-4f, player.position.z, 2);
+        Assert.True(player != null);
+        // The belt does not carry the player.
+        Assert.Equal(4.5f, player.position.z, 2);
     }
 
     [Fact]
