@@ -400,21 +400,23 @@ public class MechanismTwoTests : EngineTest
     public void K9_MagnetInTheSlotJamsThePress()
     {
         HydraulicPress press = null;
-        Scene(() =>
+        Begin(() =>
         {
             press = Press();
+            press.transform.position = new Vector3(4f, 4f, 5f);
             press.canBeJammed = true;
             press.jamDuration = 1f;
-            var slot = Trigger("Slot", new Vector3(2f, 2f, 0f), Vector3.one * 0.5f).gameObject.AddComponent<PistonJamSlot>();
+            var slot = Trigger("Slot", new Vector3(0f, 1.6f, 5f), Vector3.one * 0.5f).gameObject.AddComponent<PistonJamSlot>();
             slot.attachedPress = press;
         });
-        // Thrown while the press rises: it stops for the jam's second, then goes on.
-        Run(1.1f);
-        Throw(new Vector3(2f, 2f, -2f), new Vector3(2f, 2f, 0f));
+        // Thrown as the press starts to rise: it stops for the jam's second, then goes on.
+        Assert.True(Engine.RunUntil(() => press.transform.position.y < 1.01f, 2f));
         Run(0.3f);
+        Click(0);
+        Run(0.5f);
         float y = press.transform.position.y;
         Assert.InRange(y, 1.2f, 3.8f);
-        Run(0.6f);
+        Run(0.5f);
         Assert.Equal(y, press.transform.position.y, 3);
         Run(0.6f);
         Assert.True(press.transform.position.y > y + 0.3f);
