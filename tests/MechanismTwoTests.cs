@@ -425,25 +425,26 @@ public class MechanismTwoTests : EngineTest
     [Fact]
     public void K9_GiantCrusherKillsThePlayerAndCrushesLooseDebrisOnly()
     {
-        GameObject player = null;
         Rigidbody scrap = null, concrete = null;
-        Magnet magnet = null;
-        Scene(() =>
+        var pmc = Begin(() =>
         {
-            Floor(20f);
-            var crusher = GameScene.Solid("Crusher", new Vector3(0f, 1f, 1f), new Vector3(6f, 2f, 1f)).gameObject.AddComponent<GiantCrusher>();
+            var crusher = GameScene.Solid("Crusher", new Vector3(0f, 1f, 3f), new Vector3(6f, 2f, 1f)).gameObject.AddComponent<GiantCrusher>();
             crusher.GetComponent<Rigidbody>().useGravity = false;
             crusher.GetComponent<Rigidbody>().mass = 1000f;
             crusher.rotatingCylinder = new GameObject("Cylinder").transform;
-            scrap = Crate("Scrap", new Vector3(-2f, 3f, 1f));
-            concrete = Crate("Block", new Vector3(2f, 3f, 1f));
+            scrap = Crate("Scrap", new Vector3(-2f, 3f, 3f));
+            concrete = Crate("Block", new Vector3(2f, 3f, 3f));
             concrete.tag = "Concrete";
-            player = Player(new Vector3(0f, 1f, -2f));
         });
-        magnet = Throw(new Vector3(1f, 3f, 1f), new Vector3(1f, 0f, 1f), 0.1f);
+        Magnet magnet = pmc.LeftMagnet;
+        // The magnet bounces off the crusher.
+        Click(0);
+        Run(0.5f);
 
+        // Killed at the crusher, the player is back at the start after the death cinematic.
         Walk(1f, 0.4f);
-        Assert.InRange(player.transform.position.z, -2f, -1f);
+        Run(0.6f);
+        Assert.Equal(0f, pmc.transform.position.z, 2);
         Assert.True(scrap == null);
         Assert.True(concrete != null && magnet != null);
     }
