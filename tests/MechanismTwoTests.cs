@@ -569,19 +569,23 @@ public class MechanismTwoTests : EngineTest
     public void FloorButtonIgnoresMagnetsAndBodiesUnderItsMass()
     {
         FloorButton button = null;
-        Scene(() =>
+        Begin(() =>
         {
-            Floor(20f);
-            button = Trigger("Button", new Vector3(0f, 0.5f, 0f), new Vector3(2f, 1f, 2f)).gameObject.AddComponent<FloorButton>();
-            button.minMass = 5f;
-            Crate("Light", new Vector3(-0.5f, 2f, 0f), 0.5f, 4f);
-            Crate("Heavy", new Vector3(0.5f, 4f, 0f), 0.5f, 5f);
+            // On the layer that aim and pickup pass through; the magnet (1 kg) has the mass to press it.
+            button = Trigger("Button", new Vector3(0f, 0.5f, 2.5f), new Vector3(2f, 1f, 2f), 2).gameObject.AddComponent<FloorButton>();
+            button.minMass = 1f;
+            Crate("Light", new Vector3(0.6f, 2f, 3f), 0.5f, 0.9f);
+            Crate("Heavy", new Vector3(0f, 0.4f, 4f), 0.8f, 1f).gameObject.AddComponent<PickableItem>();
         });
-        Throw(new Vector3(0f, 2f, 0f), Vector3.zero, 0.1f);
 
-        Run(0.6f);
-        Assert.False(button.isPressed);
-        Run(0.6f);
+        // The magnet bounces off the heavy crate back through the button, where the light one lies.
+        ThrowAt(new Vector3(0f, 0.4f, 3.6f));
+        Assert.False(Engine.RunUntil(() => button.isPressed, 1f));
+        // The player carries the heavy crate onto it.
+        Tap(KeyCode.F);
+        Run(1f);
+        Tap(KeyCode.F);
+        Run(1f);
         Assert.True(button.isPressed);
     }
 }
