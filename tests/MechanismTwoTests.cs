@@ -25,14 +25,6 @@ public class MechanismTwoTests : EngineTest
         Engine.SetAxis("Vertical", 0f);
     }
 
-    /// <summary>A magnet in the flight a throw gives it once out of the hand: active, at throw speed.</summary>
-    static Magnet Throw(Vector3 from, Vector3 to, float speed = 12.5f)
-    {
-        Magnet magnet = MagnetWithoutRig();
-        Throw(magnet, from, (to - from).normalized * speed);
-        return magnet;
-    }
-
     static ConveyorCombined Belt()
     {
         var belt = GameScene.Solid("Belt", Vector3.zero, new Vector3(2f, 0.5f, 10f)).gameObject.AddComponent<ConveyorCombined>();
