@@ -194,25 +194,19 @@ public class SurvivalTests : EngineTest
     [Fact]
     public void P10_WalkerCollectsAndLightsItsHudSlot()
     {
-        PlayerVitals vitals = null;
         CollectibleItem item = null;
-        HUDVisuals hud = null;
-        Scene(() =>
+        Begin(() =>
         {
-            Floor();
-            vitals = WalkerWithVitals(Vector3.zero);
-            hud = new GameObject("HUD").AddComponent<HUDVisuals>();
-            for (int i = 0; i < hud.collectibleButtons.Length; i++)
-                hud.collectibleButtons[i] = new GameObject("Slot " + i).AddComponent<MeshRenderer>();
             item = new GameObject("Collectible").AddComponent<CollectibleItem>();
             item.transform.position = new Vector3(0f, 1f, 4f);
             item.gameObject.AddComponent<SphereCollider>().isTrigger = true;
             item.gameObject.AddComponent<MeshRenderer>();
             item.collectibleID = 3;
             item.loopSound = new AudioClip("hum", 2f);
-            // A magnet resting in it does not collect it.
-            MagnetWithoutRig(0.25f).transform.position = item.transform.position;
         });
+        var hud = Object.FindObjectOfType<HUDVisuals>();
+        // A magnet thrown through it does not collect it.
+        ThrowAt(item.transform.position);
         Run(0.5f);
         Assert.True(item != null);
         Assert.Equal(hud.uncollectedColor, hud.collectibleButtons[3].material.GetColor("_EmissionColor"));
