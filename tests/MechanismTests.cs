@@ -30,6 +30,9 @@ public class MechanismTests : EngineTest
     // A throw at a target straight along +Z from 3 m short of it, at 12 m/s.
     static void Hit(Magnet magnet, Component target) => Throw(magnet, target.transform.position - new Vector3(0f, 0f, 3f), new Vector3(0f, 0f, 12f));
 
+    // Eye height, 3 m ahead of the player: where the targets stand.
+    static Vector3 Ahead(float x = 0f, float y = 1.6f) => new Vector3(x, y, 3f);
+
     static Lever MakeLever(Vector3 position, List<string> log = null)
     {
         Lever lever = Make<Lever>("Lever", position);
@@ -52,24 +55,17 @@ public class MechanismTests : EngineTest
     {
         var log = new List<string>();
         Lever lever = null;
-        Magnet first = null, second = null;
-        Scene(() =>
-        {
-            lever = MakeLever(Vector3.zero, log);
-            first = MagnetWithoutRig();
-            second = MagnetWithoutRig();
-        });
-        Frame();
+        Begin(() => lever = MakeLever(Ahead(), log));
         Assert.Equal(new[] { "off" }, log);
 
-        Hit(first, lever);
-        Run(0.6f);
+        ThrowAt(lever.transform.position);
+        Run(0.7f);
         Assert.True(lever.isOn);
         Assert.Equal(new[] { "off", "on" }, log);
         Assert.Equal(-45f, Pitch(lever.handle), 1);
 
-        Hit(second, lever);
-        Run(0.6f);
+        ThrowAt(lever.transform.position, 1);
+        Run(0.7f);
         Assert.False(lever.isOn);
         Assert.Equal(new[] { "off", "on", "off" }, log);
         Assert.Equal(45f, Pitch(lever.handle), 1);
@@ -91,16 +87,13 @@ public class MechanismTests : EngineTest
     {
         ScrewPlatform platform = null;
         LeverTriggerZone zone = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
-            zone = MakeZone(platform, Vector3.zero, 1);
-            magnet = MagnetWithoutRig();
+            zone = MakeZone(platform, Ahead(), 1);
         });
-        Frame();
-        Hit(magnet, zone);
-        Run(2f);
+        ThrowAt(zone.transform.position);
+        Run(2.1f);
         Assert.Equal(1, platform.targetStep);
         Assert.Equal(3f, platform.transform.position.y, 1);
         // The turn (capped by the same maxSpeed, in degrees per second) lags the rise.
@@ -112,19 +105,21 @@ public class MechanismTests : EngineTest
         public Lever lever;
         public MagnetSlot slot1, slot2;
         public CircuitCharger charger;
-        public Magnet hitter, magnet1, magnet2;
+        public Magnet magnet1, magnet2;
+        public Transform panel;
         public List<string> log = new List<string>();
     }
 
-    // A lever (behind CircuitLeverCondition when conditional) whose onActivated sends the charger's pulse.
+    // A lever (behind CircuitLeverCondition when conditional, which a low panel's use also asks) whose
+    // onActivated sends the charger's pulse; the slots on either side.
     static Circuit BuildCircuit(bool conditional)
     {
         var c = new Circuit();
-        Scene(() =>
+        PlayerMagnetController pmc = Begin(() =>
         {
-            c.lever = MakeLever(Vector3.zero, c.log);
-            c.slot1 = MakeSlot(new Vector3(3f, 0f, 0f));
-            c.slot2 = MakeSlot(new Vector3(6f, 0f, 0f));
+            c.lever = MakeLever(Ahead(0f, 2.6f), c.log);
+            c.slot1 = MakeSlot(Ahead(-1.5f));
+            c.slot2 = MakeSlot(Ahead(1.5f));
             if (conditional)
             {
                 var condition = c.lever.gameObject.AddComponent<CircuitLeverCondition>();
@@ -133,6 +128,8 @@ public class MechanismTests : EngineTest
                 condition.slot2 = c.slot2;
                 c.lever.overrideMagnetHit = true;
                 c.lever.onMagnetHitOverride.AddListener(condition.TryActivate);
+                c.panel = GameScene.Solid("Lever Panel", new Vector3(0f, 0.5f, 1.5f), new Vector3(1f, 1f, 0.1f)).transform;
+                c.panel.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(condition.TryActivate);
             }
             c.charger = Make<CircuitCharger>("Charger", new Vector3(0f, 5f, 0f));
             CircuitCharger ch = c.charger;
@@ -153,11 +150,9 @@ public class MechanismTests : EngineTest
             ch.fizzleVFX = Make<ParticleSystem>("Fizzle", Vector3.zero);
             ch.onChargeComplete.AddListener(() => c.log.Add("charged"));
             c.lever.onActivated.AddListener(ch.SendElectricalPulse);
-            c.hitter = MagnetWithoutRig();
-            c.magnet1 = MagnetWithoutRig();
-            c.magnet2 = MagnetWithoutRig();
-        });
-        Frame();
+        }, charge: false);
+        c.magnet1 = pmc.LeftMagnet;
+        c.magnet2 = pmc.RightMagnet;
         return c;
     }
 
@@ -173,22 +168,22 @@ public class MechanismTests : EngineTest
     public void K1_CircuitLeverNeedsBothSlotsFilled()
     {
         Circuit c = BuildCircuit(true);
-        Hit(c.magnet1, c.slot1);
-        Run(0.5f);
+        ThrowAt(c.slot1.transform.position);
+        Run(0.8f);
         Assert.True(c.slot1.IsFilled);
 
         // One slot empty: the lever jolts toward on and falls back off, firing nothing.
-        Hit(c.hitter, c.lever);
-        Run(0.3f);
-        Assert.True(Pitch(c.lever.handle) < 30f);
+        ThrowAt(c.lever.transform.position, 1);
+        Assert.True(Engine.RunUntil(() => Pitch(c.lever.handle) < 30f, 1f));
         Run(0.5f);
         Assert.False(c.lever.isOn);
         Assert.Equal(45f, Pitch(c.lever.handle), 1);
         Assert.Equal(new[] { "off" }, c.log);
 
-        Hit(c.magnet2, c.slot2);
-        Run(0.5f);
-        Hit(c.hitter, c.lever);
+        // With both magnets slotted, a click on the panel in reach works the lever.
+        ThrowAt(c.slot2.transform.position, 1);
+        Run(0.8f);
+        ThrowAt(c.panel.position);
         Run(0.5f);
         Assert.True(c.lever.isOn);
         Assert.Equal(new[] { "off", "on" }, c.log);
@@ -779,10 +774,10 @@ public class MechanismTests : EngineTest
     public void K6_PulseChargesBothSlottedMagnets()
     {
         Circuit c = BuildCircuit(true);
-        Hit(c.magnet1, c.slot1);
-        Hit(c.magnet2, c.slot2);
-        Run(0.5f);
-        Hit(c.hitter, c.lever);
+        ThrowAt(c.slot1.transform.position);
+        ThrowAt(c.slot2.transform.position, 1);
+        Run(0.8f);
+        ThrowAt(c.panel.position);
         Run(0.5f);
         Assert.True(c.magnet1.IsLocked && c.magnet2.IsLocked);
         Assert.False(c.magnet1.isCharged);
@@ -803,9 +798,9 @@ public class MechanismTests : EngineTest
     public void K6_PulseFizzlesAtAnEmptySlot()
     {
         Circuit c = BuildCircuit(false);
-        Hit(c.magnet1, c.slot1);
-        Run(0.5f);
-        Hit(c.hitter, c.lever);
+        ThrowAt(c.slot1.transform.position);
+        Run(0.8f);
+        ThrowAt(c.lever.transform.position, 1);
         Run(6f);
         Assert.True(c.charger.fizzleVFX.isPlaying);
         Assert.False(c.charger.mainBallVisual.gameObject.activeSelf);
