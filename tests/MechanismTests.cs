@@ -197,27 +197,23 @@ public class MechanismTests : EngineTest
         var log = new List<string>();
         ScrewPlatform platform = null;
         LeverTriggerZone up = null, down = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
             platform.maxStep = 2;
             platform.OnReachedTop = () => log.Add("top");
             platform.OnReachedBottom = () => log.Add("bottom");
-            up = MakeZone(platform, Vector3.zero, 1);
-            down = MakeZone(platform, new Vector3(0f, 3f, 0f), -1);
-            magnet = MagnetWithoutRig();
+            up = MakeZone(platform, Ahead(-1f), 1);
+            down = MakeZone(platform, Ahead(1f), -1);
         });
-        Frame();
-        Hit(magnet, up);
-        Run(0.5f);
-        Hit(magnet, up);
+        ThrowAt(up.transform.position);
+        ThrowAt(up.transform.position, 1);
         Run(3f);
         Assert.Equal(6f, platform.transform.position.y, 1);
         Assert.Equal(new[] { "bottom", "top" }, log);
 
-        Hit(magnet, down);
-        Run(4f);
+        ThrowAt(down.transform.position);
+        Run(4.1f);
         Assert.Equal(1, platform.targetStep);
         Assert.Equal(3f, platform.transform.position.y, 1);
 
@@ -233,18 +229,14 @@ public class MechanismTests : EngineTest
     {
         ScrewPlatform platform = null;
         LeverTriggerZone up = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
             platform.maxStep = 1;
-            up = MakeZone(platform, Vector3.zero, 1);
-            magnet = MagnetWithoutRig();
+            up = MakeZone(platform, Ahead(), 1);
         });
-        Frame();
-        Hit(magnet, up);
-        Run(0.5f);
-        Hit(magnet, up);
+        ThrowAt(up.transform.position);
+        ThrowAt(up.transform.position, 1);
         Run(7f);
         Assert.Equal(1, platform.targetStep);
         Assert.Equal(3f, platform.transform.position.y, 2);
@@ -255,19 +247,16 @@ public class MechanismTests : EngineTest
     {
         ScrewElevator elevator = null;
         Lever lever = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             elevator = Make<ScrewElevator>("Screw Elevator", new Vector3(5f, 0f, 0f));
             elevator.maxLiftHeight = 2f;
-            lever = MakeLever(Vector3.zero);
+            lever = MakeLever(Ahead());
             lever.overrideMagnetHit = true;
             lever.onMagnetHitOverride.AddListener(() => elevator.HitLever(1f));
-            magnet = MagnetWithoutRig();
         });
-        Frame();
-        Hit(magnet, lever);
-        Run(0.5f);
+        ThrowAt(lever.transform.position);
+        Run(0.6f);
         Assert.InRange(elevator.transform.position.y, 0.5f, 1.9f);
         Assert.NotEqual(0f, elevator.transform.eulerAngles.y);
         // One hit alone would lift about 2.25 m: the limit stops it at 2.
@@ -282,29 +271,26 @@ public class MechanismTests : EngineTest
         IndustrialElevator lift = null;
         Lever insideLever = null, callUp = null;
         Transform gear = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             lift = Make<IndustrialElevator>("Elevator", Vector3.zero);
-            lift.mover = Make("Cabin", new Vector3(0f, 0f, 10f)).transform;
-            lift.pointA = Make("Point A", new Vector3(0f, 0f, 10f)).transform;
-            lift.pointB = Make("Point B", new Vector3(0f, 6f, 10f)).transform;
+            lift.mover = Make("Cabin", new Vector3(0f, 0f, 5f)).transform;
+            lift.pointA = Make("Point A", new Vector3(0f, 0f, 5f)).transform;
+            lift.pointB = Make("Point B", new Vector3(0f, 6f, 5f)).transform;
             gear = Make("Gear", Vector3.zero).transform;
             lift.gears = new[] { gear };
             lift.gearRatio = 15f;
-            insideLever = MakeLever(new Vector3(0f, 1f, 10f), inside);
+            insideLever = MakeLever(new Vector3(0f, 1f, 5f), inside);
             insideLever.transform.SetParent(lift.mover);
             insideLever.onActivated.AddListener(lift.GoUp);
             insideLever.onDeactivated.AddListener(lift.GoDown);
             lift.insideLever = insideLever;
-            callUp = MakeLever(new Vector3(3f, 6f, 0f));
+            callUp = MakeLever(Ahead(-1.5f));
             callUp.overrideMagnetHit = true;
             callUp.onMagnetHitOverride.AddListener(() => lift.CallElevatorUp(callUp));
-            magnet = MagnetWithoutRig();
         });
-        Frame();
-        Hit(magnet, callUp);
-        Run(3.5f);
+        ThrowAt(callUp.transform.position);
+        Run(3.6f);
         Assert.Equal(6f, lift.mover.position.y, 2);
         Assert.Equal(90f, gear.localEulerAngles.z, 1);
         // The lift sets the inside lever without its events.
@@ -312,28 +298,27 @@ public class MechanismTests : EngineTest
         Assert.Equal(new[] { "off" }, inside);
 
         // A call to where the lift already is jolts the calling lever back.
-        Hit(magnet, callUp);
-        Run(0.3f);
+        ThrowAt(callUp.transform.position, 1);
+        Run(0.5f);
         Assert.True(callUp.isOn);
         Assert.Equal(6f, lift.mover.position.y, 2);
 
-        Hit(magnet, insideLever);
-        Run(3.5f);
+        ThrowAt(insideLever.transform.position);
+        Run(3.6f);
         Assert.Equal(0f, lift.mover.position.y, 2);
         Assert.Equal(new[] { "off", "off" }, inside);
     }
 
-    // The gong and its bucket, with two magnets to throw.
-    static (MovingBucket, HighStrikerGong, Magnet, Magnet) BuildHighStriker()
+    // The gong, wide enough for a second magnet thrown beside the first, and its bucket.
+    static (MovingBucket, HighStrikerGong) BuildHighStriker()
     {
         MovingBucket bucket = null;
         HighStrikerGong gong = null;
-        Magnet left = null, right = null;
-        Scene(() =>
+        Begin(() =>
         {
-            gong = Make<HighStrikerGong>("Gong", Vector3.zero);
-            Box(gong);
-            gong.leverPivot = Make("Gong Lever", Vector3.zero, gong.transform).transform;
+            gong = Make<HighStrikerGong>("Gong", Ahead());
+            Box(gong, 2f);
+            gong.leverPivot = Make("Gong Lever", Ahead(), gong.transform).transform;
             bucket = Make<MovingBucket>("Bucket", new Vector3(5f, 0f, 0f));
             Transform Point(float y) => Make("Point", new Vector3(5f, y, 0f)).transform;
             bucket.startPoint = Point(0f);
@@ -342,20 +327,17 @@ public class MechanismTests : EngineTest
             bucket.dropPoints = new[] { Point(4f), Point(2f) };
             bucket.gong = gong;
             gong.targetBucket = bucket;
-            left = MagnetWithoutRig();
-            right = MagnetWithoutRig();
         });
-        Frame();
-        return (bucket, gong, left, right);
+        return (bucket, gong);
     }
 
     [Fact]
     public void K2_GongComboSendsBucketToTheTop()
     {
-        var (bucket, gong, left, right) = BuildHighStriker();
-        Hit(left, gong);
-        Run(0.2f);
-        Hit(right, gong);
+        var (bucket, gong) = BuildHighStriker();
+        ThrowAt(gong.transform.position);
+        Assert.True(Engine.RunUntil(() => bucket.currentState != MovingBucket.BucketState.Idle, 1f));
+        Click(1);
         Run(1.5f);
         Assert.Equal(6f, bucket.transform.position.y, 1);
         Assert.Equal(MovingBucket.BucketState.Returning, bucket.currentState);
@@ -369,14 +351,14 @@ public class MechanismTests : EngineTest
     [Fact]
     public void GongSingleHitClimbsOneLevelAndBusyBucketIgnoresHits()
     {
-        var (bucket, gong, left, right) = BuildHighStriker();
-        Hit(left, gong);
-        Run(1.5f);
+        var (bucket, gong) = BuildHighStriker();
+        ThrowAt(gong.transform.position);
+        Run(1.6f);
         Assert.Equal(3f, bucket.transform.position.y, 1);
 
         // Past the combo window a second magnet no longer counts while the bucket is away.
-        Hit(right, gong);
-        Run(0.5f);
+        Click(1);
+        Run(0.6f);
         Assert.Equal(MovingBucket.BucketState.Returning, bucket.currentState);
     }
 
