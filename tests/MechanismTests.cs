@@ -369,28 +369,25 @@ public class MechanismTests : EngineTest
     {
         MechanicalGate gate = null;
         Lever lever = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             gate = Make<MechanicalGate>("Gate", new Vector3(0f, 0f, 10f));
             gate.leftDoor = Make("Left Leaf", new Vector3(-1f, 0f, 10f), gate.transform).transform;
             gate.rightDoor = Make("Right Leaf", new Vector3(1f, 0f, 10f), gate.transform).transform;
-            lever = MakeLever(Vector3.zero);
+            lever = MakeLever(Ahead());
             lever.onActivated.AddListener(gate.OpenGate);
             lever.onDeactivated.AddListener(gate.CloseGate);
-            magnet = MagnetWithoutRig();
         });
-        Frame();
-        Hit(magnet, lever);
-        Run(1f);
+        ThrowAt(lever.transform.position);
+        Run(1.1f);
         Assert.True(gate.isOpen);
         Assert.InRange(gate.leftDoor.localPosition.x, -0.99f, 0.49f);
         Run(2f);
         Assert.Equal(0.5f, gate.leftDoor.localPosition.x, 3);
         Assert.Equal(-0.5f, gate.rightDoor.localPosition.x, 3);
 
-        Hit(magnet, lever);
-        Run(3f);
+        ThrowAt(lever.transform.position, 1);
+        Run(3.1f);
         Assert.False(gate.isOpen);
         Assert.Equal(-1f, gate.leftDoor.localPosition.x, 3);
         Assert.Equal(1f, gate.rightDoor.localPosition.x, 3);
@@ -402,27 +399,24 @@ public class MechanismTests : EngineTest
         Portcullis portcullis = null;
         Transform gear = null;
         Lever lever = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             portcullis = Make<Portcullis>("Portcullis", new Vector3(0f, 0f, 10f));
             gear = Make("Gear", new Vector3(2f, 0f, 10f)).transform;
             Engine.Set(portcullis, "gears", new[] { gear });
-            lever = MakeLever(Vector3.zero);
+            lever = MakeLever(Ahead());
             lever.onActivated.AddListener(portcullis.OpenGate);
             lever.onDeactivated.AddListener(portcullis.CloseGate);
-            magnet = MagnetWithoutRig();
         });
-        // The lever's start event closes the closed gate: its gears turn back once.
-        Run(1.2f);
+        // The lever's start event closed the closed gate during the wake-up: its gears turned back once.
         Quaternion rest = gear.localRotation;
-        Hit(magnet, lever);
-        Run(1.5f);
+        ThrowAt(lever.transform.position);
+        Run(1.6f);
         Assert.Equal(4f, portcullis.transform.position.y, 3);
         Assert.Equal(180f, Quaternion.Angle(rest, gear.localRotation), 1);
 
-        Hit(magnet, lever);
-        Run(1.5f);
+        ThrowAt(lever.transform.position, 1);
+        Run(1.6f);
         Assert.Equal(0f, portcullis.transform.position.y, 3);
     }
 
@@ -432,11 +426,11 @@ public class MechanismTests : EngineTest
         public ClawController[] claws;
         public SegmentedBridge bridge;
         public Lever lever;
-        public Magnet magnet;
         public List<string> log = new List<string>();
     }
 
     // A shutter door with two claws, iced as asked, steam on the first steamed ices, a lever and a bridge.
+    // Built after Begin, so the ice starts melting once the player is up.
     static Shutter BuildShutter(int iced, int steamed)
     {
         var sh = new Shutter();
@@ -450,7 +444,7 @@ public class MechanismTests : EngineTest
             {
                 sh.claws[i] = Make<ClawController>("Claw", new Vector3(i * 4f - 2f, 0f, 20f), sh.door.transform);
                 if (i >= iced) continue;
-                IceTarget ice = MakeIce(sh.claws[i].transform.position + Vector3.up, 10f, sh.log);
+                IceTarget ice = MakeIce(sh.claws[i].transform.position + Vector3.up, 30f, sh.log);
                 sh.claws[i].iceOnClaw = ice;
                 if (i < steamed) MakeSteam(ice.transform.position);
             }
@@ -459,10 +453,9 @@ public class MechanismTests : EngineTest
             sh.bridge.segments = new[] { Make("Segment", new Vector3(0f, 0f, 21f), sh.bridge.transform).transform, Make("Segment", new Vector3(0f, 0f, 21f), sh.bridge.transform).transform };
             sh.bridge.onBridgeFullyExtended.AddListener(() => sh.log.Add("extended"));
             sh.door.attachedBridge = sh.bridge;
-            sh.lever = MakeLever(Vector3.zero);
+            sh.lever = MakeLever(Ahead());
             sh.lever.overrideMagnetHit = true;
             sh.lever.onMagnetHitOverride.AddListener(sh.door.TryOpen);
-            sh.magnet = MagnetWithoutRig();
         });
         Frame();
         return sh;
@@ -473,15 +466,16 @@ public class MechanismTests : EngineTest
     [Fact]
     public void K3_ShutterDoorOpensOnceItsClawsThaw()
     {
+        Begin(() => { });
         Shutter sh = BuildShutter(2, 2);
-        Hit(sh.magnet, sh.lever);
-        Run(0.3f);
+        ThrowAt(sh.lever.transform.position);
+        Assert.True(Engine.RunUntil(() => sh.log.Count > 0, 1f));
         Assert.Equal(new[] { "jam" }, sh.log);
 
         Run(1f);
         Assert.Equal(new[] { "jam", "melted", "melted" }, sh.log);
-        Hit(sh.magnet, sh.lever);
-        Run(0.5f);
+        ThrowAt(sh.lever.transform.position, 1);
+        Run(0.6f);
         Assert.True(sh.claws[0].GetComponent<Animator>().GetBool("IsOpen"));
         Assert.Equal(0f, BladeAngle(sh), 1);
         Run(3.5f);
@@ -492,9 +486,10 @@ public class MechanismTests : EngineTest
     [Fact]
     public void ShutterDoorStaysShutWhileOneClawIsFrozen()
     {
+        Begin(() => { });
         Shutter sh = BuildShutter(2, 1);
-        Run(1.5f);
-        Hit(sh.magnet, sh.lever);
+        Run(1f);
+        ThrowAt(sh.lever.transform.position);
         Run(4f);
         Assert.Equal(new[] { "melted", "jam" }, sh.log);
         Assert.False(sh.door.IsOpen);
@@ -572,12 +567,11 @@ public class MechanismTests : EngineTest
     {
         SpinValve valve = null;
         SteamPipe pipe = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
-            valve = Make<SpinValve>("Valve", Vector3.zero);
+            valve = Make<SpinValve>("Valve", Ahead());
             Box(valve);
-            valve.handle = Make("Wheel", Vector3.zero, valve.transform).transform;
+            valve.handle = Make("Wheel", Ahead(), valve.transform).transform;
             pipe = Make<SteamPipe>("Pipe", new Vector3(0f, 3f, 5f));
             pipe.steamEffect = Make<ParticleSystem>("Steam", new Vector3(0f, 3f, 5f), pipe.transform);
             pipe.audioSource = pipe.gameObject.AddComponent<AudioSource>();
@@ -585,13 +579,12 @@ public class MechanismTests : EngineTest
             valve.OnSpinStart.AddListener(pipe.OpenValve);
             valve.OnValveUpdate.AddListener(pipe.SetIntensity);
             valve.OnSpinStop.AddListener(pipe.CloseValve);
-            magnet = MagnetWithoutRig();
         });
-        Frame();
         Assert.False(pipe.steamEffect.emission.enabled);
-        Hit(magnet, valve);
+        ThrowAt(valve.transform.position);
         // About 1 s after the hit the spin is down from 360 to 260 of 1000.
-        Run(1.2f);
+        Assert.True(Engine.RunUntil(() => pipe.steamEffect.isEmitting, 1f));
+        Run(1f);
         Assert.True(pipe.steamEffect.isEmitting);
         Assert.InRange(pipe.steamEffect.emission.rateOverTime.constant, 2f, 3.2f);
         Assert.InRange(pipe.audioSource.volume, 0.2f, 0.32f);
@@ -668,36 +661,35 @@ public class MechanismTests : EngineTest
     {
         CascadeBridge cascade = null;
         Lever lever = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             cascade = Make<CascadeBridge>("Cascade Bridge", new Vector3(0f, 0f, 10f));
             cascade.segments = new Transform[3];
             for (int i = 0; i < 3; i++) cascade.segments[i] = Make("Segment", new Vector3(0f, 0f, 10f + 2f * i), cascade.transform).transform;
-            lever = MakeLever(Vector3.zero);
+            lever = MakeLever(Ahead());
             lever.onActivated.AddListener(cascade.OpenBridge);
             lever.onDeactivated.AddListener(cascade.CloseBridge);
-            magnet = MagnetWithoutRig();
         });
-        Frame();
         Assert.Equal(90f, Pitch(cascade.segments[2]), 1);
-        Hit(magnet, lever);
+        ThrowAt(lever.transform.position);
         // Each segment starts 0.1 s after the one before it.
-        Run(0.45f);
+        Assert.True(Engine.RunUntil(() => lever.isOn, 1f));
+        Run(0.25f);
         Assert.True(Pitch(cascade.segments[0]) < Pitch(cascade.segments[2]) - 10f);
         Run(1f);
         foreach (Transform segment in cascade.segments) Assert.Equal(0f, Pitch(segment), 1);
 
-        Hit(magnet, lever);
-        Run(1.5f);
+        ThrowAt(lever.transform.position, 1);
+        Run(1.6f);
         foreach (Transform segment in cascade.segments) Assert.Equal(90f, Pitch(segment), 1);
     }
 
     [Fact]
     public void K5_OpenedDoorExtendsSegmentedBridge()
     {
+        Begin(() => { });
         Shutter sh = BuildShutter(0, 0);
-        Hit(sh.magnet, sh.lever);
+        ThrowAt(sh.lever.transform.position);
         // Claws 1.1 s, a 0.4 s pause, blades 2 s; then the segments go 0.5 s apart for 1.5 s each.
         Run(4.5f);
         Assert.True(sh.bridge.IsExtended);
