@@ -27,9 +27,6 @@ public class MechanismTests : EngineTest
         return box;
     }
 
-    // A throw at a target straight along +Z from 3 m short of it, at 12 m/s.
-    static void Hit(Magnet magnet, Component target) => Throw(magnet, target.transform.position - new Vector3(0f, 0f, 3f), new Vector3(0f, 0f, 12f));
-
     // Eye height, 3 m ahead of the player: where the targets stand.
     static Vector3 Ahead(float x = 0f, float y = 1.6f) => new Vector3(x, y, 3f);
 
