@@ -27,8 +27,8 @@ public class MechanismTests : EngineTest
         return box;
     }
 
-    // A throw at a target straight along +Z from 3 m short of it, at 12 m/s.
-    static void Hit(Magnet magnet, Component target) => Throw(magnet, target.transform.position - new Vector3(0f, 0f, 3f), new Vector3(0f, 0f, 12f));
+    // Eye height, 3 m ahead of the player: where the targets stand.
+    static Vector3 Ahead(float x = 0f, float y = 1.6f) => new Vector3(x, y, 3f);
 
     static Lever MakeLever(Vector3 position, List<string> log = null)
     {
@@ -52,24 +52,17 @@ public class MechanismTests : EngineTest
     {
         var log = new List<string>();
         Lever lever = null;
-        Magnet first = null, second = null;
-        Scene(() =>
-        {
-            lever = MakeLever(Vector3.zero, log);
-            first = MagnetWithoutRig();
-            second = MagnetWithoutRig();
-        });
-        Frame();
+        Begin(() => lever = MakeLever(Ahead(), log));
         Assert.Equal(new[] { "off" }, log);
 
-        Hit(first, lever);
-        Run(0.6f);
+        ThrowAt(lever.transform.position);
+        Run(0.7f);
         Assert.True(lever.isOn);
         Assert.Equal(new[] { "off", "on" }, log);
         Assert.Equal(-45f, Pitch(lever.handle), 1);
 
-        Hit(second, lever);
-        Run(0.6f);
+        ThrowAt(lever.transform.position, 1);
+        Run(0.7f);
         Assert.False(lever.isOn);
         Assert.Equal(new[] { "off", "on", "off" }, log);
         Assert.Equal(45f, Pitch(lever.handle), 1);
@@ -91,16 +84,13 @@ public class MechanismTests : EngineTest
     {
         ScrewPlatform platform = null;
         LeverTriggerZone zone = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
-            zone = MakeZone(platform, Vector3.zero, 1);
-            magnet = MagnetWithoutRig();
+            zone = MakeZone(platform, Ahead(), 1);
         });
-        Frame();
-        Hit(magnet, zone);
-        Run(2f);
+        ThrowAt(zone.transform.position);
+        Run(2.1f);
         Assert.Equal(1, platform.targetStep);
         Assert.Equal(3f, platform.transform.position.y, 1);
         // The turn (capped by the same maxSpeed, in degrees per second) lags the rise.
@@ -112,19 +102,21 @@ public class MechanismTests : EngineTest
         public Lever lever;
         public MagnetSlot slot1, slot2;
         public CircuitCharger charger;
-        public Magnet hitter, magnet1, magnet2;
+        public Magnet magnet1, magnet2;
+        public Transform panel;
         public List<string> log = new List<string>();
     }
 
-    // A lever (behind CircuitLeverCondition when conditional) whose onActivated sends the charger's pulse.
+    // A lever (behind CircuitLeverCondition when conditional, which a low panel's use also asks) whose
+    // onActivated sends the charger's pulse; the slots on either side.
     static Circuit BuildCircuit(bool conditional)
     {
         var c = new Circuit();
-        Scene(() =>
+        PlayerMagnetController pmc = Begin(() =>
         {
-            c.lever = MakeLever(Vector3.zero, c.log);
-            c.slot1 = MakeSlot(new Vector3(3f, 0f, 0f));
-            c.slot2 = MakeSlot(new Vector3(6f, 0f, 0f));
+            c.lever = MakeLever(Ahead(0f, 2.6f), c.log);
+            c.slot1 = MakeSlot(Ahead(-1.5f));
+            c.slot2 = MakeSlot(Ahead(1.5f));
             if (conditional)
             {
                 var condition = c.lever.gameObject.AddComponent<CircuitLeverCondition>();
@@ -133,6 +125,8 @@ public class MechanismTests : EngineTest
                 condition.slot2 = c.slot2;
                 c.lever.overrideMagnetHit = true;
                 c.lever.onMagnetHitOverride.AddListener(condition.TryActivate);
+                c.panel = GameScene.Solid("Lever Panel", new Vector3(0f, 0.5f, 1.5f), new Vector3(1f, 1f, 0.1f)).transform;
+                c.panel.gameObject.AddComponent<InteractableObject>().onInteract.AddListener(condition.TryActivate);
             }
             c.charger = Make<CircuitCharger>("Charger", new Vector3(0f, 5f, 0f));
             CircuitCharger ch = c.charger;
@@ -153,11 +147,9 @@ public class MechanismTests : EngineTest
             ch.fizzleVFX = Make<ParticleSystem>("Fizzle", Vector3.zero);
             ch.onChargeComplete.AddListener(() => c.log.Add("charged"));
             c.lever.onActivated.AddListener(ch.SendElectricalPulse);
-            c.hitter = MagnetWithoutRig();
-            c.magnet1 = MagnetWithoutRig();
-            c.magnet2 = MagnetWithoutRig();
-        });
-        Frame();
+        }, charge: false);
+        c.magnet1 = pmc.LeftMagnet;
+        c.magnet2 = pmc.RightMagnet;
         return c;
     }
 
@@ -173,22 +165,22 @@ public class MechanismTests : EngineTest
     public void K1_CircuitLeverNeedsBothSlotsFilled()
     {
         Circuit c = BuildCircuit(true);
-        Hit(c.magnet1, c.slot1);
-        Run(0.5f);
+        ThrowAt(c.slot1.transform.position);
+        Run(0.8f);
         Assert.True(c.slot1.IsFilled);
 
         // One slot empty: the lever jolts toward on and falls back off, firing nothing.
-        Hit(c.hitter, c.lever);
-        Run(0.3f);
-        Assert.True(Pitch(c.lever.handle) < 30f);
+        ThrowAt(c.lever.transform.position, 1);
+        Assert.True(Engine.RunUntil(() => Pitch(c.lever.handle) < 30f, 1f));
         Run(0.5f);
         Assert.False(c.lever.isOn);
         Assert.Equal(45f, Pitch(c.lever.handle), 1);
         Assert.Equal(new[] { "off" }, c.log);
 
-        Hit(c.magnet2, c.slot2);
-        Run(0.5f);
-        Hit(c.hitter, c.lever);
+        // With both magnets slotted, a click on the panel in reach works the lever.
+        ThrowAt(c.slot2.transform.position, 1);
+        Run(0.8f);
+        ThrowAt(c.panel.position);
         Run(0.5f);
         Assert.True(c.lever.isOn);
         Assert.Equal(new[] { "off", "on" }, c.log);
@@ -202,27 +194,23 @@ public class MechanismTests : EngineTest
         var log = new List<string>();
         ScrewPlatform platform = null;
         LeverTriggerZone up = null, down = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
             platform.maxStep = 2;
             platform.OnReachedTop = () => log.Add("top");
             platform.OnReachedBottom = () => log.Add("bottom");
-            up = MakeZone(platform, Vector3.zero, 1);
-            down = MakeZone(platform, new Vector3(0f, 3f, 0f), -1);
-            magnet = MagnetWithoutRig();
+            up = MakeZone(platform, Ahead(-1f), 1);
+            down = MakeZone(platform, Ahead(1f), -1);
         });
-        Frame();
-        Hit(magnet, up);
-        Run(0.5f);
-        Hit(magnet, up);
+        ThrowAt(up.transform.position);
+        ThrowAt(up.transform.position, 1);
         Run(3f);
         Assert.Equal(6f, platform.transform.position.y, 1);
         Assert.Equal(new[] { "bottom", "top" }, log);
 
-        Hit(magnet, down);
-        Run(4f);
+        ThrowAt(down.transform.position);
+        Run(4.1f);
         Assert.Equal(1, platform.targetStep);
         Assert.Equal(3f, platform.transform.position.y, 1);
 
@@ -238,18 +226,14 @@ public class MechanismTests : EngineTest
     {
         ScrewPlatform platform = null;
         LeverTriggerZone up = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             platform = Make<ScrewPlatform>("Screw Platform", new Vector3(5f, 0f, 0f));
             platform.maxStep = 1;
-            up = MakeZone(platform, Vector3.zero, 1);
-            magnet = MagnetWithoutRig();
+            up = MakeZone(platform, Ahead(), 1);
         });
-        Frame();
-        Hit(magnet, up);
-        Run(0.5f);
-        Hit(magnet, up);
+        ThrowAt(up.transform.position);
+        ThrowAt(up.transform.position, 1);
         Run(7f);
         Assert.Equal(1, platform.targetStep);
         Assert.Equal(3f, platform.transform.position.y, 2);
@@ -260,19 +244,16 @@ public class MechanismTests : EngineTest
     {
         ScrewElevator elevator = null;
         Lever lever = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             elevator = Make<ScrewElevator>("Screw Elevator", new Vector3(5f, 0f, 0f));
             elevator.maxLiftHeight = 2f;
-            lever = MakeLever(Vector3.zero);
+            lever = MakeLever(Ahead());
             lever.overrideMagnetHit = true;
             lever.onMagnetHitOverride.AddListener(() => elevator.HitLever(1f));
-            magnet = MagnetWithoutRig();
         });
-        Frame();
-        Hit(magnet, lever);
-        Run(0.5f);
+        ThrowAt(lever.transform.position);
+        Run(0.6f);
         Assert.InRange(elevator.transform.position.y, 0.5f, 1.9f);
         Assert.NotEqual(0f, elevator.transform.eulerAngles.y);
         // One hit alone would lift about 2.25 m: the limit stops it at 2.
@@ -287,29 +268,26 @@ public class MechanismTests : EngineTest
         IndustrialElevator lift = null;
         Lever insideLever = null, callUp = null;
         Transform gear = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             lift = Make<IndustrialElevator>("Elevator", Vector3.zero);
-            lift.mover = Make("Cabin", new Vector3(0f, 0f, 10f)).transform;
-            lift.pointA = Make("Point A", new Vector3(0f, 0f, 10f)).transform;
-            lift.pointB = Make("Point B", new Vector3(0f, 6f, 10f)).transform;
+            lift.mover = Make("Cabin", new Vector3(0f, 0f, 5f)).transform;
+            lift.pointA = Make("Point A", new Vector3(0f, 0f, 5f)).transform;
+            lift.pointB = Make("Point B", new Vector3(0f, 6f, 5f)).transform;
             gear = Make("Gear", Vector3.zero).transform;
             lift.gears = new[] { gear };
             lift.gearRatio = 15f;
-            insideLever = MakeLever(new Vector3(0f, 1f, 10f), inside);
+            insideLever = MakeLever(new Vector3(0f, 1f, 5f), inside);
             insideLever.transform.SetParent(lift.mover);
             insideLever.onActivated.AddListener(lift.GoUp);
             insideLever.onDeactivated.AddListener(lift.GoDown);
             lift.insideLever = insideLever;
-            callUp = MakeLever(new Vector3(3f, 6f, 0f));
+            callUp = MakeLever(Ahead(-1.5f));
             callUp.overrideMagnetHit = true;
             callUp.onMagnetHitOverride.AddListener(() => lift.CallElevatorUp(callUp));
-            magnet = MagnetWithoutRig();
         });
-        Frame();
-        Hit(magnet, callUp);
-        Run(3.5f);
+        ThrowAt(callUp.transform.position);
+        Run(3.6f);
         Assert.Equal(6f, lift.mover.position.y, 2);
         Assert.Equal(90f, gear.localEulerAngles.z, 1);
         // The lift sets the inside lever without its events.
@@ -317,28 +295,27 @@ public class MechanismTests : EngineTest
         Assert.Equal(new[] { "off" }, inside);
 
         // A call to where the lift already is jolts the calling lever back.
-        Hit(magnet, callUp);
-        Run(0.3f);
+        ThrowAt(callUp.transform.position, 1);
+        Run(0.5f);
         Assert.True(callUp.isOn);
         Assert.Equal(6f, lift.mover.position.y, 2);
 
-        Hit(magnet, insideLever);
-        Run(3.5f);
+        ThrowAt(insideLever.transform.position);
+        Run(3.6f);
         Assert.Equal(0f, lift.mover.position.y, 2);
         Assert.Equal(new[] { "off", "off" }, inside);
     }
 
-    // The gong and its bucket, with two magnets to throw.
-    static (MovingBucket, HighStrikerGong, Magnet, Magnet) BuildHighStriker()
+    // The gong, wide enough for a second magnet thrown beside the first, and its bucket.
+    static (MovingBucket, HighStrikerGong) BuildHighStriker()
     {
         MovingBucket bucket = null;
         HighStrikerGong gong = null;
-        Magnet left = null, right = null;
-        Scene(() =>
+        Begin(() =>
         {
-            gong = Make<HighStrikerGong>("Gong", Vector3.zero);
-            Box(gong);
-            gong.leverPivot = Make("Gong Lever", Vector3.zero, gong.transform).transform;
+            gong = Make<HighStrikerGong>("Gong", Ahead());
+            Box(gong, 2f);
+            gong.leverPivot = Make("Gong Lever", Ahead(), gong.transform).transform;
             bucket = Make<MovingBucket>("Bucket", new Vector3(5f, 0f, 0f));
             Transform Point(float y) => Make("Point", new Vector3(5f, y, 0f)).transform;
             bucket.startPoint = Point(0f);
@@ -347,20 +324,17 @@ public class MechanismTests : EngineTest
             bucket.dropPoints = new[] { Point(4f), Point(2f) };
             bucket.gong = gong;
             gong.targetBucket = bucket;
-            left = MagnetWithoutRig();
-            right = MagnetWithoutRig();
         });
-        Frame();
-        return (bucket, gong, left, right);
+        return (bucket, gong);
     }
 
     [Fact]
     public void K2_GongComboSendsBucketToTheTop()
     {
-        var (bucket, gong, left, right) = BuildHighStriker();
-        Hit(left, gong);
-        Run(0.2f);
-        Hit(right, gong);
+        var (bucket, gong) = BuildHighStriker();
+        ThrowAt(gong.transform.position);
+        Assert.True(Engine.RunUntil(() => bucket.currentState != MovingBucket.BucketState.Idle, 1f));
+        Click(1);
         Run(1.5f);
         Assert.Equal(6f, bucket.transform.position.y, 1);
         Assert.Equal(MovingBucket.BucketState.Returning, bucket.currentState);
@@ -374,14 +348,14 @@ public class MechanismTests : EngineTest
     [Fact]
     public void GongSingleHitClimbsOneLevelAndBusyBucketIgnoresHits()
     {
-        var (bucket, gong, left, right) = BuildHighStriker();
-        Hit(left, gong);
-        Run(1.5f);
+        var (bucket, gong) = BuildHighStriker();
+        ThrowAt(gong.transform.position);
+        Run(1.6f);
         Assert.Equal(3f, bucket.transform.position.y, 1);
 
         // Past the combo window a second magnet no longer counts while the bucket is away.
-        Hit(right, gong);
-        Run(0.5f);
+        Click(1);
+        Run(0.6f);
         Assert.Equal(MovingBucket.BucketState.Returning, bucket.currentState);
     }
 
@@ -392,28 +366,25 @@ public class MechanismTests : EngineTest
     {
         MechanicalGate gate = null;
         Lever lever = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             gate = Make<MechanicalGate>("Gate", new Vector3(0f, 0f, 10f));
             gate.leftDoor = Make("Left Leaf", new Vector3(-1f, 0f, 10f), gate.transform).transform;
             gate.rightDoor = Make("Right Leaf", new Vector3(1f, 0f, 10f), gate.transform).transform;
-            lever = MakeLever(Vector3.zero);
+            lever = MakeLever(Ahead());
             lever.onActivated.AddListener(gate.OpenGate);
             lever.onDeactivated.AddListener(gate.CloseGate);
-            magnet = MagnetWithoutRig();
         });
-        Frame();
-        Hit(magnet, lever);
-        Run(1f);
+        ThrowAt(lever.transform.position);
+        Run(1.1f);
         Assert.True(gate.isOpen);
         Assert.InRange(gate.leftDoor.localPosition.x, -0.99f, 0.49f);
         Run(2f);
         Assert.Equal(0.5f, gate.leftDoor.localPosition.x, 3);
         Assert.Equal(-0.5f, gate.rightDoor.localPosition.x, 3);
 
-        Hit(magnet, lever);
-        Run(3f);
+        ThrowAt(lever.transform.position, 1);
+        Run(3.1f);
         Assert.False(gate.isOpen);
         Assert.Equal(-1f, gate.leftDoor.localPosition.x, 3);
         Assert.Equal(1f, gate.rightDoor.localPosition.x, 3);
@@ -425,27 +396,24 @@ public class MechanismTests : EngineTest
         Portcullis portcullis = null;
         Transform gear = null;
         Lever lever = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             portcullis = Make<Portcullis>("Portcullis", new Vector3(0f, 0f, 10f));
             gear = Make("Gear", new Vector3(2f, 0f, 10f)).transform;
             Engine.Set(portcullis, "gears", new[] { gear });
-            lever = MakeLever(Vector3.zero);
+            lever = MakeLever(Ahead());
             lever.onActivated.AddListener(portcullis.OpenGate);
             lever.onDeactivated.AddListener(portcullis.CloseGate);
-            magnet = MagnetWithoutRig();
         });
-        // The lever's start event closes the closed gate: its gears turn back once.
-        Run(1.2f);
+        // The lever's start event closed the closed gate during the wake-up: its gears turned back once.
         Quaternion rest = gear.localRotation;
-        Hit(magnet, lever);
-        Run(1.5f);
+        ThrowAt(lever.transform.position);
+        Run(1.6f);
         Assert.Equal(4f, portcullis.transform.position.y, 3);
         Assert.Equal(180f, Quaternion.Angle(rest, gear.localRotation), 1);
 
-        Hit(magnet, lever);
-        Run(1.5f);
+        ThrowAt(lever.transform.position, 1);
+        Run(1.6f);
         Assert.Equal(0f, portcullis.transform.position.y, 3);
     }
 
@@ -455,11 +423,11 @@ public class MechanismTests : EngineTest
         public ClawController[] claws;
         public SegmentedBridge bridge;
         public Lever lever;
-        public Magnet magnet;
         public List<string> log = new List<string>();
     }
 
     // A shutter door with two claws, iced as asked, steam on the first steamed ices, a lever and a bridge.
+    // Built after Begin, so the ice starts melting once the player is up.
     static Shutter BuildShutter(int iced, int steamed)
     {
         var sh = new Shutter();
@@ -473,7 +441,7 @@ public class MechanismTests : EngineTest
             {
                 sh.claws[i] = Make<ClawController>("Claw", new Vector3(i * 4f - 2f, 0f, 20f), sh.door.transform);
                 if (i >= iced) continue;
-                IceTarget ice = MakeIce(sh.claws[i].transform.position + Vector3.up, 10f, sh.log);
+                IceTarget ice = MakeIce(sh.claws[i].transform.position + Vector3.up, 30f, sh.log);
                 sh.claws[i].iceOnClaw = ice;
                 if (i < steamed) MakeSteam(ice.transform.position);
             }
@@ -482,10 +450,9 @@ public class MechanismTests : EngineTest
             sh.bridge.segments = new[] { Make("Segment", new Vector3(0f, 0f, 21f), sh.bridge.transform).transform, Make("Segment", new Vector3(0f, 0f, 21f), sh.bridge.transform).transform };
             sh.bridge.onBridgeFullyExtended.AddListener(() => sh.log.Add("extended"));
             sh.door.attachedBridge = sh.bridge;
-            sh.lever = MakeLever(Vector3.zero);
+            sh.lever = MakeLever(Ahead());
             sh.lever.overrideMagnetHit = true;
             sh.lever.onMagnetHitOverride.AddListener(sh.door.TryOpen);
-            sh.magnet = MagnetWithoutRig();
         });
         Frame();
         return sh;
@@ -496,15 +463,16 @@ public class MechanismTests : EngineTest
     [Fact]
     public void K3_ShutterDoorOpensOnceItsClawsThaw()
     {
+        Begin(() => { });
         Shutter sh = BuildShutter(2, 2);
-        Hit(sh.magnet, sh.lever);
-        Run(0.3f);
+        ThrowAt(sh.lever.transform.position);
+        Assert.True(Engine.RunUntil(() => sh.log.Count > 0, 1f));
         Assert.Equal(new[] { "jam" }, sh.log);
 
         Run(1f);
         Assert.Equal(new[] { "jam", "melted", "melted" }, sh.log);
-        Hit(sh.magnet, sh.lever);
-        Run(0.5f);
+        ThrowAt(sh.lever.transform.position, 1);
+        Run(0.6f);
         Assert.True(sh.claws[0].GetComponent<Animator>().GetBool("IsOpen"));
         Assert.Equal(0f, BladeAngle(sh), 1);
         Run(3.5f);
@@ -515,9 +483,10 @@ public class MechanismTests : EngineTest
     [Fact]
     public void ShutterDoorStaysShutWhileOneClawIsFrozen()
     {
+        Begin(() => { });
         Shutter sh = BuildShutter(2, 1);
-        Run(1.5f);
-        Hit(sh.magnet, sh.lever);
+        Run(1f);
+        ThrowAt(sh.lever.transform.position);
         Run(4f);
         Assert.Equal(new[] { "melted", "jam" }, sh.log);
         Assert.False(sh.door.IsOpen);
@@ -595,12 +564,11 @@ public class MechanismTests : EngineTest
     {
         SpinValve valve = null;
         SteamPipe pipe = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
-            valve = Make<SpinValve>("Valve", Vector3.zero);
+            valve = Make<SpinValve>("Valve", Ahead());
             Box(valve);
-            valve.handle = Make("Wheel", Vector3.zero, valve.transform).transform;
+            valve.handle = Make("Wheel", Ahead(), valve.transform).transform;
             pipe = Make<SteamPipe>("Pipe", new Vector3(0f, 3f, 5f));
             pipe.steamEffect = Make<ParticleSystem>("Steam", new Vector3(0f, 3f, 5f), pipe.transform);
             pipe.audioSource = pipe.gameObject.AddComponent<AudioSource>();
@@ -608,13 +576,12 @@ public class MechanismTests : EngineTest
             valve.OnSpinStart.AddListener(pipe.OpenValve);
             valve.OnValveUpdate.AddListener(pipe.SetIntensity);
             valve.OnSpinStop.AddListener(pipe.CloseValve);
-            magnet = MagnetWithoutRig();
         });
-        Frame();
         Assert.False(pipe.steamEffect.emission.enabled);
-        Hit(magnet, valve);
+        ThrowAt(valve.transform.position);
         // About 1 s after the hit the spin is down from 360 to 260 of 1000.
-        Run(1.2f);
+        Assert.True(Engine.RunUntil(() => pipe.steamEffect.isEmitting, 1f));
+        Run(1f);
         Assert.True(pipe.steamEffect.isEmitting);
         Assert.InRange(pipe.steamEffect.emission.rateOverTime.constant, 2f, 3.2f);
         Assert.InRange(pipe.audioSource.volume, 0.2f, 0.32f);
@@ -691,36 +658,35 @@ public class MechanismTests : EngineTest
     {
         CascadeBridge cascade = null;
         Lever lever = null;
-        Magnet magnet = null;
-        Scene(() =>
+        Begin(() =>
         {
             cascade = Make<CascadeBridge>("Cascade Bridge", new Vector3(0f, 0f, 10f));
             cascade.segments = new Transform[3];
             for (int i = 0; i < 3; i++) cascade.segments[i] = Make("Segment", new Vector3(0f, 0f, 10f + 2f * i), cascade.transform).transform;
-            lever = MakeLever(Vector3.zero);
+            lever = MakeLever(Ahead());
             lever.onActivated.AddListener(cascade.OpenBridge);
             lever.onDeactivated.AddListener(cascade.CloseBridge);
-            magnet = MagnetWithoutRig();
         });
-        Frame();
         Assert.Equal(90f, Pitch(cascade.segments[2]), 1);
-        Hit(magnet, lever);
+        ThrowAt(lever.transform.position);
         // Each segment starts 0.1 s after the one before it.
-        Run(0.45f);
+        Assert.True(Engine.RunUntil(() => lever.isOn, 1f));
+        Run(0.25f);
         Assert.True(Pitch(cascade.segments[0]) < Pitch(cascade.segments[2]) - 10f);
         Run(1f);
         foreach (Transform segment in cascade.segments) Assert.Equal(0f, Pitch(segment), 1);
 
-        Hit(magnet, lever);
-        Run(1.5f);
+        ThrowAt(lever.transform.position, 1);
+        Run(1.6f);
         foreach (Transform segment in cascade.segments) Assert.Equal(90f, Pitch(segment), 1);
     }
 
     [Fact]
     public void K5_OpenedDoorExtendsSegmentedBridge()
     {
+        Begin(() => { });
         Shutter sh = BuildShutter(0, 0);
-        Hit(sh.magnet, sh.lever);
+        ThrowAt(sh.lever.transform.position);
         // Claws 1.1 s, a 0.4 s pause, blades 2 s; then the segments go 0.5 s apart for 1.5 s each.
         Run(4.5f);
         Assert.True(sh.bridge.IsExtended);
@@ -779,10 +745,10 @@ public class MechanismTests : EngineTest
     public void K6_PulseChargesBothSlottedMagnets()
     {
         Circuit c = BuildCircuit(true);
-        Hit(c.magnet1, c.slot1);
-        Hit(c.magnet2, c.slot2);
-        Run(0.5f);
-        Hit(c.hitter, c.lever);
+        ThrowAt(c.slot1.transform.position);
+        ThrowAt(c.slot2.transform.position, 1);
+        Run(0.8f);
+        ThrowAt(c.panel.position);
         Run(0.5f);
         Assert.True(c.magnet1.IsLocked && c.magnet2.IsLocked);
         Assert.False(c.magnet1.isCharged);
@@ -803,9 +769,9 @@ public class MechanismTests : EngineTest
     public void K6_PulseFizzlesAtAnEmptySlot()
     {
         Circuit c = BuildCircuit(false);
-        Hit(c.magnet1, c.slot1);
-        Run(0.5f);
-        Hit(c.hitter, c.lever);
+        ThrowAt(c.slot1.transform.position);
+        Run(0.8f);
+        ThrowAt(c.lever.transform.position, 1);
         Run(6f);
         Assert.True(c.charger.fizzleVFX.isPlaying);
         Assert.False(c.charger.mainBallVisual.gameObject.activeSelf);
