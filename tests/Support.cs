@@ -118,22 +118,4 @@ public abstract class EngineTest : IDisposable
         player.AddComponent<AdvancedWalkerController>();
         return player;
     }
-
-    /// <summary>A magnet without the player's rig: tagged, with body, sphere and Magnet; kept out of the way until thrown.</summary>
-    protected static Magnet MagnetWithoutRig(float radius = 0.2f)
-    {
-        var go = new GameObject("Magnet") { tag = "Magnet" };
-        go.transform.position = new Vector3(0f, -100f, 0f);
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<SphereCollider>().radius = radius;
-        return go.AddComponent<Magnet>();
-    }
-
-    /// <summary>A magnet as its launch leaves it (Magnet.CompleteAirLaunch): active, flying with the throw's velocity.</summary>
-    protected static void Throw(Magnet magnet, Vector3 from, Vector3 velocity)
-    {
-        magnet.transform.position = from;
-        magnet.Activate();
-        magnet.RigidBody.linearVelocity = velocity;
-    }
 }
