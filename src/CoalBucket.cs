@@ -24,6 +24,13 @@ public class CoalBucket : MonoBehaviour
     [Tooltip("На сколько метров сдвинуть заслонку в МИРЕ (например: 0, 1.5, 0 = ровно вверх)")]
     public Vector3 blockerClosedOffset = new Vector3(0f, 1.5f, 0f); 
     public float blockerDuration = 0.5f;
+    private Vector3 blockerOpenPosition;
+
+    private void Start()
+    {
+        // The blocker starts open; it moves to this position or to this plus the offset.
+        if (frontBlocker != null) blockerOpenPosition = frontBlocker.position;
+    }
 
     private void OnTriggerEnter(Collider other)
     {
@@ -86,7 +93,7 @@ public class CoalBucket : MonoBehaviour
             if (frontBlocker != null)
             {
                 // Мировые координаты
-                frontBlocker.DOMove(frontBlocker.position - blockerClosedOffset, blockerDuration)
+                frontBlocker.DOMove(blockerOpenPosition, blockerDuration)
                             .SetEase(Ease.InQuad); 
             }
         }
@@ -96,7 +103,7 @@ public class CoalBucket : MonoBehaviour
     {
         if (frontBlocker != null)
         {
-            frontBlocker.DOMove(frontBlocker.position + blockerClosedOffset, blockerDuration)
+            frontBlocker.DOMove(blockerOpenPosition + blockerClosedOffset, blockerDuration)
                         .SetEase(Ease.OutBack); 
         }
     }

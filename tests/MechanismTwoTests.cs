@@ -154,13 +154,19 @@ public class MechanismTwoTests : EngineTest
             two.tag = "Coal";
             GameScene.Solid("Second Collider", Vector3.zero, Vector3.one * 0.2f).transform.SetParent(two.transform, false);
             two.transform.GetChild(0).tag = "Coal";
-            Crate("Coal", new Vector3(-0.5f, 12f, 0f), 0.3f).tag = "Coal";
+            Crate("Coal", new Vector3(-0.5f, 52f, 0f), 0.3f).tag = "Coal";
+            Crate("Coal", new Vector3(0.5f, 20f, 0f), 0.3f).tag = "Coal";
+            Crate("Coal", new Vector3(0.5f, 45f, 0f), 0.3f).tag = "Coal";
         });
 
         // One coal in and out, one with two colliders in: below the count, the blocker stays.
         Run(1.2f);
         Assert.Equal(0f, bucket.frontBlocker.position.y, 3);
-        Run(1.2f);
+        // A fast coal falling through fills it for a moment: the blocker starts up and comes back open.
+        Run(1.5f);
+        Assert.Equal(0f, bucket.frontBlocker.position.y, 3);
+        // Another does the same, and the last coal lands while the blocker is coming down: it closes.
+        Run(1.5f);
         Assert.Equal(1.5f, bucket.frontBlocker.position.y, 3);
     }
 
