@@ -161,11 +161,16 @@ public class IndustrialElevator : MonoBehaviour
         currentTargetPos = targetPos;
 
         // Killing the old tween skips its OnArrived, so shake and motor sound carry on into the
-        // new move.
-        if (moveTween != null && moveTween.IsActive()) moveTween.Kill();
+        // new move. With no move left to make, the lift arrives here instead.
+        bool wasMoving = moveTween != null && moveTween.IsActive();
+        if (wasMoving) moveTween.Kill();
 
         float distance = Vector3.Distance(mover.position, targetPos);
-        if (distance < 0.01f) return;
+        if (distance < 0.01f)
+        {
+            if (wasMoving) OnArrived();
+            return;
+        }
 
         // For example, 6 m at speed 2 takes 3 s.
         float duration = distance / speed;
@@ -320,6 +325,13 @@ public class IndustrialElevator : MonoBehaviour
         if (moveTween != null && moveTween.IsActive()) moveTween.Kill();
         StopShake();
         if (motorSource) motorSource.Stop();
+        if (gearSources != null)
+        {
+            foreach (var s in gearSources)
+            {
+                if (s) s.Stop();
+            }
+        }
         currentTargetPos = up ? pointB.position : pointA.position;
         if (mover) mover.position = currentTargetPos;
         // Resetting the last position stops the jump from spinning the gears or spiking the pitch

@@ -277,6 +277,11 @@ public class MechanismTests : EngineTest
             gear = Make("Gear", Vector3.zero).transform;
             lift.gears = new[] { gear };
             lift.gearRatio = 15f;
+            lift.motorSource = lift.gameObject.AddComponent<AudioSource>();
+            lift.fxSource = lift.gameObject.AddComponent<AudioSource>();
+            lift.gearSources = new[] { gear.gameObject.AddComponent<AudioSource>() };
+            lift.moveSound = new AudioClip("Motor", 2f);
+            lift.gearSound = new AudioClip("Gears", 2f);
             insideLever = MakeLever(new Vector3(0f, 1f, 5f), inside);
             insideLever.transform.SetParent(lift.mover);
             insideLever.onActivated.AddListener(lift.GoUp);
@@ -304,6 +309,19 @@ public class MechanismTests : EngineTest
         Run(3.6f);
         Assert.Equal(0f, lift.mover.position.y, 2);
         Assert.Equal(new[] { "off", "off" }, inside);
+
+        // Sent up and at once back down (as its lever's events would), the lift stays and falls silent.
+        lift.GoUp();
+        Frame();
+        lift.GoDown();
+        Run(1f);
+        Assert.False(lift.motorSource.isPlaying || lift.gearSources[0].isPlaying);
+        // A loaded save places it mid-move: its gears fall silent too.
+        lift.GoUp();
+        Run(1f);
+        Assert.True(lift.gearSources[0].isPlaying);
+        lift.ForceState(true);
+        Assert.False(lift.motorSource.isPlaying || lift.gearSources[0].isPlaying);
     }
 
     // The gong, wide enough for a second magnet thrown beside the first, and its bucket.
