@@ -111,6 +111,8 @@ public class Lever : MonoBehaviour
         // Example on X: a new angle of -45 and an old one of 45 give a bump to -45 + 0.3 × 90 =
         // -18.
         Sequence seq = DOTween.Sequence();
+        // Like Toggle's, so the next Toggle or SetStateQuietly kills it through the handle.
+        seq.SetId(handle);
         seq.Append(handle.DOLocalRotate(bumpRote, 0.1f, RotateMode.Fast).SetEase(Ease.OutQuad));
         // The total motion is 0.35 s. OutBack overshoots the target slightly before settling.
         seq.Append(handle.DOLocalRotate(targetRote, 0.25f, RotateMode.Fast)

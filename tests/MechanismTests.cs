@@ -66,6 +66,13 @@ public class MechanismTests : EngineTest
         Assert.False(lever.isOn);
         Assert.Equal(new[] { "off", "on", "off" }, log);
         Assert.Equal(45f, Pitch(lever.handle), 1);
+
+        // A quiet set (as a lift's move gives it) during a reject's jolt (as a lift's call gives it) ends the jolt.
+        lever.ForceReject();
+        Run(0.1f);
+        lever.SetStateQuietly(false);
+        Run(0.4f);
+        Assert.Equal(45f, Pitch(lever.handle), 1);
     }
 
     // A lever mesh whose trigger zone steps the platform by direction.
