@@ -118,7 +118,8 @@ public class IceTarget : MonoBehaviour
                 _pendingHeat -= actualDamage;
 
                 // Рассчитываем интенсивность звука: если max тик (20 * DT), интенсивность = 1
-                _targetAudioIntensity = actualDamage / maxTick; 
+                // A paused game (deltaTime 0) gives 0/0: it counts as no melting.
+                _targetAudioIntensity = maxTick > 0f ? actualDamage / maxTick : 0f; 
             }
 
             // Остывание

@@ -571,7 +571,10 @@ public class MechanismTests : EngineTest
         Scene(() =>
         {
             ice = MakeIce(Vector3.zero, 20f, log);
+            ice.meltAudioSource = ice.gameObject.AddComponent<AudioSource>();
             jet = Make<SteamParticleDamager>("Steam Jet", new Vector3(0f, 0f, -3f)).GetComponent<ParticleSystem>();
+            var pause = Make<PauseMenuController>("Pause Panel", Vector3.zero);
+            pause.pausePanelPivot = pause.transform;
         });
         Frame();
         var hit = new ParticleCollisionEvent(Vector3.zero, Vector3.back, Vector3.forward, ice.GetComponent<Collider>());
@@ -579,7 +582,13 @@ public class MechanismTests : EngineTest
         Frame();
         // 30 heat queued; a frame takes at most 20/60 of it, and the queue cools at 50 a second.
         Assert.Equal(20f - 20f / 60f, ice.CurrentHealth, 2);
-        Run(1f);
+        // Paused (Escape) with heat queued, the ice waits; unpaused, its melt sound comes back.
+        Tap(KeyCode.Escape);
+        Run(0.6f);
+        Tap(KeyCode.Escape);
+        Run(0.3f);
+        Assert.InRange(ice.meltAudioSource.volume, 0.01f, 1f);
+        Run(0.7f);
         Assert.InRange(ice.CurrentHealth, 10.5f, 12.5f);
         Assert.Empty(log);
     }
