@@ -180,6 +180,8 @@ public class IceTarget : MonoBehaviour
     private void Melt()
     {
         transform.localScale = Vector3.zero;
+        // The smoothed scale follows, so UpdateVisuals keeps the ice at zero.
+        _visualHealth = 0f;
         
         // Останавливаем звук, когда полностью растаяли
         if (meltAudioSource != null) meltAudioSource.Stop(); 
