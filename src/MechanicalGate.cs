@@ -181,6 +181,7 @@ public class MechanicalGate : MonoBehaviour
                     // The slam reuses shakeAudio. A running fade-out would lower the clip, because
                     // PlayOneShot volume is scaled by the source volume.
                     shakeAudio.DOKill(); // Убиваем остатки фейдаута
+                    shakeAudio.Stop(); // The shake loop ends here; only the slam sounds.
                     shakeAudio.volume = 1f; // Рубим по максимуму
 
                     // Если нужно разнообразие звуков пневмозамка
@@ -221,5 +222,6 @@ public class MechanicalGate : MonoBehaviour
 
         isMoving = false;
         if (moveAudio) moveAudio.Stop();
+        if (shakeAudio) shakeAudio.Stop();
     }
 }

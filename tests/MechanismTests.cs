@@ -371,6 +371,10 @@ public class MechanismTests : EngineTest
             gate = Make<MechanicalGate>("Gate", new Vector3(0f, 0f, 10f));
             gate.leftDoor = Make("Left Leaf", new Vector3(-1f, 0f, 10f), gate.transform).transform;
             gate.rightDoor = Make("Right Leaf", new Vector3(1f, 0f, 10f), gate.transform).transform;
+            gate.shakeAudio = gate.gameObject.AddComponent<AudioSource>();
+            gate.shakeAudio.clip = new AudioClip("shake", 1f);
+            gate.shakeAudio.loop = true;
+            gate.slamSound = new AudioClip("slam", 0.5f);
             lever = MakeLever(Ahead());
             lever.onActivated.AddListener(gate.OpenGate);
             lever.onDeactivated.AddListener(gate.CloseGate);
@@ -388,6 +392,9 @@ public class MechanismTests : EngineTest
         Assert.False(gate.isOpen);
         Assert.Equal(-1f, gate.leftDoor.localPosition.x, 3);
         Assert.Equal(1f, gate.rightDoor.localPosition.x, 3);
+        // The slam ends the shake loop.
+        Assert.Same(gate.slamSound, gate.shakeAudio.lastOneShot);
+        Assert.False(gate.shakeAudio.isPlaying);
     }
 
     [Fact]
