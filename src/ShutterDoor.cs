@@ -295,6 +295,10 @@ public class ShutterDoor : MonoBehaviour
 
         if (_bladeAnimation != null) StopCoroutine(_bladeAnimation);
         if (_mainSequence != null) StopCoroutine(_mainSequence);
+        _mainSequence = null;
+        // The stopped swing never reaches its fade-out, so its loops stop here.
+        if (doorMotorSource) { doorMotorSource.DOKill(); doorMotorSource.Stop(); }
+        if (shakeSource) { shakeSource.DOKill(); shakeSource.Stop(); }
 
         for (int i = 0; i < blades.Length; i++)
         {

@@ -501,6 +501,27 @@ public class MechanismTests : EngineTest
         Assert.False(sh.claws[0].GetComponent<Animator>().GetBool("IsOpen"));
     }
 
+    [Fact]
+    public void ShutterDoorSnappedOpenMidSwingFallsSilent()
+    {
+        Begin(() => { });
+        Shutter sh = BuildShutter(0, 0);
+        AudioSource motor = sh.door.doorMotorSource = sh.door.gameObject.AddComponent<AudioSource>();
+        AudioSource shake = sh.door.shakeSource = sh.door.gameObject.AddComponent<AudioSource>();
+        sh.door.doorMoveLoop = new AudioClip("motor", 1f);
+        sh.door.shakeLoop = new AudioClip("shake", 1f);
+        ThrowAt(sh.lever.transform.position);
+        Run(2.5f);
+        Assert.InRange(BladeAngle(sh), 5f, 55f);
+        Assert.True(motor.isPlaying && shake.isPlaying);
+
+        // The load's snap cuts the swing short: its loops stop with it.
+        sh.door.ForceOpen();
+        Run(1f);
+        Assert.Equal(60f, BladeAngle(sh), 1);
+        Assert.False(motor.isPlaying || shake.isPlaying);
+    }
+
     // ---- K4 ice, steam and valve ----
 
     static IceTarget MakeIce(Vector3 position, float health, List<string> log)
