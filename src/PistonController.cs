@@ -90,17 +90,17 @@ public class PistonController : MonoBehaviour
     }
 
     // Синхронизирует время сброса для всех поршней в сцене
-    private void SynchronizeResetTime()
+    private void SynchronizeResetTime(PistonController source = null)
     {
         // Находим все поршни в сцене
         PistonController[] allPistons = FindObjectsOfType<PistonController>();
 
-        // Every piston takes the value of whichever piston the search returns first, so all
-        // periods are equal. Each piston's Start repeats this.
+        // Every piston takes the value of the given source, else of whichever piston the search
+        // returns first, so all periods are equal. Each piston's Start repeats this.
         if (allPistons.Length > 0)
         {
             // Используем время сброса из первого найденного поршня
-            float syncResetTime = allPistons[0].globalResetTime;
+            float syncResetTime = (source != null ? source : allPistons[0]).globalResetTime;
 
             // Устанавливаем это время для всех поршней
             foreach (var piston in allPistons)
@@ -288,8 +288,8 @@ public class PistonController : MonoBehaviour
     public void SetResetTime(float newResetTime)
     {
         globalResetTime = newResetTime;
-        // All pistons end up with one shared value, which keeps their periods equal.
-        SynchronizeResetTime();
+        // All pistons end up with this new value, which keeps their periods equal.
+        SynchronizeResetTime(this);
     }
 
     /// <summary>

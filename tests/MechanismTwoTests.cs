@@ -315,9 +315,10 @@ public class MechanismTwoTests : EngineTest
     public void K9_ResetCoordinatorSoundsAtEachPistonOnTheSharedReset()
     {
         var clip = new AudioClip("reset", 0.5f);
+        PistonResetCoordinator coordinator = null;
         Scene(() =>
         {
-            var coordinator = new GameObject("Pistons").AddComponent<PistonResetCoordinator>();
+            coordinator = new GameObject("Pistons").AddComponent<PistonResetCoordinator>();
             coordinator.pistons = new[] { Piston(0f, 0f), Piston(3f, 0.8f) };
             coordinator.resetClip = clip;
         });
@@ -331,6 +332,10 @@ public class MechanismTwoTests : EngineTest
         Assert.Equal(2, Sounds());
         Run(3f);
         Assert.Equal(2, Sounds());
+
+        // A new reset time set on the second piston, as a wired event would, reaches both.
+        coordinator.pistons[1].SetResetTime(2f);
+        Assert.All(coordinator.pistons, p => Assert.Equal(2f, p.globalResetTime));
     }
 
     [Fact]
