@@ -396,6 +396,10 @@ public class MechanismTests : EngineTest
             gate = Make<MechanicalGate>("Gate", new Vector3(0f, 0f, 10f));
             gate.leftDoor = Make("Left Leaf", new Vector3(-1f, 0f, 10f), gate.transform).transform;
             gate.rightDoor = Make("Right Leaf", new Vector3(1f, 0f, 10f), gate.transform).transform;
+            gate.shakeAudio = gate.gameObject.AddComponent<AudioSource>();
+            gate.shakeAudio.clip = new AudioClip("shake", 1f);
+            gate.shakeAudio.loop = true;
+            gate.slamSound = new AudioClip("slam", 0.5f);
             lever = MakeLever(Ahead());
             lever.onActivated.AddListener(gate.OpenGate);
             lever.onDeactivated.AddListener(gate.CloseGate);
@@ -413,6 +417,9 @@ public class MechanismTests : EngineTest
         Assert.False(gate.isOpen);
         Assert.Equal(-1f, gate.leftDoor.localPosition.x, 3);
         Assert.Equal(1f, gate.rightDoor.localPosition.x, 3);
+        // The slam ends the shake loop.
+        Assert.Same(gate.slamSound, gate.shakeAudio.lastOneShot);
+        Assert.False(gate.shakeAudio.isPlaying);
     }
 
     [Fact]
@@ -517,6 +524,27 @@ public class MechanismTests : EngineTest
         Assert.False(sh.door.IsOpen);
         Assert.Equal(0f, BladeAngle(sh), 1);
         Assert.False(sh.claws[0].GetComponent<Animator>().GetBool("IsOpen"));
+    }
+
+    [Fact]
+    public void ShutterDoorSnappedOpenMidSwingFallsSilent()
+    {
+        Begin(() => { });
+        Shutter sh = BuildShutter(0, 0);
+        AudioSource motor = sh.door.doorMotorSource = sh.door.gameObject.AddComponent<AudioSource>();
+        AudioSource shake = sh.door.shakeSource = sh.door.gameObject.AddComponent<AudioSource>();
+        sh.door.doorMoveLoop = new AudioClip("motor", 1f);
+        sh.door.shakeLoop = new AudioClip("shake", 1f);
+        ThrowAt(sh.lever.transform.position);
+        Run(2.5f);
+        Assert.InRange(BladeAngle(sh), 5f, 55f);
+        Assert.True(motor.isPlaying && shake.isPlaying);
+
+        // The load's snap cuts the swing short: its loops stop with it.
+        sh.door.ForceOpen();
+        Run(1f);
+        Assert.Equal(60f, BladeAngle(sh), 1);
+        Assert.False(motor.isPlaying || shake.isPlaying);
     }
 
     // ---- K4 ice, steam and valve ----
