@@ -229,9 +229,9 @@ public class DynamicVignette : MonoBehaviour
         if (currentHitShakeDuration > 0)
         {
             Vector3 offset = Random.insideUnitSphere * currentHitShakeIntensity;
-            // Offsets add up onto the current position as a random walk. After the duration ends,
-            // the position eases back to originalShakePos.
-            shakeTransform.localPosition += offset; 
+            // Each offset is taken from originalShakePos, so repeated hits never move the rest
+            // point. After the duration ends, the position eases back to originalShakePos.
+            shakeTransform.localPosition = originalShakePos + offset; 
 
             currentHitShakeDuration -= Time.deltaTime;
             currentHitShakeIntensity = Mathf.Lerp(currentHitShakeIntensity, 0f, Time.deltaTime * 5f);

@@ -164,6 +164,9 @@ public class SurvivalTests : EngineTest
         Assert.True(lens.intensity.value < -0.2f);
         Assert.True(vignette.globalLowPass.enabled);
         Assert.NotEqual(Vector3.zero, vignette.shakeTransform.localPosition);
+        // Burning hits every frame, yet the camera shakes about its rest point, no farther than the strongest shake.
+        Run(2f);
+        Assert.InRange(vignette.shakeTransform.localPosition.magnitude, 0f, 0.375f);
     }
 
     static float ZoneTemperatureAt(Vector3 position)
