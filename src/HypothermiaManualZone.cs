@@ -131,13 +131,13 @@ public class HypothermiaManualZone : MonoBehaviour
         // 5, death half 1, distance 3 gives (3-5)/(1-5) = 0.5.
         float Z_Norm = Mathf.InverseLerp(boundHalfSize.z, deathHalfSize.z, distFromCenter.z);
         // Height adds nothing when it is ignored.
-        float Y_Norm = ignoreHeight ? 0f : Mathf.InverseLerp(boundHalfSize.y, deathHalfSize.y, distFromCenter.y);
+        float Y_Norm = ignoreHeight ? 1f : Mathf.InverseLerp(boundHalfSize.y, deathHalfSize.y, distFromCenter.y);
 
-        // Мы спрашиваем: "В какой оси я наиболее близок к центру?" (0 или 1)
-        float rawIntensity = Mathf.Max(X_Norm, Z_Norm, Y_Norm);
+        // Мы спрашиваем: "В какой оси я дальше всего от центра?" (0 или 1)
+        float rawIntensity = Mathf.Min(X_Norm, Z_Norm, Y_Norm);
         
-        // The largest axis wins, so being close to the core on any one axis is enough for strong
-        // effects.
+        // The smallest axis wins, so effects grow from every trigger face and are full only at
+        // the death box.
         ApplyEffects(rawIntensity);
     }
 

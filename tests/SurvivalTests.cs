@@ -105,9 +105,10 @@ public class SurvivalTests : EngineTest
             zone.coldVolume = cold = new GameObject("Cold Volume").AddComponent<Volume>();
         });
         var walker = vitals.GetComponent<AdvancedWalkerController>();
+        // The farthest axis counts: the way in from the face (5) toward the death box (1), not the 3 to the side.
+        float Intensity() => Mathf.Pow(Mathf.InverseLerp(5f, 1f, 10f - vitals.transform.position.z), 0.7f);
         Hold(KeyCode.W, () => vitals.transform.position.z > 6f);
-        // The nearest axis counts: 3 to the side is half way from the edge (5) to the death box (1).
-        float intensity = Mathf.Pow(0.5f, 0.7f);
+        float intensity = Intensity();
         Assert.Equal(intensity, cold.weight, 3);
         Assert.Equal(Mathf.Lerp(7f, 1.5f, intensity), walker.movementSpeed, 3);
 
@@ -116,6 +117,12 @@ public class SurvivalTests : EngineTest
         Hold(KeyCode.A, () => vitals.transform.position.z < 1f);
         Assert.Equal(0f, cold.weight);
         Assert.Equal(7f, walker.movementSpeed);
+
+        // Entering through the middle of the face, the cold is still faint just past the edge.
+        Hold(KeyCode.A, () => vitals.transform.position.x < 0.1f);
+        Hold(KeyCode.W, () => vitals.transform.position.z > 5.2f);
+        Assert.InRange(Intensity(), 0.01f, 0.25f);
+        Assert.Equal(Intensity(), cold.weight, 3);
     }
 
     [Fact]

@@ -30,6 +30,13 @@ namespace UnityEngine
             return m;
         }
 
+        public static float Min(params float[] values)
+        {
+            float m = values.Length == 0 ? 0f : values[0];
+            foreach (float v in values) if (v < m) m = v;
+            return m;
+        }
+
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
 
