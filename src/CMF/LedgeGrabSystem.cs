@@ -356,7 +356,7 @@ namespace CMF
 
             if (addFallMomentum)
             {
-                controller.SetMomentum(-wallNormal * 0.5f);
+                controller.SetMomentum(wallNormal * 0.5f);
             }
         }
 
