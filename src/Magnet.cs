@@ -74,6 +74,7 @@ public class Magnet : MonoBehaviour
             }
             else if (!_isCharged && radiusVFX != null)
             {
+                if (fadeCoroutine != null) StopCoroutine(fadeCoroutine);
                 radiusVFX.SetFloat(alphaProperty, 0f);
                 radiusVFX.Stop();
             }
@@ -417,6 +418,8 @@ public class Magnet : MonoBehaviour
 
     public bool IsMetalAttached(Rigidbody metalRb) 
     {
+        // A joint that broke past breakForce is gone, so its body no longer counts as captured.
+        capturedBodies.RemoveWhere(b => !capturedJoints.Exists(j => j != null && j.connectedBody == b));
         return capturedBodies.Contains(metalRb);
     }
 
