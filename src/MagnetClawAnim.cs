@@ -56,9 +56,10 @@ public class MagnetClawAnim : MonoBehaviour
     public void OpenClaw()
     {
         // Running tweens are killed first so that an open interrupted by a close, or the reverse,
-        // does not fight. The new tween starts from wherever the part stopped.
+        // does not fight. The new tween starts from wherever the part stopped; the gears' relative
+        // turns are completed first, so no part of a turn is lost.
         tTween?.Kill(); bTween?.Kill();
-        tgTween?.Kill(); bgTween?.Kill();
+        tgTween?.Kill(true); bgTween?.Kill(true);
 
         if (topPincer)
             tTween = topPincer.DOLocalMove(topOpenPos, animDuration).SetEase(Ease.OutBack);
@@ -91,7 +92,7 @@ public class MagnetClawAnim : MonoBehaviour
     public void CloseClaw()
     {
         tTween?.Kill(); bTween?.Kill();
-        tgTween?.Kill(); bgTween?.Kill();
+        tgTween?.Kill(true); bgTween?.Kill(true);
 
         if (topPincer)
             tTween = topPincer.DOLocalMove(topOpenPos + topCloseOffset, animDuration).SetEase(Ease.OutBounce);
