@@ -194,6 +194,9 @@ public class RoomController : MonoBehaviour
         }
 
         StartPulsingLight();
+        // The idle-typing hint stopped on activation plays again.
+        if (_idleTypingCoroutine != null) StopCoroutine(_idleTypingCoroutine);
+        _idleTypingCoroutine = StartCoroutine(IdleTypingRoutine());
 
         // Очищаем все выданные билеты
         while (_spawnedTickets.Count > 0)
