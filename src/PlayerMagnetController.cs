@@ -361,6 +361,8 @@ public class PlayerMagnetController : MonoBehaviour
         if (Physics.Raycast(PlayerCamera.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)), out RaycastHit aimHit, 100f))
         {
             hitTransform = aimHit.transform;
+            // Without the crosshair the aim point is the hit itself, not the ray's far end.
+            if (shoulderLaser == null || shoulderLaser.crosshairSprite == null) fallbackWorldPoint = aimHit.point;
             // The target is stored relative to the hit object, so the landing point moves with it
             // if the object moves.
             localHitOffset = hitTransform.InverseTransformPoint(fallbackWorldPoint);
