@@ -88,6 +88,8 @@ public class PlayerMagnetController : MonoBehaviour
     private Coroutine rightReturnCoroutine;
     private Coroutine leftSpinCoroutine;
     private Coroutine rightSpinCoroutine;
+    private Coroutine leftThrowCoroutine;
+    private Coroutine rightThrowCoroutine;
 
     private bool hasLeftUnlocked = false;
     private bool hasRightUnlocked = false;
@@ -334,7 +336,8 @@ public class PlayerMagnetController : MonoBehaviour
             returnCoroutine = null;
         }
 
-        StartCoroutine(ThrowSequence(magnet, magnet == leftMagnet));
+        Coroutine throwCoroutine = StartCoroutine(ThrowSequence(magnet, magnet == leftMagnet));
+        if (magnet == leftMagnet) leftThrowCoroutine = throwCoroutine; else rightThrowCoroutine = throwCoroutine;
     }
 
     /// <summary>
@@ -671,10 +674,12 @@ public class PlayerMagnetController : MonoBehaviour
 
     /// <summary>
     /// The return coroutines are stopped first so a running LerpToHand cannot reparent the magnet
-    /// after this reset.
+    /// after this reset, and the throw coroutines so a pending throw cannot launch it.
     /// </summary>
     public void ResetMagnetsToHands()
     {
+        if (leftThrowCoroutine != null) StopCoroutine(leftThrowCoroutine);
+        if (rightThrowCoroutine != null) StopCoroutine(rightThrowCoroutine);
         if (leftReturnCoroutine != null) StopCoroutine(leftReturnCoroutine);
         if (rightReturnCoroutine != null) StopCoroutine(rightReturnCoroutine);
 
