@@ -76,6 +76,7 @@ public class CollectibleItem : MonoBehaviour
             loopAudio.loop = true;
             loopAudio.playOnAwake = false;
             loopAudio.Play();
+            if (randomizeLoopStartTime) loopAudio.time = Random.Range(0f, loopSound.length);
         }
     }
 

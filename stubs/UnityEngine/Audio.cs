@@ -27,6 +27,7 @@ namespace UnityEngine
         public float dopplerLevel = 1f;
         public float spread;
         public AudioRolloffMode rolloffMode;
+        public float time;
         private bool _playing;
         private float _startTime;
 
