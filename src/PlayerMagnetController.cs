@@ -88,6 +88,8 @@ public class PlayerMagnetController : MonoBehaviour
     private Coroutine rightReturnCoroutine;
     private Coroutine leftSpinCoroutine;
     private Coroutine rightSpinCoroutine;
+    private Coroutine leftThrowCoroutine;
+    private Coroutine rightThrowCoroutine;
 
     private bool hasLeftUnlocked = false;
     private bool hasRightUnlocked = false;
@@ -334,7 +336,8 @@ public class PlayerMagnetController : MonoBehaviour
             returnCoroutine = null;
         }
 
-        StartCoroutine(ThrowSequence(magnet, magnet == leftMagnet));
+        Coroutine throwCoroutine = StartCoroutine(ThrowSequence(magnet, magnet == leftMagnet));
+        if (magnet == leftMagnet) leftThrowCoroutine = throwCoroutine; else rightThrowCoroutine = throwCoroutine;
     }
 
     /// <summary>
@@ -361,6 +364,8 @@ public class PlayerMagnetController : MonoBehaviour
         if (Physics.Raycast(PlayerCamera.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)), out RaycastHit aimHit, 100f))
         {
             hitTransform = aimHit.transform;
+            // Without the crosshair the aim point is the hit itself, not the ray's far end.
+            if (shoulderLaser == null || shoulderLaser.crosshairSprite == null) fallbackWorldPoint = aimHit.point;
             // The target is stored relative to the hit object, so the landing point moves with it
             // if the object moves.
             localHitOffset = hitTransform.InverseTransformPoint(fallbackWorldPoint);
@@ -669,10 +674,12 @@ public class PlayerMagnetController : MonoBehaviour
 
     /// <summary>
     /// The return coroutines are stopped first so a running LerpToHand cannot reparent the magnet
-    /// after this reset.
+    /// after this reset, and the throw coroutines so a pending throw cannot launch it.
     /// </summary>
     public void ResetMagnetsToHands()
     {
+        if (leftThrowCoroutine != null) StopCoroutine(leftThrowCoroutine);
+        if (rightThrowCoroutine != null) StopCoroutine(rightThrowCoroutine);
         if (leftReturnCoroutine != null) StopCoroutine(leftReturnCoroutine);
         if (rightReturnCoroutine != null) StopCoroutine(rightReturnCoroutine);
 
