@@ -268,11 +268,11 @@ public class EndingCutsceneController : MonoBehaviour
         mainCamera.DOFieldOfView(initialFov, 0.4f).SetEase(Ease.OutSine);
 
         // Stop the first walk so that two coroutines never move playerRoot at the same time.
-        // Without a crush target, the player stands still from here on.
+        // Without a second walk point, the player stands still from here on.
         if (playerWalkRoutine != null) StopCoroutine(playerWalkRoutine);
+        playerWalkRoutine = StartCoroutine(WalkPlayerToTarget(walkTarget2));
         if (crushTargetLookTarget)
         {
-            playerWalkRoutine = StartCoroutine(WalkPlayerToTarget(crushTargetLookTarget));
             mainCamera.transform.DODynamicLookAt(crushTargetLookTarget.position, 1f, AxisConstraint.None).SetEase(Ease.OutSine);
         }
 

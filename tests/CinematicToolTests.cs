@@ -115,7 +115,7 @@ public class CinematicToolTests : EngineTest
     {
         GameObject player = null, hud = null;
         CanvasGroup black = null;
-        Transform foot = null, impact = null, walkTarget = null;
+        Transform foot = null, impact = null, walkTarget = null, walkTarget2 = null;
         Scene(() =>
         {
             var ground = new GameObject("Ground").AddComponent<BoxCollider>();
@@ -128,6 +128,7 @@ public class CinematicToolTests : EngineTest
             foot = Point("Giant Foot", Vector3.zero);
             impact = Point("Foot Impact", new Vector3(0f, 0f, 20f));
             walkTarget = Point("Walk Target", new Vector3(0f, 1f, 9f));
+            walkTarget2 = Point("Walk Target 2", new Vector3(3f, 1f, 9f));
 
             var ending = new GameObject("Ending").AddComponent<EndingCutsceneController>();
             ending.playerRoot = player.transform;
@@ -136,6 +137,8 @@ public class CinematicToolTests : EngineTest
             ending.mainCamera = player.GetComponentInChildren<Camera>();
             ending.hudRoot = hud;
             ending.walkTarget = walkTarget;
+            ending.walkTarget2 = walkTarget2;
+            ending.crushTargetLookTarget = impact;
             ending.blackScreen = black;
             ending.giantFoot = foot;
             ending.footStartPoint = Point("Foot Start", new Vector3(0f, 50f, 20f));
@@ -150,10 +153,13 @@ public class CinematicToolTests : EngineTest
         Assert.False(player.GetComponentInChildren<CameraController>().enabled);
         Assert.False(hud.activeSelf);
 
-        // The timeline: walk, watch the colossus, walk on, the foot drops, shake, then black (8 s).
-        Run(7.6f);
-        Assert.Equal(0f, black.alpha);
+        // The timeline: walk, watch the colossus, walk on to the second point while glancing at
+        // the car, the foot drops, shake, then black (8 s).
+        Run(4.4f);
         Assert.True(Vector3.Distance(player.transform.position, walkTarget.position) <= 0.05f);
+        Run(3.2f);
+        Assert.Equal(0f, black.alpha);
+        Assert.True(Vector3.Distance(player.transform.position, walkTarget2.position) <= 0.05f);
         Assert.Equal(impact.position, foot.position);
         Run(0.6f);
         Assert.Equal(1f, black.alpha);
