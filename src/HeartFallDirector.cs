@@ -31,6 +31,7 @@ public class HeartFallDirector : MonoBehaviour
     
     private bool isTrackingHeart = false;
     private Transform mainCamTransform;
+    private Coroutine lookDownRoutine;
 
     [Header("Возврат взгляда вниз (Инерция)")]
     public float lookDownPitch = 85f;
@@ -63,6 +64,8 @@ public class HeartFallDirector : MonoBehaviour
     {
         // The components found here are cached and reused by EndHeartTrackingAndLookDown.
         GetPlayerComponents(player);
+        // A look-down still running from the last exit would fight the tracking and give the mouse back.
+        if (lookDownRoutine != null) StopCoroutine(lookDownRoutine);
         
         // ПОЛНОЕ ОТКЛЮЧЕНИЕ, ЧТОБЫ МЫШЬ НИЧЕГО НЕ СБИВАЛА В КОМПОНЕНТАХ
         if (camInput != null) camInput.enabled = false;
@@ -81,7 +84,7 @@ public class HeartFallDirector : MonoBehaviour
     {
         isTrackingHeart = false;
         StartCoroutine(LerpFogDensity(normalFogDensity));
-        StartCoroutine(LookDownRoutine());
+        lookDownRoutine = StartCoroutine(LookDownRoutine());
     }
 
     private IEnumerator LookDownRoutine()

@@ -43,9 +43,10 @@ public class CinematicToolTests : EngineTest
             var director = new GameObject("Heart Fall Director").AddComponent<HeartFallDirector>();
             director.mechanicalHeart = heart;
             director.fogTransitionDuration = 0.5f;
-            foreach (bool start in new[] { true, false })
+            // Far below, a second exit and straight back in.
+            foreach ((bool start, float y) in new[] { (true, 20f), (false, -10f), (false, -300f), (true, -380f) })
             {
-                var relay = Trigger(start ? "Fall Start" : "Fall End", new Vector3(0f, start ? 20f : -10f, 0f), new Vector3(6f, 4f, 6f)).gameObject.AddComponent<FallTriggerRelay>();
+                var relay = Trigger(start ? "Fall Start" : "Fall End", new Vector3(0f, y, 0f), new Vector3(6f, 4f, 6f)).gameObject.AddComponent<FallTriggerRelay>();
                 relay.isStartTrigger = start;
                 relay.director = director;
             }
@@ -64,6 +65,13 @@ public class CinematicToolTests : EngineTest
         Assert.True(look.enabled);
         Assert.Equal(85f, cam.GetComponent<CameraController>().GetCurrentXAngle(), 3);
         Assert.Equal(0.012f, RenderSettings.fogDensity, 4);
+
+        // Back in before the second look-down ends: the old one leaves the mouse off.
+        Transform player = look.transform.parent;
+        Assert.True(Engine.RunUntil(() => player.position.y < -300f, 5f));
+        Assert.True(Engine.RunUntil(() => !look.enabled, 1f));
+        Run(2f);
+        Assert.False(look.enabled);
     }
 
     [Fact]
