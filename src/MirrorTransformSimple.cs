@@ -52,7 +52,8 @@ public class MirrorTransformSimple : MonoBehaviour
         Vector3 offset = originParentLocal - srcParentLocalPos;
 
         Vector3 scaledOrigin = Vector3.Scale(originParentLocal, mirror);
-        Vector3 scaledOffset = Vector3.Scale(offset, mirror);
+        // The copy keeps the source's rotation, so its scale flips the offset in the source's own axes.
+        Vector3 scaledOffset = srcParentLocalRot * Vector3.Scale(Quaternion.Inverse(srcParentLocalRot) * offset, mirror);
         Vector3 mirroredPos = scaledOrigin - scaledOffset;
 
         // Apply

@@ -392,10 +392,10 @@ public class CinematicToolTests : EngineTest
     public void T3_MirrorTransformFollowsItsSource()
     {
         Engine.EditMode = true;
-        Transform source = null, mirror = null;
+        Transform root = null, source = null, mirror = null, centred = null, body = null;
         Scene(() =>
         {
-            var root = Point("Mirror Root", new Vector3(10f, 0f, 0f));
+            root = Point("Mirror Root", new Vector3(10f, 0f, 0f));
             source = new GameObject("Source").transform;
             source.SetParent(root, false);
             source.localPosition = new Vector3(2f, 1f, 0f);
@@ -404,10 +404,22 @@ public class CinematicToolTests : EngineTest
             mirror = new GameObject("Mirror").transform;
             mirror.SetParent(root, false);
             Engine.Set(mirror.gameObject.AddComponent<MirrorTransformSimple>(), "source", source);
+            body = new GameObject("Body").transform;
+            body.SetParent(source, false);
+            body.localPosition = new Vector3(0.5f, 0f, 0f);
+            body.gameObject.AddComponent<MeshRenderer>();
+            centred = new GameObject("Mirror Around Center").transform;
+            centred.SetParent(root, false);
+            var around = centred.gameObject.AddComponent<MirrorTransformSimple>();
+            Engine.Set(around, "source", source);
+            Engine.Set(around, "useCenterOfMass", true);
         });
         Assert.Equal(new Vector3(-2f, 1f, 0f), mirror.localPosition);
         Assert.Equal(new Vector3(-2f, 1f, 1f), mirror.localScale);
         Assert.True(Quaternion.Angle(source.localRotation, mirror.localRotation) < 0.01f);
+        // Around the center: the copy's point that matches the source's body lands on the body's mirror.
+        Vector3 mirroredBody = Vector3.Scale(root.InverseTransformPoint(body.position), new Vector3(-1f, 1f, 1f));
+        Assert.True(Vector3.Distance(mirroredBody, centred.localPosition + centred.localRotation * Vector3.Scale(centred.localScale, body.localPosition)) < 1e-4f);
 
         source.localPosition = new Vector3(3f, 1f, 0f);
         Frame();
