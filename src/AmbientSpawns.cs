@@ -78,14 +78,16 @@ public class AmbientSpawns : MonoBehaviour
         source.DOFade(targetVolume, fadeDuration);
 
         float fadeOutDuration = fadeDuration;
-        // The fade-out ends at the clip's end. A 5 s clip with 1.5 s fades starts fading out at
-        // 3.5 s. A clip shorter than fadeDuration, for example 1 s, fades out over its second
-        // half, from 0.5 s to 1 s.
-        float fadeOutStartTime = randomClip.length - fadeDuration;
+        // The pitch stretches the clip: 4 s at pitch 0.8 plays for 5 s.
+        float playLength = randomClip.length / source.pitch;
+        // The fade-out ends at the clip's end. A 5 s clip (at pitch 1) with 1.5 s fades starts
+        // fading out at 3.5 s. A clip shorter than fadeDuration, for example 1 s, fades out over
+        // its second half, from 0.5 s to 1 s.
+        float fadeOutStartTime = playLength - fadeDuration;
         if (fadeOutStartTime < 0)
         {
-            fadeOutStartTime = randomClip.length / 2f;
-            fadeOutDuration = randomClip.length / 2f;
+            fadeOutStartTime = playLength / 2f;
+            fadeOutDuration = playLength / 2f;
         }
 
         // Destroying the object on completion removes the source and its reverb filter together.

@@ -221,8 +221,8 @@ public class CinematicToolTests : EngineTest
 
         Run(1.2f);
         Assert.Equal(0.6f, source.volume, 3);
-        // The fade out ends with the 4 s clip, and the temporary object goes with it.
-        Run(2.3f);
+        // The fade out ends with the 4 s clip as its pitch plays it, and the temporary object goes with it.
+        Run(4f / source.pitch - 1.7f);
         Assert.InRange(source.volume, 0.01f, 0.59f);
         Run(0.6f);
         Assert.True(source == null);
