@@ -43,9 +43,10 @@ public class CinematicToolTests : EngineTest
             var director = new GameObject("Heart Fall Director").AddComponent<HeartFallDirector>();
             director.mechanicalHeart = heart;
             director.fogTransitionDuration = 0.5f;
-            foreach (bool start in new[] { true, false })
+            // Far below, a second exit and straight back in.
+            foreach ((bool start, float y) in new[] { (true, 20f), (false, -10f), (false, -300f), (true, -380f) })
             {
-                var relay = Trigger(start ? "Fall Start" : "Fall End", new Vector3(0f, start ? 20f : -10f, 0f), new Vector3(6f, 4f, 6f)).gameObject.AddComponent<FallTriggerRelay>();
+                var relay = Trigger(start ? "Fall Start" : "Fall End", new Vector3(0f, y, 0f), new Vector3(6f, 4f, 6f)).gameObject.AddComponent<FallTriggerRelay>();
                 relay.isStartTrigger = start;
                 relay.director = director;
             }
@@ -64,6 +65,13 @@ public class CinematicToolTests : EngineTest
         Assert.True(look.enabled);
         Assert.Equal(85f, cam.GetComponent<CameraController>().GetCurrentXAngle(), 3);
         Assert.Equal(0.012f, RenderSettings.fogDensity, 4);
+
+        // Back in before the second look-down ends: the old one leaves the mouse off.
+        Transform player = look.transform.parent;
+        Assert.True(Engine.RunUntil(() => player.position.y < -300f, 5f));
+        Assert.True(Engine.RunUntil(() => !look.enabled, 1f));
+        Run(2f);
+        Assert.False(look.enabled);
     }
 
     [Fact]
@@ -115,7 +123,7 @@ public class CinematicToolTests : EngineTest
     {
         GameObject player = null, hud = null;
         CanvasGroup black = null;
-        Transform foot = null, impact = null, walkTarget = null;
+        Transform foot = null, impact = null, walkTarget = null, walkTarget2 = null;
         Scene(() =>
         {
             var ground = new GameObject("Ground").AddComponent<BoxCollider>();
@@ -128,6 +136,7 @@ public class CinematicToolTests : EngineTest
             foot = Point("Giant Foot", Vector3.zero);
             impact = Point("Foot Impact", new Vector3(0f, 0f, 20f));
             walkTarget = Point("Walk Target", new Vector3(0f, 1f, 9f));
+            walkTarget2 = Point("Walk Target 2", new Vector3(3f, 1f, 9f));
 
             var ending = new GameObject("Ending").AddComponent<EndingCutsceneController>();
             ending.playerRoot = player.transform;
@@ -136,6 +145,8 @@ public class CinematicToolTests : EngineTest
             ending.mainCamera = player.GetComponentInChildren<Camera>();
             ending.hudRoot = hud;
             ending.walkTarget = walkTarget;
+            ending.walkTarget2 = walkTarget2;
+            ending.crushTargetLookTarget = impact;
             ending.blackScreen = black;
             ending.giantFoot = foot;
             ending.footStartPoint = Point("Foot Start", new Vector3(0f, 50f, 20f));
@@ -150,10 +161,13 @@ public class CinematicToolTests : EngineTest
         Assert.False(player.GetComponentInChildren<CameraController>().enabled);
         Assert.False(hud.activeSelf);
 
-        // The timeline: walk, watch the colossus, walk on, the foot drops, shake, then black (8 s).
-        Run(7.6f);
-        Assert.Equal(0f, black.alpha);
+        // The timeline: walk, watch the colossus, walk on to the second point while glancing at
+        // the car, the foot drops, shake, then black (8 s).
+        Run(4.4f);
         Assert.True(Vector3.Distance(player.transform.position, walkTarget.position) <= 0.05f);
+        Run(3.2f);
+        Assert.Equal(0f, black.alpha);
+        Assert.True(Vector3.Distance(player.transform.position, walkTarget2.position) <= 0.05f);
         Assert.Equal(impact.position, foot.position);
         Run(0.6f);
         Assert.Equal(1f, black.alpha);
@@ -207,8 +221,8 @@ public class CinematicToolTests : EngineTest
 
         Run(1.2f);
         Assert.Equal(0.6f, source.volume, 3);
-        // The fade out ends with the 4 s clip, and the temporary object goes with it.
-        Run(2.3f);
+        // The fade out ends with the 4 s clip as its pitch plays it, and the temporary object goes with it.
+        Run(4f / source.pitch - 1.7f);
         Assert.InRange(source.volume, 0.01f, 0.59f);
         Run(0.6f);
         Assert.True(source == null);
@@ -378,10 +392,10 @@ public class CinematicToolTests : EngineTest
     public void T3_MirrorTransformFollowsItsSource()
     {
         Engine.EditMode = true;
-        Transform source = null, mirror = null;
+        Transform root = null, source = null, mirror = null, centred = null, body = null;
         Scene(() =>
         {
-            var root = Point("Mirror Root", new Vector3(10f, 0f, 0f));
+            root = Point("Mirror Root", new Vector3(10f, 0f, 0f));
             source = new GameObject("Source").transform;
             source.SetParent(root, false);
             source.localPosition = new Vector3(2f, 1f, 0f);
@@ -390,10 +404,22 @@ public class CinematicToolTests : EngineTest
             mirror = new GameObject("Mirror").transform;
             mirror.SetParent(root, false);
             Engine.Set(mirror.gameObject.AddComponent<MirrorTransformSimple>(), "source", source);
+            body = new GameObject("Body").transform;
+            body.SetParent(source, false);
+            body.localPosition = new Vector3(0.5f, 0f, 0f);
+            body.gameObject.AddComponent<MeshRenderer>();
+            centred = new GameObject("Mirror Around Center").transform;
+            centred.SetParent(root, false);
+            var around = centred.gameObject.AddComponent<MirrorTransformSimple>();
+            Engine.Set(around, "source", source);
+            Engine.Set(around, "useCenterOfMass", true);
         });
         Assert.Equal(new Vector3(-2f, 1f, 0f), mirror.localPosition);
         Assert.Equal(new Vector3(-2f, 1f, 1f), mirror.localScale);
         Assert.True(Quaternion.Angle(source.localRotation, mirror.localRotation) < 0.01f);
+        // Around the center: the copy's point that matches the source's body lands on the body's mirror.
+        Vector3 mirroredBody = Vector3.Scale(root.InverseTransformPoint(body.position), new Vector3(-1f, 1f, 1f));
+        Assert.True(Vector3.Distance(mirroredBody, centred.localPosition + centred.localRotation * Vector3.Scale(centred.localScale, body.localPosition)) < 1e-4f);
 
         source.localPosition = new Vector3(3f, 1f, 0f);
         Frame();
