@@ -152,6 +152,8 @@ public class PhysicalKnob : MonoBehaviour
 
                 qualityLevel = Mathf.Clamp(qualityLevel, 0, QualitySettings.names.Length - 1);
                 QualitySettings.SetQualityLevel(qualityLevel, true);
+                // The level brings its own vSyncCount, so the VSync latch's saved state goes back on.
+                QualitySettings.vSyncCount = PlayerPrefs.GetInt(PhysicalLatchButton.SwitchType.VSync.ToString(), 0);
                 break;
 
             case KnobType.MaxFPS:
@@ -162,10 +164,11 @@ public class PhysicalKnob : MonoBehaviour
                 else if (logicIndex == 2) fps = 120;
                 else fps = -1;
 
-                // Unity ignores targetFrameRate while vSync is on, so vSync is turned off with it.
+                // Unity ignores targetFrameRate while vSync is on, so the limit holds only while
+                // the VSync latch is off; vSync keeps the latch's saved state.
                 // An index past 2 gives -1, the platform default rate.
                 Application.targetFrameRate = fps;
-                QualitySettings.vSyncCount = 0;
+                QualitySettings.vSyncCount = PlayerPrefs.GetInt(PhysicalLatchButton.SwitchType.VSync.ToString(), 0);
                 Debug.Log($"FPS Set to: {fps} (Knob Index: {_currentIndex} -> Inverted: {logicIndex})");
                 break;
 

@@ -71,15 +71,18 @@ namespace UnityEngine
     public static class QualitySettings
     {
         static int level;
+        // Each level keeps its own vSyncCount: setting it changes the current level's, and
+        // SetQualityLevel brings in the new level's.
+        static readonly int[] vSyncCounts = new int[6];
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        public static int vSyncCount { get; set; } = 1;
+        public static int vSyncCount { get => vSyncCounts[level]; set => vSyncCounts[level] = value; }
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
 
         internal static void Reset()
         {
             level = 1;
-            vSyncCount = 1;
+            Array.Fill(vSyncCounts, 1);
         }
     }
 }
