@@ -93,9 +93,11 @@ public class PhysicalSlider : MonoBehaviour
     {
         if (playerCamera == null) return; // Защита, если камера не подцеплена
 
-        // The plane goes through the knob. _offset keeps the grab point under the cursor so the
-        // knob does not jump on the first drag.
-        _dragPlane = new Plane(transform.up, transform.position);
+        // The plane goes through the knob, holds the movement axis and faces the camera as far as
+        // it can. _offset keeps the grab point under the cursor so the knob does not jump on the
+        // first drag.
+        Vector3 axis = transform.parent.TransformDirection(moveAxis == MovementAxis.X ? Vector3.right : moveAxis == MovementAxis.Y ? Vector3.up : Vector3.forward);
+        _dragPlane = new Plane(Vector3.ProjectOnPlane(playerCamera.transform.forward, axis), transform.position);
 
         Ray ray = playerCamera.ScreenPointToRay(Input.mousePosition);
 
@@ -198,9 +200,14 @@ public class PhysicalSlider : MonoBehaviour
         switch (settingType)
         {
             case SettingType.MasterVolume:
-                // Only this case uses outputRange. The other settings get the raw 0..1 value or a
-                // fixed range.
+                // Only this case and FOV use outputRange. The other settings get the raw 0..1 value
+                // or a fixed range.
                 AudioListener.volume = Mathf.Lerp(outputRange.x, outputRange.y, finalValue);
+                break;
+
+            case SettingType.FOV:
+                if (playerCamera != null)
+                    playerCamera.fieldOfView = Mathf.Lerp(outputRange.x, outputRange.y, finalValue);
                 break;
 
             case SettingType.Brightness:
