@@ -45,6 +45,7 @@ public class MenuController : MonoBehaviour
     public float angleButtonPanel = 180f;
 
     private bool _isBusy = false;
+    private bool _gameStarted = false;
     private float _baseIntensity;
 
     void Start()
@@ -80,26 +81,28 @@ public class MenuController : MonoBehaviour
         turnOnSequence.AppendCallback(() => _isBusy = false);
 
         turnOnSequence.AppendInterval(glowDelay); // <--- Пауза после полного включения света
+        // A Join would start at the pause's start, so the fades are inserted at its end.
+        float glowStart = turnOnSequence.Duration();
 
         foreach (Renderer r in iconRenderers)
         {
             if (r != null)
             {
-                // Join runs every icon fade together rather than one after another.
-                turnOnSequence.Join(r.material.DOColor(iconGlowColor, "_EmissionColor", 1.5f).SetEase(Ease.InOutQuad));
+                // Every icon fade starts at glowStart, together rather than one after another.
+                turnOnSequence.Insert(glowStart, r.material.DOColor(iconGlowColor, "_EmissionColor", 1.5f).SetEase(Ease.InOutQuad));
             }
         }
         foreach (Light l in iconLights)
         {
             if (l != null)
             {
-                turnOnSequence.Join(l.DOIntensity(iconLightIntensity, 1.5f).SetEase(Ease.InOutQuad));
+                turnOnSequence.Insert(glowStart, l.DOIntensity(iconLightIntensity, 1.5f).SetEase(Ease.InOutQuad));
             }
         }
 
         // Flicker starts only after every intro tween ends, so it never competes with the
-        // intensity tween.
-        turnOnSequence.OnComplete(() => { StartCoroutine(LightFlickerRoutine()); });
+        // intensity tween, and not once the game has started.
+        turnOnSequence.OnComplete(() => { if (!_gameStarted) StartCoroutine(LightFlickerRoutine()); });
     }
 
     IEnumerator LightFlickerRoutine()
@@ -174,6 +177,7 @@ public class MenuController : MonoBehaviour
     public void StartGameSequence()
     {
         _isBusy = true;
+        _gameStarted = true;
         // Stops the flicker coroutine so it cannot overwrite menuLight during the fall.
         StopAllCoroutines();
         Sequence anim = DOTween.Sequence();
