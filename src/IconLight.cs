@@ -35,6 +35,7 @@ public class IconLight : MonoBehaviour
     public float angleButtonPanel = 180f;
     
     private bool _isBusy;
+    private bool _gameStarted;
     private float _baseIntensity;
 
     void Start()
@@ -66,12 +67,14 @@ public class IconLight : MonoBehaviour
         seq.Append(menuLight.DOIntensity(_baseIntensity, 2f).SetEase(Ease.OutBounce));
 
         seq.AppendInterval(glowDelay); 
+        // A Join would start at the pause's start, so the fades are inserted at its end.
+        float glowStart = seq.Duration();
 
         foreach (var r in iconRenderers)
         {
             if (r != null)
             {
-                seq.Join(r.material.DOColor(iconGlowColor, "_EmissionColor", 1.5f).SetEase(Ease.InOutQuad));
+                seq.Insert(glowStart, r.material.DOColor(iconGlowColor, "_EmissionColor", 1.5f).SetEase(Ease.InOutQuad));
             }
         }
 
@@ -79,13 +82,13 @@ public class IconLight : MonoBehaviour
         {
             if (lightRef != null)
             {
-                seq.Join(lightRef.DOIntensity(iconLightIntensity, 1.5f).SetEase(Ease.InOutQuad));
+                seq.Insert(glowStart, lightRef.DOIntensity(iconLightIntensity, 1.5f).SetEase(Ease.InOutQuad));
             }
         }
 
         // The flicker starts only after the intro, so it never fights the fade tweens on the same
-        // light.
-        seq.OnComplete(() => StartCoroutine(LightFlickerRoutine()));
+        // light, and not once the start sequence has begun.
+        seq.OnComplete(() => { if (!_gameStarted) StartCoroutine(LightFlickerRoutine()); });
     }
 
     private IEnumerator LightFlickerRoutine()
@@ -186,6 +189,7 @@ public class IconLight : MonoBehaviour
     private void StartGameSequence()
     {
         _isBusy = true;
+        _gameStarted = true;
         // Stops the light flicker so it cannot overwrite menuLight during the drop.
         StopAllCoroutines();
 
@@ -209,8 +213,8 @@ public class IconLight : MonoBehaviour
         // along the camera's current facing.
         Vector3 dropTarget = playerCamera.position + Vector3.down * 35f - playerCamera.forward * 8f;
         seq.Append(playerCamera.DOMove(dropTarget, 1.6f).SetEase(Ease.InCubic));
-        // The tilt to straight down takes 1.4 s against the 1.6 s drop, so the camera faces down
-        // for the last 0.2 s.
+        // The tilt back to straight up takes 1.4 s against the 1.6 s drop, so the camera, falling
+        // backwards, faces up for the last 0.2 s.
         seq.Join(playerCamera.DORotate(new Vector3(-90f, 0f, 0f), 1.4f).SetEase(Ease.InOutSine));
 
         seq.OnComplete(() => {
