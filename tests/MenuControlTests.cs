@@ -90,7 +90,8 @@ public class MenuControlTests : EngineTest
             UnityEngine.Object.DestroyImmediate(menu);
         });
         Engine.LoadScene("MainMenu");
-        Run(4.5f);
+        // The icons glow after the light's 2.5 s and the 0.5 s glowDelay, for 1.5 s.
+        Run(5f);
         Assert.Equal(1.5f, Find("Menu Light").GetComponent<Light>().intensity, 2);
         Assert.Equal(2f, Find("Icon 0").GetComponent<Light>().intensity, 2);
 
@@ -133,9 +134,22 @@ public class MenuControlTests : EngineTest
         Release();
         Assert.Equal(4, QualitySettings.GetQualityLevel());
         Assert.Equal(1, PlayerPrefs.GetInt("GraphicsQuality"));
+        // The new level keeps VSync as its latch shows it: off.
+        Assert.Equal(0, QualitySettings.vSyncCount);
+
+        // VSync latched on, then the FPS knob turned one step to 60: VSync stays on.
+        Press(ScreenOf(Find("VSync Latch").position));
+        Release();
+        Vector3 fps = ScreenOf(Find("FPS Knob").position);
+        Press(fps + new Vector3(0f, 10f, 0f));
+        Move(fps + new Vector3(10f, 10f, 0f));
+        Release();
+        Assert.Equal(60, Application.targetFrameRate);
+        Assert.Equal(1, QualitySettings.vSyncCount);
 
         Relaunch();
         Assert.Equal(4, QualitySettings.GetQualityLevel());
+        Assert.Equal(1, QualitySettings.vSyncCount);
     }
 
     [Fact]
@@ -190,6 +204,30 @@ public class MenuControlTests : EngineTest
 
         Relaunch();
         Assert.Equal(0.75f, AudioListener.volume, 2);
+
+        // An FOV slider of 60 to 100 degrees, upright on the settings face, slides along the console's Y.
+        Engine.AddScene("MainMenu", () =>
+        {
+            MenuScene.Build();
+            var fov = new GameObject("FOV Slider");
+            fov.transform.SetParent(Find("Console Pivot"), false);
+            fov.transform.localPosition = new Vector3(1f, -0.2f, -0.25f);
+            fov.AddComponent<BoxCollider>().size = Vector3.one * 0.04f;
+            var control = fov.AddComponent<PhysicalSlider>();
+            control.settingType = PhysicalSlider.SettingType.FOV;
+            control.moveAxis = PhysicalSlider.MovementAxis.Y;
+            control.outputRange = new Vector2(60f, 100f);
+        });
+        Engine.LoadScene("MainMenu");
+        TurnTo(GoToSettings);
+        Assert.Equal(80f, Camera.main.fieldOfView, 1);
+
+        // Dragged a quarter of its travel up.
+        slider = Find("FOV Slider");
+        Press(ScreenOf(slider.position));
+        Move(ScreenOf(slider.position + Vector3.up * 0.05f));
+        Release();
+        Assert.Equal(90f, Camera.main.fieldOfView, 1);
     }
 
     [Fact]
