@@ -213,9 +213,9 @@ public class IconLight : MonoBehaviour
         // along the camera's current facing.
         Vector3 dropTarget = playerCamera.position + Vector3.down * 35f - playerCamera.forward * 8f;
         seq.Append(playerCamera.DOMove(dropTarget, 1.6f).SetEase(Ease.InCubic));
-        // The tilt back to straight up takes 1.4 s against the 1.6 s drop, so the camera, falling
-        // backwards, faces up for the last 0.2 s.
-        seq.Join(playerCamera.DORotate(new Vector3(-90f, 0f, 0f), 1.4f).SetEase(Ease.InOutSine));
+        // The tilt to straight down takes 1.4 s against the 1.6 s drop, so the camera faces down
+        // for the last 0.2 s.
+        seq.Join(playerCamera.DORotate(new Vector3(90f, 0f, 0f), 1.4f).SetEase(Ease.InOutSine));
 
         seq.OnComplete(() => {
             Debug.Log(">>> LOAD SCENE NOW <<<");

@@ -204,7 +204,7 @@ public class MenuController : MonoBehaviour
         Vector3 targetPos = playerCamera.position + Vector3.down * 35f - playerCamera.forward * 8f;
 
         anim.Append(playerCamera.DOMove(targetPos, 1.6f).SetEase(Ease.InCubic));
-        anim.Join(playerCamera.DORotate(new Vector3(-90, 0, 0), 1.4f, RotateMode.Fast).SetEase(Ease.InOutSine));
+        anim.Join(playerCamera.DORotate(new Vector3(90, 0, 0), 1.4f, RotateMode.Fast).SetEase(Ease.InOutSine));
 
         float windDuration = (windSound != null && windSound.clip != null) ? windSound.clip.length : 3.0f;
         // Delays the scene load until the wind clip would end. With the 3 s fallback that is 1.4 s

@@ -99,7 +99,7 @@ public class PistonController : MonoBehaviour
         // returns first, so all periods are equal. Each piston's Start repeats this.
         if (allPistons.Length > 0)
         {
-            // Используем время сброса из первого найденного поршня
+            // Используем время сброса источника или первого найденного поршня
             float syncResetTime = (source != null ? source : allPistons[0]).globalResetTime;
 
             // Устанавливаем это время для всех поршней

@@ -116,6 +116,7 @@ public class MenuControlTests : EngineTest
         }
         Assert.Equal(5f, Find("Trapdoor").position.x, 2);
         Assert.True(Camera.main.transform.position.y < -30f);
+        Assert.True(Camera.main.transform.forward.y < -0.99f); // faces down into the drop
         Assert.Contains(">>> LOAD SCENE NOW <<<", log.ToString());
         Assert.Equal("MainMenu", ActiveScene);
     }

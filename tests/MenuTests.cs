@@ -42,6 +42,7 @@ public class MenuTests : EngineTest
         Assert.Equal("MainMenu", ActiveScene);
         Assert.Equal(5f, GameObject.Find("Trapdoor").transform.position.x, 2);
         Assert.True(cam.position.y < -30f);
+        Assert.True(cam.forward.y < -0.99f); // faces down into the drop
 
         // The load waits for the 3.5 s wind clip: 1.9 s after the 1.6 s fall.
         Run(2f);
