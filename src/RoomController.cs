@@ -255,7 +255,7 @@ public class RoomController : MonoBehaviour
         {
             int pressPulses = 8;
             // Spreads 8 callbacks evenly: with 1.5 s they fire at 0, 0.1875, …, 1.3125.
-            float pulseTime = animationDuration / (float)pressPulses;
+            float pulseTime = animationDuration / pressPulses;
             for (int i = 0; i < pressPulses; i++) seq.InsertCallback(i * pulseTime, PressRandomButtons);
         }
 
