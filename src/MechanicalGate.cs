@@ -80,12 +80,11 @@ public class MechanicalGate : MonoBehaviour
         Vector3 leftStart = leftDoor.localPosition;
         Vector3 rightStart = rightDoor.localPosition;
 
-        float travelDist = openDistance;
         float currentDist = Vector3.Distance(leftStart, leftTarget);
         // openSpeed is the time in seconds for a full openDistance, scaled by the distance left.
         // For example, 0.75 of 1.5 left at openSpeed 2 gives 1 s. Only the left leaf is measured,
         // and openDistance must be above zero.
-        float moveDuration = (currentDist / travelDist) * openSpeed;
+        float moveDuration = (currentDist / openDistance) * openSpeed;
 
         // A leaf already at its target skips the shake and the sound.
         if (moveDuration <= 0.01f) yield break;
