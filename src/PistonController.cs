@@ -187,8 +187,7 @@ public class PistonController : MonoBehaviour
 
         // The integer overload excludes the upper bound, so every index from 0 to Length-1 can be
         // picked.
-        AudioClip clip = clips[Random.Range(0, clips.Length)];
-        Play3DSound(clip);
+        Play3DSound(clips[Random.Range(0, clips.Length)]);
     }
 
     /// <summary>
@@ -302,8 +301,7 @@ public class PistonController : MonoBehaviour
         if (slidingClips != null && slidingClips.Length > 0 && !isSliding)
         {
             isSliding = true;
-            AudioClip clip = slidingClips[Random.Range(0, slidingClips.Length)];
-            slidingAudioSource.clip = clip;
+            slidingAudioSource.clip = slidingClips[Random.Range(0, slidingClips.Length)];
             slidingAudioSource.Play();
         }
     }
