@@ -29,10 +29,10 @@ public class PerObjectTiling : MonoBehaviour
         r.GetPropertyBlock(mpb);
 
         // Формат _ST: (Tiling.x, Tiling.y, Offset.x, Offset.y)
-        Vector4 step = new Vector4(tiling.x, tiling.y, offset.x, offset.y);
+        Vector4 tilingOffset = new Vector4(tiling.x, tiling.y, offset.x, offset.y);
         // Both names are written so either shader picks the value up; an unused one is ignored.
-        mpb.SetVector(MainTexST, step); // Built-in/Standard
-        mpb.SetVector(BaseMapST, step); // URP Lit
+        mpb.SetVector(MainTexST, tilingOffset); // Built-in/Standard
+        mpb.SetVector(BaseMapST, tilingOffset); // URP Lit
 
         r.SetPropertyBlock(mpb);
     }
