@@ -31,8 +31,8 @@ public class AlignRigidbodyToTarget : MonoBehaviour
         // Turning forward by the same rotation that maps up onto grav keeps the heading, now
         // perpendicular to grav.
         Vector3 projRot = Quaternion.FromToRotation(tr.up, grav) * fwd;
-        Quaternion r2R = Quaternion.LookRotation(projRot, grav);
-        r.MoveRotation(r2R);
+        Quaternion desiredRotation = Quaternion.LookRotation(projRot, grav);
+        r.MoveRotation(desiredRotation);
     }
 
 }
